@@ -1244,6 +1244,113 @@ namespace BRIBELOR
 			return retVal;
 		}
 
+		//This function is used to import the CA certificate of the directory server (PEM text)
+		public void ImportLDAPCACertificate(string pemCertificate)
+		{
+			List<string> myPackage = new List<string>();
+			myPackage.Add("<DIR_INFO MODE=\"write\">\r\n");
+			myPackage.Add("<IMPORT_LDAP_CA_CERTIFICATE>\r\n");
+			foreach (string line in pemCertificate.Trim().Split('\n'))
+			{
+				myPackage.Add(line.TrimEnd('\r') + "\r\n");
+			}
+			myPackage.Add("</IMPORT_LDAP_CA_CERTIFICATE>\r\n");
+			myPackage.Add("</DIR_INFO>\r\n");
+			SendDirInfo(myPackage);
+		}
+
+		//This function is used to start the directory tests of the management processor
+		public void StartDirectoryTests(string adminDN, string adminPassword, string testUser, string testPassword)
+		{
+			List<string> myPackage = new List<string>();
+			myPackage.Add("<DIR_INFO MODE=\"write\">\r\n");
+			myPackage.Add("<START_DIR_TEST>\r\n");
+			myPackage.Add("<DIR_ADMIN_DISTINGUISHED_NAME VALUE=\"" + System.Security.SecurityElement.Escape(adminDN) + "\"/>\r\n");
+			myPackage.Add("<DIR_ADMIN_PASSWORD VALUE=\"" + System.Security.SecurityElement.Escape(adminPassword) + "\"/>\r\n");
+			myPackage.Add("<TEST_USER_NAME VALUE=\"" + System.Security.SecurityElement.Escape(testUser) + "\"/>\r\n");
+			myPackage.Add("<TEST_USER_PASSWORD VALUE=\"" + System.Security.SecurityElement.Escape(testPassword) + "\"/>\r\n");
+			myPackage.Add("</START_DIR_TEST>\r\n");
+			myPackage.Add("</DIR_INFO>\r\n");
+			SendDirInfo(myPackage);
+		}
+
+		//Returns name, result and notes of each directory test, or null while the tests are still running
+		public List<string[]> GetDirectoryTestResults()
+		{
+			List<string> myPackage = new List<string>();
+			myPackage.Add("<DIR_INFO MODE=\"read\">\r\n");
+			myPackage.Add("<GET_DIR_TEST_RESULTS/>\r\n");
+			myPackage.Add("</DIR_INFO>\r\n");
+			string res = SendDirInfo(myPackage);
+			if ("Yes".Equals(GetXmlValue("IN_PROGRESS VALUE", res), StringComparison.OrdinalIgnoreCase))
+			{
+				return null;
+			}
+			List<string[]> tests = new List<string[]>();
+			foreach (Match m in Regex.Matches(res, "<DIR_TEST>(?<1>.*?)</DIR_TEST>", RegexOptions.Singleline))
+			{
+				string test = m.Groups[1].Value;
+				tests.Add(new string[] { WebUtility.HtmlDecode(GetXmlValue("<NAME VALUE", test)), WebUtility.HtmlDecode(GetXmlValue("<RESULT VALUE", test)), WebUtility.HtmlDecode(GetXmlValue("<NOTES VALUE", test) ?? "") });
+			}
+			return tests;
+		}
+
+		//Sends the DIR_INFO lines inside a login and returns the answer. A non-zero status throws with the device's message.
+		private string SendDirInfo(List<string> myPackage)
+		{
+			myPackage.Insert(0, "<RIBCL VERSION=\"2.20\">\r\n");
+			myPackage.Insert(1, "<LOGIN USER_LOGIN=\"" + this.loginName + "\" PASSWORD=\"" + this.password + "\">\r\n");
+			myPackage.Add("</LOGIN>\r\n");
+			myPackage.Add("</RIBCL>\r\n");
+			int myPackageLength = 0;
+			foreach (string line in myPackage)
+			{
+				myPackageLength += line.Length;
+			}
+			String[] strarrayReq = 
+				{	"POST /ribcl HTTP/1.1\r\n" ,
+					"HOST: " + "localhost.localdomain" + "\r\n",
+					"Transfer_Encoding: chunked\r\n",
+					"Content-length: " + myPackageLength.ToString() + "\r\n" ,
+					"Connection: Close\r\n",
+					"\r\n"};
+			OpenTCPSession();
+			ASCIIEncoding encoding = new ASCIIEncoding();
+			foreach (String line in strarrayReq)
+			{
+				tcpSession.Write(encoding.GetBytes(line), 0, line.Length);
+			}
+			foreach (String chunk in myPackage)
+			{
+				tcpSession.Write(encoding.GetBytes(chunk), 0, chunk.Length);
+				Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
+			}
+			Byte[] responseString = new Byte[4096];
+			int bytesReceived;
+			StringBuilder myCompleteMessage = new StringBuilder();
+			Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
+			while ((bytesReceived = tcpSession.Read(responseString, 0, responseString.Length)) != 0)
+			{
+				Char[] chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
+				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				myCompleteMessage.Append(chars);
+			}
+			string res = myCompleteMessage.ToString();
+			Trace.WriteLine("Recieving ...\n " + res + "\n");
+			if (GetXmlValue("STATUS", res) == null)
+			{
+				throw new Exception("No RIBCL answer from " + ipAddress + ".");
+			}
+			foreach (Match m in Regex.Matches(res, "STATUS\\s*=\\s*\"(?<1>[^\"]*)\"\\s*MESSAGE\\s*=\\s*'(?<2>[^']*)'"))
+			{
+				if (!m.Groups[1].Value.Equals("0x0000", StringComparison.OrdinalIgnoreCase))
+				{
+					throw new Exception(m.Groups[2].Value + " (" + m.Groups[1].Value + ")");
+				}
+			}
+			return res;
+		}
+
 		private int getLengthVersionScript(String login, String pass)
 		{
 			int basicLength = 325;
