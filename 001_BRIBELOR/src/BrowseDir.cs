@@ -222,25 +222,25 @@ namespace BRIBELOR
           item.SubItems.Add(d.SchemaClassName);
           Trace.WriteLine("Found object '" + d.Name + "'. Schema class name is '" + d.SchemaClassName + "'.");
           // Classes tied to a filter are shown only when that filter or "All types" is selected.
-          if(d.SchemaClassName.ToUpper() == "HPQTARGET" && (string)this.typeBox.SelectedItem == "All types")
+          if(d.SchemaClassName.ToUpper() == "CYNOTROTARGET" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 1;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "HPQLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(d.SchemaClassName.ToUpper() == "CYNOTROLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "HPQROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(d.SchemaClassName.ToUpper() == "CYNOTROROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "HPQPOLICY" && (string)this.typeBox.SelectedItem == "All types")
+          if(d.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);

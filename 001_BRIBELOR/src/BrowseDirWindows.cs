@@ -272,12 +272,12 @@ namespace BRIBELOR
 
 					// The filter compares typeBox text against the exact strings added in the
 					// constructor. Renaming one there silently hides that type.
-					if (child.SchemaClassName.ToUpper() == "HPQTARGET" && ((string)typeBox.SelectedItem == "All types"))
+					if (child.SchemaClassName.ToUpper() == "CYNOTROTARGET" && ((string)typeBox.SelectedItem == "All types"))
 					{
 						item.ImageIndex = 1;
 						listView.Items.Add(item);
 					}
-					else if (child.SchemaClassName.ToUpper() == "HPQLOMV100")
+					else if (child.SchemaClassName.ToUpper() == "CYNOTROLOMV100")
 					{
 						if (((string)typeBox.SelectedItem == "All types") || ((string)typeBox.SelectedItem == "DRARORO Roles"))
 						{
@@ -285,7 +285,7 @@ namespace BRIBELOR
 							listView.Items.Add(item);
 						}
 					}
-					else if (child.SchemaClassName.ToUpper() == "HPQROLE")
+					else if (child.SchemaClassName.ToUpper() == "CYNOTROROLE")
 					{
 						if (((string)typeBox.SelectedItem == "All types") || ((string)typeBox.SelectedItem == "DRARORO Roles"))
 						{
@@ -293,7 +293,7 @@ namespace BRIBELOR
 							listView.Items.Add(item);
 						}
 					}
-					else if (child.SchemaClassName.ToUpper() == "HPQPOLICY" && ((string)typeBox.SelectedItem == "All types"))
+					else if (child.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && ((string)typeBox.SelectedItem == "All types"))
 					{
 						item.ImageIndex = 4;
 						listView.Items.Add(item);

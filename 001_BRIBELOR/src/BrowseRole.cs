@@ -164,19 +164,19 @@ namespace BRIBELOR
 				
 					// With "DRARORO Roles" selected, only roles and container-like classes are
 					// listed. The containers remain so the user can still navigate down to roles.
-					if ((obj.SchemaClassName.ToUpper() == "HPQTARGET") 
+					if ((obj.SchemaClassName.ToUpper() == "CYNOTROTARGET") 
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 1;
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "HPQLOMV100") {
-						// An HPQLOMV100 object counts as a role when it has hpqTargetMembership or
-						// hpqRoleTimeRestriction, compared case-insensitively. It is then shown
+					else if (obj.SchemaClassName.ToUpper() == "CYNOTROLOMV100") {
+						// A cynotroLOMv100 object counts as a role when it has cynotroTargetMembership or
+						// cynotroRoleTimeRestriction, compared case-insensitively. It is then shown
 						// with the role icon.
 						bool containsOurs = false;  
 						foreach(string propertyName in obj.Properties.PropertyNames) {
 							System.Diagnostics.Trace.WriteLine(">>>" + propertyName);
-							if ((propertyName.ToUpper() == "hpqTargetMembership".ToUpper()) || (propertyName.ToUpper() == "hpqRoleTimeRestriction".ToUpper())) {
+							if ((propertyName.ToUpper() == "cynotroTargetMembership".ToUpper()) || (propertyName.ToUpper() == "cynotroRoleTimeRestriction".ToUpper())) {
 								containsOurs = true;
 								System.Diagnostics.Trace.WriteLine("+++(1) Adding " + item.Text + " to list view.");
 								item.ImageIndex = 4;
@@ -197,14 +197,14 @@ namespace BRIBELOR
 							}
 						}
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "HPQROLE") 
+					else if ((obj.SchemaClassName.ToUpper() == "CYNOTROROLE") 
 						&& (((string)this.typeBox.SelectedItem == "All types") 
 						|| ((string)this.typeBox.SelectedItem == "DRARORO Roles"))) {
 						item.ImageIndex = 4;
 						this.listView.Items.Add( item );
 						continue;
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "HPQPOLICY") 
+					else if ((obj.SchemaClassName.ToUpper() == "CYNOTROPOLICY") 
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 4;
 						this.listView.Items.Add( item );
