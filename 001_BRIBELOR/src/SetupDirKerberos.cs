@@ -354,7 +354,7 @@ namespace BRIBELOR
 
                         // Each row must have at least 11 sub-items (0 to 10). A shorter row
                         // throws, and the catch below marks only that row as an error.
-                        RemoteXML remoteXML = new RemoteXML(address, communityString, community2String, lclAcct, dirAcct, schemaless, dirAddress, dirLoginName, dirPassword, dirPort, 
+                        RemoteXML remoteXML = new RemoteXML(address, communityString, community2String, lclAcct, dirAcct, schemaless, dirAddress, dirPort, dirLoginName, dirPassword, 
                         dn, name, domainName, ribPassword, context1.Text, context2.Text, context3.Text, ref statusBar, ref progressBar, gs, i.SubItems[10].Text);
                         try
                         {
