@@ -33,7 +33,7 @@ namespace SchemaExtender
 			InitializeComponent();
 
 			// Every definition file beside the program is offered, and all start checked.
-			files = Directory.GetFiles(Application.StartupPath, "*.xml");
+			files = Directory.GetFiles(Path.GetDirectoryName(typeof(Welcome).Assembly.Location), "*.xml");
 			Array.Sort(files);
 			foreach (string file in files)
 			{
