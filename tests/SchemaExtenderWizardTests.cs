@@ -34,6 +34,12 @@ namespace Security.Tests
 				Assert.True(check.Visible);
 				Ui.Click(wizard, "backButton");
 				Assert.True(welcome.Visible);
+
+				// an unchecked file is not previewed
+				Ui.Get<CheckedListBox>(welcome, "fileList").SetItemChecked(0, false);
+				Ui.Click(wizard, "nextButton");
+				Ui.Click(wizard, "nextButton");
+				Assert.Empty(Ui.Get<ListView>(preview, "schemaList").Items);
 			}
 		}
 	}
