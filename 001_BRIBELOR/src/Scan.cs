@@ -597,7 +597,8 @@ namespace BRIBELOR
             // configure a counting semaphore with the initial count of the number of target addresses
             semaphore = new CountingSemaphore(addressQueue.Count);
             int queueCount = addressQueue.Count;
-            while ((addressQueue.Count > 0) && (startButton.Text == "Stop"))
+            // every address is handed out: after Stop the workers skip theirs, so the semaphore still reaches zero
+            while (addressQueue.Count > 0)
             {
                 try
                 {
