@@ -1656,15 +1656,15 @@ namespace BRIBELOR
             {
                 directoryTests.Hide();
                 // The previous page is chosen by schema method because directoryTests is reached
-                // from three different pages.
-                if (selectSchema.schemaMethod == SelectSchema.METHOD.DEFAULT_SCHEMA || selectSchema.schemaMethod == SelectSchema.METHOD.EXTENDED_SCHEMA)
+                // from three different pages. A Kerberos detour from a schema ends at setupDirKerberos.
+                if (!kerberosPathInWizard && (selectSchema.schemaMethod == SelectSchema.METHOD.DEFAULT_SCHEMA || selectSchema.schemaMethod == SelectSchema.METHOD.EXTENDED_SCHEMA))
                 {
                     ldapCACertImport.Show();
                     nextButton.Enabled = true;
                     titleLabel.Text = ldapCACertImport.title;
                     descriptionLabel.Text = ldapCACertImport.description;
                 }
-                else if (selectSchema.schemaMethod == SelectSchema.METHOD.KERBEROS)
+                else if (kerberosPathInWizard || selectSchema.schemaMethod == SelectSchema.METHOD.KERBEROS)
                 {
                     setupDirKerberos.Show();
                     titleLabel.Text = setupDirKerberos.title;
