@@ -30,13 +30,7 @@ namespace Security.Tests
 					"127.0.4.3;Administrator;Passw0rd;iLO 5;1.40;" + run + "-b;security.test;enabled;iLO Advanced;Enabled"))
 				using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
 				{
-					Ui.Click(wizard, "nextButton");
-					var scan = Ui.Get<BRIBELOR.Scan>(wizard, "scan");
-					Ui.Get<TextBox>(scan, "addressBox").Text = "127.0.4.2-3";
-					Ui.Get<TextBox>(scan, "loginName").Text = "Administrator";
-					Ui.Get<TextBox>(scan, "password").Text = "Passw0rd";
-					Ui.Click(scan, "startButton");
-					Ui.Pump(() => Ui.Get<Button>(scan, "startButton").Text == "Verify", 60);
+					Ui.Find(wizard, "127.0.4.2-3");
 					Ui.Click(wizard, "nextButton");
 					Ui.Click(wizard, "nextButton");
 					var schema = Ui.Get<BRIBELOR.SelectSchema>(wizard, "selectSchema");

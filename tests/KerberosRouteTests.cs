@@ -156,13 +156,7 @@ namespace Security.Tests
 		/// <summary>Welcome -> Find on the addresses -> Firmware -> Select schema, with no box ticked.</summary>
 		static SelectSchema ToSelectSchema(Wizard wizard, string addresses)
 		{
-			var scan = Ui.Get<Scan>(wizard, "scan");
-			Ui.Click(wizard, "nextButton");
-			Ui.Get<TextBox>(scan, "addressBox").Text = addresses;
-			Ui.Get<TextBox>(scan, "loginName").Text = "Administrator";
-			Ui.Get<TextBox>(scan, "password").Text = "Passw0rd";
-			Ui.Click(scan, "startButton");
-			Ui.Pump(() => Ui.Get<Button>(scan, "startButton").Text == "Verify", 60);
+			Ui.Find(wizard, addresses);
 			Ui.Click(wizard, "nextButton");
 			Ui.Click(wizard, "nextButton");
 			var select = Ui.Get<SelectSchema>(wizard, "selectSchema");

@@ -67,6 +67,19 @@ namespace Security.Tests
 			Application.DoEvents();
 		}
 
+		/// <summary>Welcome -> Find: scans the addresses with the stand-ins' login and waits for the result.</summary>
+		public static BRIBELOR.Scan Find(BRIBELOR.Wizard wizard, string addresses)
+		{
+			Click(wizard, "nextButton");
+			var scan = Get<BRIBELOR.Scan>(wizard, "scan");
+			Get<TextBox>(scan, "addressBox").Text = addresses;
+			Get<TextBox>(scan, "loginName").Text = "Administrator";
+			Get<TextBox>(scan, "password").Text = "Passw0rd";
+			Click(scan, "startButton");
+			Pump(() => Get<Button>(scan, "startButton").Text == "Verify", 60);
+			return scan;
+		}
+
 		public static TForm Show<TForm>(TForm form) where TForm : Form
 		{
 			Messages.Clear();

@@ -24,13 +24,7 @@ namespace Security.Tests
 				"127.0.3.4;Administrator;Passw0rd;iLO 5;1.40;t3-ilo5;security.test;enabled;iLO Advanced;Enabled"))
 			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
 			{
-				Ui.Click(wizard, "nextButton");
-				var scan = Ui.Get<BRIBELOR.Scan>(wizard, "scan");
-				Ui.Get<TextBox>(scan, "addressBox").Text = "127.0.3.2-4";
-				Ui.Get<TextBox>(scan, "loginName").Text = "Administrator";
-				Ui.Get<TextBox>(scan, "password").Text = "Passw0rd";
-				Ui.Click(scan, "startButton");
-				Ui.Pump(() => Ui.Get<Button>(scan, "startButton").Text == "Verify", 60);
+				var scan = Ui.Find(wizard, "127.0.3.2-4");
 				Assert.Equal(3, scan.iLOList.Items.Count);
 				Ui.Click(wizard, "nextButton");
 				Ui.Click(wizard, "nextButton");
