@@ -288,8 +288,8 @@ namespace BRIBELOR
 			{
 				foreach (ListViewItem item in setupRIBList.Items)
 				{
-					// A row without a DN means its directory object was never created.
-					if (item.SubItems[0].Text.Length == 0 || item.SubItems[3].Text.Length == 0)
+					// A row without a DN, or with Create Objects' error in its place, has no directory object.
+					if (item.SubItems[0].Text.Length == 0 || item.SubItems[3].Text.Length == 0 || item.SubItems[3].Text.StartsWith("ERROR"))
 					{
 						MessageBox.Show(this, "Distinguished names cannot be blank. Please re-run the \"Create Objects\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return;
