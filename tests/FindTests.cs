@@ -180,7 +180,9 @@ namespace Security.Tests
 			return list.Items.Cast<ListViewItem>().Select(i => string.Join(";", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
 		}
 
-		// Runs the action, answering the save-passwords warning with OK and giving the path to Mono's file dialog.
+		// Runs the action, answering the save-passwords warning with OK and giving the path to Mono's file dialog:
+		// first its folder, which the dialog opens (it refuses to save from a folder that doesn't exist, such as
+		// a new machine's Desktop), then the whole path.
 		static void Dialogs(string path, Action<Form> warning, Action action)
 		{
 			using (var timer = new Timer { Interval = 100, Enabled = true })
@@ -199,8 +201,11 @@ namespace Security.Tests
 						{
 							f.Tag = "seen";
 							var dialog = Ui.Get<FileDialog>(f, "owner");
-							Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
-							Field<Button>(dialog, "openSaveButton").PerformClick();
+							foreach (string name in new[] { Path.GetDirectoryName(path), path })
+							{
+								Field<ComboBox>(dialog, "fileNameComboBox").Text = name;
+								Field<Button>(dialog, "openSaveButton").PerformClick();
+							}
 						}
 					}
 				};
