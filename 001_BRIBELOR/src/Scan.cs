@@ -487,6 +487,11 @@ namespace BRIBELOR
                         gridLine.SubItems.Add("");
                     }
 
+                    // the list is the page's: its thread changes it, under the lock the workers read it with
+                    OnPageThread(delegate
+                    {
+                    lock (this)
+                    {
                     //Remove entries in List View if it already exits. Associated with fixing Space Question #74. 
                     foreach (ListViewItem item in iLOList.Items)
                     {
@@ -501,6 +506,8 @@ namespace BRIBELOR
 
                     //add sort here instead of TableSorter
                     iLOList.Sort();
+                    }
+                    });
                 }
             }
             else
@@ -544,6 +551,8 @@ namespace BRIBELOR
 
                 System.Diagnostics.Trace.WriteLine("");
 
+                OnPageThread(delegate
+                {
                 try {
                     foreach (ListViewItem item in iLOList.Items) {
                         if (item.SubItems[0].Text == address) {
@@ -558,23 +567,27 @@ namespace BRIBELOR
                 catch
                 {
                 }
+                });
             }
             finally
             {
-                // release semaphore to account for this work item
-                semaphore.V();
-
                 lock(this)
                 {
+                    // release semaphore to account for this work item; under the lock, so that this status line
+                    // reaches the page before the end of the scan does
+                    semaphore.V();
+
+                    string status;
                     if (cancelSearch)
                     {
-                        statusBar.Text = "Search stopped by User, please wait for sometime..";
+                        status = "Search stopped by User, please wait for sometime..";
                     }
                     else
                     {
-                        statusBar.Text = semaphore.Count.ToString() +
+                        status = semaphore.Count.ToString() +
                             " remain(s) to be checked.";
                     }
+                    OnPageThread(delegate { statusBar.Text = status; });
                 }
             }
 
@@ -588,11 +601,14 @@ namespace BRIBELOR
         private void ScanThread()
         {
             // disable the GUI controls that could cause confusion during the scan process
-            clearButton.Enabled = false;
-            loginName.Enabled = false;
-            password.Enabled = false;
-            importButton.Enabled = false;
-            exportButton.Enabled = false;
+            OnPageThread(delegate
+            {
+                clearButton.Enabled = false;
+                loginName.Enabled = false;
+                password.Enabled = false;
+                importButton.Enabled = false;
+                exportButton.Enabled = false;
+            });
 
             // configure a counting semaphore with the initial count of the number of target addresses
             semaphore = new CountingSemaphore(addressQueue.Count);
@@ -614,6 +630,19 @@ namespace BRIBELOR
             // wait for all of the work items to finish
             semaphore.B();
 
+            // the end of the scan changes the page and the wizard, so it runs on the page's thread
+            lock (this)
+            {
+                OnPageThread(delegate { ScanDone(queueCount); });
+            }
+        }
+
+        /// <summary>
+        /// Ends a scan on the page's thread: enables the controls again and shows the result.
+        /// </summary>
+        /// <param name="queueCount">Number of addresses the scan was given.</param>
+        private void ScanDone(int queueCount)
+        {
             // enable the GUI controls that were disabled during the scan process
             clearButton.Enabled = true;
             password.Enabled = true;
@@ -653,6 +682,21 @@ namespace BRIBELOR
             }
                 
 
+        }
+
+        /// <summary>
+        /// Hands a change of the page's controls to the page's thread, without waiting for it: Mono's Windows
+        /// Forms is not thread-safe. Once the wizard is closed during a scan the page is gone, and so is the change.
+        /// </summary>
+        private void OnPageThread(MethodInvoker change)
+        {
+            try
+            {
+                BeginInvoke(change);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         #endregion Management Processor and Version methods

@@ -67,7 +67,8 @@ namespace BRIBELOR
         {
             // Without a label the summary is dropped; only the Trace lines record the result.
             if (statusBar != null) {
-                statusBar.Text = status;
+                // the label is the Find page's: its thread writes it, as Mono's Windows Forms is not thread-safe
+                statusBar.BeginInvoke (new MethodInvoker (delegate { statusBar.Text = status; }));
             }
         }
 
