@@ -39,6 +39,23 @@ namespace Security.Tests
 			}
 		}
 
+		/// <summary>The Kerberos pages look up each iLO 3's full name by its address, from one scan with several.</summary>
+		[Fact]
+		public void FindKeepsTheFullNameOfEveryiLO3()
+		{
+			using (new Devices("127.0.1.12;Administrator;Passw0rd;iLO 3;1.88;ilo-t1g;security.test;absent;iLO Advanced;Disabled",
+				"127.0.1.13;Administrator;Passw0rd;iLO 3;1.88;ilo-t1h;security.test;absent;iLO Advanced;Disabled",
+				"127.0.1.14;Administrator;Passw0rd;iLO 4;2.55;ilo-t1i;security.test;absent;iLO Advanced;Disabled"))
+			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
+			{
+				var scan = Page(wizard);
+				Find(scan, "127.0.1.12-14");
+				Assert.Equal(3, scan.iLOList.Items.Count);
+				Assert.Equal(new[] { "127.0.1.12 ilo-t1g.security.test", "127.0.1.13 ilo-t1h.security.test" },
+					scan.GetDictionary.Select(p => p.Key + " " + p.Value).OrderBy(p => p));
+			}
+		}
+
 		[Fact]
 		public void ExportClearImportGivesTheListBackAndVerifyScansItsRowsAgain()
 		{

@@ -420,9 +420,6 @@ namespace BRIBELOR
             string loginname = this.loginName.Text;
             string pword = this.password.Text;
 
-            //clear dictionary each time that you do a scan. 
-            scanDictionary.Clear();
-
             // Look for user-specified login credentials for this address
             lock (this)
             {
@@ -471,11 +468,10 @@ namespace BRIBELOR
                         gridLine.SubItems.Add(mpVersion.FIPSStatus);
 
                         //addded to support loading Accelerator 2 bundle config
-                        //first clear the dictionary
+                        //one entry per address; ScanThread clears the dictionary once per scan
                         if (mpVersion.ManagementProcessor.Equals("iLO 3"))
                         {
-                            scanDictionary.Clear();
-                            scanDictionary.Add(address, mpVersion.DnsName + '.' + mpVersion.DomainName);                            
+                            scanDictionary[address] = mpVersion.DnsName + '.' + mpVersion.DomainName;
                         }                        
                     }
                     else
@@ -609,6 +605,9 @@ namespace BRIBELOR
                 importButton.Enabled = false;
                 exportButton.Enabled = false;
             });
+
+            //clear dictionary each time that you do a scan, before its workers add to it
+            scanDictionary.Clear();
 
             // configure a counting semaphore with the initial count of the number of target addresses
             semaphore = new CountingSemaphore(addressQueue.Count);
