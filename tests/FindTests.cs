@@ -125,8 +125,9 @@ namespace Security.Tests
 				Assert.Equal("127.0.1.7-9x", Queued(scan, "127.0.1.7-9x"));
 				string shown = Queued(scan, "127.0.1.x-9");
 				Assert.Equal(Ui.Messages.Single(), shown);
-				// a range in another octet is not supported
-				Assert.Equal("", Queued(scan, "127.0-1.1.7"));
+				// a dash before the last octet makes no range: the whole text is a host name
+				Assert.Equal("ilo-t1.corp.security.test", Queued(scan, "ilo-t1.corp.security.test"));
+				Assert.Equal("127.0-1.1.7", Queued(scan, "127.0-1.1.7"));
 			}
 		}
 

@@ -821,6 +821,11 @@ namespace BRIBELOR
                         Enqueue(address);
                     }
                 }
+                else
+                {
+                    // a dash before the last octet is no range: the address is a host name such as a-b.c.d.e
+                    Enqueue(address);
+                }
             }
             catch (Exception e)
             {
