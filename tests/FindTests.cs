@@ -90,6 +90,20 @@ namespace Security.Tests
 				Ui.Click(scan, "startButton");
 				Ui.Pump(() => find.Text == "Verify", 30);
 				Assert.Equal(new[] { "127.0.1.6;Connect Failed;;;;;Not Present;" + Right + "Disabled" }, Rows(scan.iLOList));
+
+				// a list kept without the Kerberos status or without the last three columns exports in full
+				string older = file + ".older.txt", again = file + ".again.txt";
+				File.WriteAllLines(older, new[] {
+					"127.0.1.20;iLO 4;2.55;ilo-t1e.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled",
+					"127.0.1.21;iLO 4;2.55;ilo-t1f.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;Kerberos Disabled" });
+				Ui.Click(scan, "clearButton");
+				Dialogs(older, null, () => Ui.Click(scan, "importButton"));
+				Dialogs(again, f => { }, () => Ui.Click(scan, "exportButton"));
+				Assert.Equal(new[] {
+					"127.0.1.20;iLO 4;2.55;ilo-t1e.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;;;;",
+					"127.0.1.21;iLO 4;2.55;ilo-t1f.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;Kerberos Disabled;;;" }, File.ReadAllLines(again));
+				File.Delete(older);
+				File.Delete(again);
 			}
 			File.Delete(file);
 		}

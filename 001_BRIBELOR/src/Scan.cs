@@ -1217,7 +1217,7 @@ namespace BRIBELOR
                                     gridLine.SubItems.Add(parts[1]);
                                     gridLine.SubItems.Add(parts[2]);
                                     gridLine.SubItems.Add(parts[3]);
-                                    gridLine.SubItems.Add(parts[7]);
+                                    gridLine.SubItems.Add(parts.Length > 7 ? parts[7] : "");
                                     if (parts.Length > 8)
                                     {
                                         gridLine.SubItems.Add(parts[8]);
@@ -1237,6 +1237,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     try
@@ -1245,6 +1246,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     try
@@ -1253,6 +1255,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     //Remove entries in List View if they already exits. Associated with fixing Space Question #74. 
