@@ -151,11 +151,12 @@ namespace Security.Tests
 			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
 			{
 				var scan = Page(wizard);
-				Assert.Equal(string.Join(" ", Enumerable.Range(1, 253).Select(j => "127.0.9." + j)), Queued(scan, "127.0.9.*"));
+				// hosts 1 to 254: not the network (.0) nor the broadcast (.255)
+				Assert.Equal(string.Join(" ", Enumerable.Range(1, 254).Select(j => "127.0.9." + j)), Queued(scan, "127.0.9.*"));
 				string all = Queued(scan, "127.0.*.*");
-				Assert.Equal(255 * 253, all.Split(' ').Length);
+				Assert.Equal(256 * 254, all.Split(' ').Length);
 				Assert.StartsWith("127.0.0.1 ", all);
-				Assert.EndsWith(" 127.0.254.253", all);
+				Assert.EndsWith(" 127.0.255.254", all);
 				Assert.Equal("", Queued(scan, "127.0.*.5"));
 				Assert.Equal("", Queued(scan, "127.0.1-2.*"));
 				Assert.EndsWith("Asterisk(*) can be only used in third and fourth octet.", Queued(scan, "127.*.1.*"));

@@ -895,11 +895,11 @@ namespace BRIBELOR
                 }
                 if (parts[2] == "*")
                 {
-                    for (int i = 0; i < 255; i++)
+                    for (int i = 0; i < 256; i++)
                     {
                         if (parts[3] == "*")
                         {
-                            for (int j = 1; j < 254; j++)
+                            for (int j = 1; j < 255; j++)
                             {
                                 temp = parts[0] + "." + parts[1] + "." + i + "." + j;
                                 Enqueue(temp);
@@ -926,7 +926,7 @@ namespace BRIBELOR
 
                     if (parts[3] == "*")
                     {
-                        for (int j = 1; j < 254; j++)
+                        for (int j = 1; j < 255; j++)
                         {
                             temp = parts[0] + "." + parts[1] + "." + parts[2] + "." + j;
                             Enqueue(temp);
