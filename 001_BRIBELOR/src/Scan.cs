@@ -1022,16 +1022,13 @@ namespace BRIBELOR
             try
             {
                 Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey softwareKey = localMachine.OpenSubKey("Software", true);
-
-                Microsoft.Win32.RegistryKey companyKey = softwareKey.CreateSubKey("MivoVik");
-
-                Microsoft.Win32.RegistryKey applicationKey = companyKey.CreateSubKey("MPScanner");
-
-                applicationKey.SetValue("addresses", addressBox.Text);
-                applicationKey.SetValue("loginName", loginName.Text);
-
-                applicationKey.Close();
+                using (Microsoft.Win32.RegistryKey softwareKey = localMachine.OpenSubKey("Software", true))
+                using (Microsoft.Win32.RegistryKey companyKey = softwareKey.CreateSubKey("MivoVik"))
+                using (Microsoft.Win32.RegistryKey applicationKey = companyKey.CreateSubKey("MPScanner"))
+                {
+                    applicationKey.SetValue("addresses", addressBox.Text);
+                    applicationKey.SetValue("loginName", loginName.Text);
+                }
             }
             catch (UnauthorizedAccessException)
             { }
