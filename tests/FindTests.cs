@@ -23,7 +23,11 @@ namespace Security.Tests
 			{
 				// 127.0.1.5 does not answer: it gets no row
 				var scan = Page(wizard);
+				var status = new System.Collections.Generic.List<string>();
+				Ui.Get<Label>(scan, "statusBar").TextChanged += (s, e) => status.Add(((Label)s).Text);
 				Assert.Equal("Verify", Find(scan, "127.0.1.2-5, bad!name").Text);
+				Assert.Contains("127.0.1.2 is a(n) iLO 4 running firmware 2.55.", status);
+				Assert.Contains("127.0.1.3 is a(n) iLO 5 running firmware 1.40.", status);
 				Assert.Equal(new[] {
 					"127.0.1.2;iLO 4;2.55;ilo-t1a.security.test;LDAP Disabled;Kerberos Disabled;Not Present;" + Right + "Disabled",
 					"127.0.1.3;iLO 5;1.40;ilo-t1b.security.test;Default Schema;Kerberos Enabled;Present:Enabled;" + Right + "Enabled",

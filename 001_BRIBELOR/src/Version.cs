@@ -17,9 +17,11 @@ namespace BRIBELOR
         private string domainNameVal;
         private System.Windows.Forms.Label statusBar;
 
-        public Version(string address, string userName, string password, ref System.Windows.Forms.Label statusBar) : this(address, userName, password)
+        public Version(string address, string userName, string password, ref System.Windows.Forms.Label statusBar)
         {
+            // the label is set before Configure, which shows the summary on it
             this.statusBar = statusBar;
+            Configure (address, userName, password);
         }
 
         /// <summary>
