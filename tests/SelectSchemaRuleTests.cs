@@ -58,5 +58,35 @@ namespace Security.Tests
 				Assert.StartsWith("Please Select One of the Directory methods", Ui.Messages.Last());
 			}
 		}
+
+		/// <summary>A processor listed by a name without a dot (a short host name) goes on under that whole name, in no domain.</summary>
+		[Fact]
+		public void NextTakesANameWithoutADotWhole()
+		{
+			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
+			{
+				for (int i = 0; i < 3; i++)
+					Ui.Click(wizard, "nextButton");
+				var s = Ui.Get<BRIBELOR.SelectSchema>(wizard, "selectSchema");
+				s.iLOListName.Items.Add(new ListViewItem(new[] { "t3-ilo6", "127.0.3.10", "iLO 5", "", "Kerberos Disabled", "Administrator", "Passw0rd", "1.40", "", "", "" }) { Checked = true });
+				s.iLOListName.Items.Add(new ListViewItem(new[] { "t3-ilo7.security.test", "127.0.3.11", "iLO 4", "", "Kerberos Disabled", "Administrator", "Passw0rd", "2.55", "", "", "" }) { Checked = true });
+
+				// the box, the page it leads to, that page's list and the list's column of short names
+				foreach (var c in new[] { ("boxHPSchema", "name", "iLOListName", 3), ("boxDirDisabled", "simpleChange", "setupRIBList", 1) })
+				{
+					Ui.Get<CheckBox>(s, c.Item1).Checked = true;
+					Ui.Click(wizard, "nextButton");
+					var rows = Ui.Get<ListView>(Ui.Get<object>(wizard, c.Item2), c.Item3).Items.Cast<ListViewItem>();
+					Assert.Equal(new[] { "t3-ilo6", "t3-ilo7" }, rows.Select(r => r.SubItems[c.Item4].Text).OrderBy(n => n));
+					Ui.Click(wizard, "backButton");
+					Ui.Get<CheckBox>(s, c.Item1).Checked = false;
+				}
+
+				s.CheckKerberosEnable.Checked = true;
+				Ui.Click(wizard, "nextButton");
+				Assert.StartsWith("The selected Management Processors are on different network domains", Ui.Messages.Last());
+				Assert.True(Ui.Get<BRIBELOR.ConfigureKerberos>(wizard, "configureKerberos").Visible);
+			}
+		}
 	}
 }

@@ -491,10 +491,10 @@ namespace BRIBELOR
                 if (l.Checked && (!l.SubItems[1].Text.Equals("Unknown")))
                 {
                     ListViewItem x = new ListViewItem("");
-                    // The first column must contain a '.'. The part before the first dot is used
-                    // as the short name, so "ilo01.corp.example.com" gives "ilo01".
+                    // The part before the first dot is used as the short name, so
+                    // "ilo01.corp.example.com" gives "ilo01"; a name without a dot is used whole.
                     int index = l.SubItems[0].Text.IndexOf('.');
-                    string iLOname = l.SubItems[0].Text.Substring(0, index);
+                    string iLOname = index < 0 ? l.SubItems[0].Text : l.SubItems[0].Text.Substring(0, index);
                     x.SubItems.Add(l.SubItems[1].Text);
                     x.SubItems.Add(l.SubItems[2].Text);
                     x.SubItems.Add(iLOname);
@@ -521,7 +521,7 @@ namespace BRIBELOR
                     if (l.Checked)
                     {
                         int index = l.SubItems[0].Text.IndexOf('.');
-                        string iLOname = l.SubItems[0].Text.Substring(0, index);
+                        string iLOname = index < 0 ? l.SubItems[0].Text : l.SubItems[0].Text.Substring(0, index);
                         // Rows with "Unknown" in column 1 are still taken when their type column
                         // reads "iLO 3".
                         if ((!l.SubItems[1].Text.Equals("Unknown")) || l.SubItems[2].Text.Equals("iLO 3"))
@@ -660,7 +660,7 @@ namespace BRIBELOR
                 {
                     ListViewItem x = new ListViewItem(l.SubItems[1].Text);
                     int index = l.SubItems[0].Text.IndexOf('.');
-                    string iLOname = l.SubItems[0].Text.Substring(0, index);
+                    string iLOname = index < 0 ? l.SubItems[0].Text : l.SubItems[0].Text.Substring(0, index);
                     // Rows built here leave index 3 as "N/A" and index 4 empty. Later copies that
                     // read setupDir rows rely on index 5 onward holding selectSchema columns 5, 6,
                     // 7 and 9.
@@ -715,7 +715,7 @@ namespace BRIBELOR
                         if (!l.SubItems[1].Text.Equals("Unknown"))
                         {
                             int index = l.SubItems[0].Text.IndexOf('.');
-                            string iLOname = l.SubItems[0].Text.Substring(0, index);
+                            string iLOname = index < 0 ? l.SubItems[0].Text : l.SubItems[0].Text.Substring(0, index);
                             ListViewItem x = new ListViewItem(l.SubItems[1].Text);
                             x.SubItems.Add(iLOname);
                             x.SubItems.Add(l.SubItems[2].Text);
@@ -932,19 +932,18 @@ namespace BRIBELOR
                             if (cnt == 0)
                             {
                                 // The text after the first '.' is treated as the domain.
-                                // "ilo01.corp.example.com" gives "corp.example.com". The first
+                                // "ilo01.corp.example.com" gives "corp.example.com", a name
+                                // without a dot gives no domain. The first
                                 // checked row sets the reference that all later checked rows are
                                 // compared with.
                                 i = l.SubItems[0].Text.IndexOf('.');
-                                l.SubItems[0].Text.Substring(0, i);
-                                refDomain = l.SubItems[0].Text.Substring(i + 1);
+                                refDomain = i < 0 ? "" : l.SubItems[0].Text.Substring(i + 1);
                                 curntDomain = refDomain;
                             }
                             else
                             {
                                 i = l.SubItems[0].Text.IndexOf('.');
-                                l.SubItems[0].Text.Substring(0, i);
-                                curntDomain = l.SubItems[0].Text.Substring(i + 1);
+                                curntDomain = i < 0 ? "" : l.SubItems[0].Text.Substring(i + 1);
                             }
                             // A row counts as the same domain only when the reference equals its
                             // domain in all upper case or all lower case. One mismatch is enough
