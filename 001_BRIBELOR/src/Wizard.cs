@@ -945,10 +945,10 @@ namespace BRIBELOR
                                 i = l.SubItems[0].Text.IndexOf('.');
                                 curntDomain = i < 0 ? "" : l.SubItems[0].Text.Substring(i + 1);
                             }
-                            // A row counts as the same domain only when the reference equals its
-                            // domain in all upper case or all lower case. One mismatch is enough
-                            // to raise the prompt below.
-                            if (!((refDomain.Equals(curntDomain.ToUpper())) || (refDomain.Equals(curntDomain.ToLower()))))
+                            // A row counts as the same domain when the reference equals its
+                            // domain, whatever the case. One mismatch is enough to raise the
+                            // prompt below.
+                            if (!refDomain.Equals(curntDomain, StringComparison.OrdinalIgnoreCase))
                             {
                                 ret = true;
                             }
