@@ -23,7 +23,11 @@ namespace Security.Tests
 			{
 				// 127.0.1.5 does not answer: it gets no row
 				var scan = Page(wizard);
+				var status = new System.Collections.Generic.List<string>();
+				Ui.Get<Label>(scan, "statusBar").TextChanged += (s, e) => status.Add(((Label)s).Text);
 				Assert.Equal("Verify", Find(scan, "127.0.1.2-5, bad!name").Text);
+				Assert.Contains("127.0.1.2 is a(n) iLO 4 running firmware 2.55.", status);
+				Assert.Contains("127.0.1.3 is a(n) iLO 5 running firmware 1.40.", status);
 				Assert.Equal(new[] {
 					"127.0.1.2;iLO 4;2.55;ilo-t1a.security.test;LDAP Disabled;Kerberos Disabled;Not Present;" + Right + "Disabled",
 					"127.0.1.3;iLO 5;1.40;ilo-t1b.security.test;Default Schema;Kerberos Enabled;Present:Enabled;" + Right + "Enabled",
@@ -36,6 +40,23 @@ namespace Security.Tests
 					"127.0.1.2;iLO 4;2.55;Not Present;;Kerberos Disabled;Administrator;Passw0rd;ilo-t1a.security.test;127.0.1.2;LDAP Disabled;iLO Advanced;Not Installed;Disabled",
 					"127.0.1.3;iLO 5;1.40;Present:Enabled;;Kerberos Enabled;Administrator;Passw0rd;ilo-t1b.security.test;127.0.1.3;Default Schema;iLO Advanced;Not Installed;Enabled" }, Rows(view));
 				Assert.All(view.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
+			}
+		}
+
+		/// <summary>The Kerberos pages look up each iLO 3's full name by its address, from one scan with several.</summary>
+		[Fact]
+		public void FindKeepsTheFullNameOfEveryiLO3()
+		{
+			using (new Devices("127.0.1.12;Administrator;Passw0rd;iLO 3;1.88;ilo-t1g;security.test;absent;iLO Advanced;Disabled",
+				"127.0.1.13;Administrator;Passw0rd;iLO 3;1.88;ilo-t1h;security.test;absent;iLO Advanced;Disabled",
+				"127.0.1.14;Administrator;Passw0rd;iLO 4;2.55;ilo-t1i;security.test;absent;iLO Advanced;Disabled"))
+			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
+			{
+				var scan = Page(wizard);
+				Find(scan, "127.0.1.12-14");
+				Assert.Equal(3, scan.iLOList.Items.Count);
+				Assert.Equal(new[] { "127.0.1.12 ilo-t1g.security.test", "127.0.1.13 ilo-t1h.security.test" },
+					scan.GetDictionary.Select(p => p.Key + " " + p.Value).OrderBy(p => p));
 			}
 		}
 
@@ -73,6 +94,20 @@ namespace Security.Tests
 				Ui.Click(scan, "startButton");
 				Ui.Pump(() => find.Text == "Verify", 30);
 				Assert.Equal(new[] { "127.0.1.6;Connect Failed;;;;;Not Present;" + Right + "Disabled" }, Rows(scan.iLOList));
+
+				// a list kept without the Kerberos status or without the last three columns exports in full
+				string older = file + ".older.txt", again = file + ".again.txt";
+				File.WriteAllLines(older, new[] {
+					"127.0.1.20;iLO 4;2.55;ilo-t1e.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled",
+					"127.0.1.21;iLO 4;2.55;ilo-t1f.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;Kerberos Disabled" });
+				Ui.Click(scan, "clearButton");
+				Dialogs(older, null, () => Ui.Click(scan, "importButton"));
+				Dialogs(again, f => { }, () => Ui.Click(scan, "exportButton"));
+				Assert.Equal(new[] {
+					"127.0.1.20;iLO 4;2.55;ilo-t1e.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;;;;",
+					"127.0.1.21;iLO 4;2.55;ilo-t1f.security.test;Not Present;Administrator;Passw0rd;LDAP Disabled;Kerberos Disabled;;;" }, File.ReadAllLines(again));
+				File.Delete(older);
+				File.Delete(again);
 			}
 			File.Delete(file);
 		}
@@ -108,8 +143,9 @@ namespace Security.Tests
 				Assert.Equal("127.0.1.7-9x", Queued(scan, "127.0.1.7-9x"));
 				string shown = Queued(scan, "127.0.1.x-9");
 				Assert.Equal(Ui.Messages.Single(), shown);
-				// a range in another octet is not supported
-				Assert.Equal("", Queued(scan, "127.0-1.1.7"));
+				// a dash before the last octet makes no range: the whole text is a host name
+				Assert.Equal("ilo-t1.corp.security.test", Queued(scan, "ilo-t1.corp.security.test"));
+				Assert.Equal("127.0-1.1.7", Queued(scan, "127.0-1.1.7"));
 			}
 		}
 
@@ -119,11 +155,12 @@ namespace Security.Tests
 			using (var wizard = Ui.Show(new BRIBELOR.Wizard()))
 			{
 				var scan = Page(wizard);
-				Assert.Equal(string.Join(" ", Enumerable.Range(1, 253).Select(j => "127.0.9." + j)), Queued(scan, "127.0.9.*"));
+				// hosts 1 to 254: not the network (.0) nor the broadcast (.255)
+				Assert.Equal(string.Join(" ", Enumerable.Range(1, 254).Select(j => "127.0.9." + j)), Queued(scan, "127.0.9.*"));
 				string all = Queued(scan, "127.0.*.*");
-				Assert.Equal(255 * 253, all.Split(' ').Length);
+				Assert.Equal(256 * 254, all.Split(' ').Length);
 				Assert.StartsWith("127.0.0.1 ", all);
-				Assert.EndsWith(" 127.0.254.253", all);
+				Assert.EndsWith(" 127.0.255.254", all);
 				Assert.Equal("", Queued(scan, "127.0.*.5"));
 				Assert.Equal("", Queued(scan, "127.0.1-2.*"));
 				Assert.EndsWith("Asterisk(*) can be only used in third and fourth octet.", Queued(scan, "127.*.1.*"));

@@ -420,9 +420,6 @@ namespace BRIBELOR
             string loginname = this.loginName.Text;
             string pword = this.password.Text;
 
-            //clear dictionary each time that you do a scan. 
-            scanDictionary.Clear();
-
             // Look for user-specified login credentials for this address
             lock (this)
             {
@@ -471,11 +468,10 @@ namespace BRIBELOR
                         gridLine.SubItems.Add(mpVersion.FIPSStatus);
 
                         //addded to support loading Accelerator 2 bundle config
-                        //first clear the dictionary
+                        //one entry per address; ScanThread clears the dictionary once per scan
                         if (mpVersion.ManagementProcessor.Equals("iLO 3"))
                         {
-                            scanDictionary.Clear();
-                            scanDictionary.Add(address, mpVersion.DnsName + '.' + mpVersion.DomainName);                            
+                            scanDictionary[address] = mpVersion.DnsName + '.' + mpVersion.DomainName;
                         }                        
                     }
                     else
@@ -609,6 +605,9 @@ namespace BRIBELOR
                 importButton.Enabled = false;
                 exportButton.Enabled = false;
             });
+
+            //clear dictionary each time that you do a scan, before its workers add to it
+            scanDictionary.Clear();
 
             // configure a counting semaphore with the initial count of the number of target addresses
             semaphore = new CountingSemaphore(addressQueue.Count);
@@ -822,6 +821,11 @@ namespace BRIBELOR
                         Enqueue(address);
                     }
                 }
+                else
+                {
+                    // a dash before the last octet is no range: the address is a host name such as a-b.c.d.e
+                    Enqueue(address);
+                }
             }
             catch (Exception e)
             {
@@ -891,11 +895,11 @@ namespace BRIBELOR
                 }
                 if (parts[2] == "*")
                 {
-                    for (int i = 0; i < 255; i++)
+                    for (int i = 0; i < 256; i++)
                     {
                         if (parts[3] == "*")
                         {
-                            for (int j = 1; j < 254; j++)
+                            for (int j = 1; j < 255; j++)
                             {
                                 temp = parts[0] + "." + parts[1] + "." + i + "." + j;
                                 Enqueue(temp);
@@ -922,7 +926,7 @@ namespace BRIBELOR
 
                     if (parts[3] == "*")
                     {
-                        for (int j = 1; j < 254; j++)
+                        for (int j = 1; j < 255; j++)
                         {
                             temp = parts[0] + "." + parts[1] + "." + parts[2] + "." + j;
                             Enqueue(temp);
@@ -1018,16 +1022,13 @@ namespace BRIBELOR
             try
             {
                 Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey softwareKey = localMachine.OpenSubKey("Software", true);
-
-                Microsoft.Win32.RegistryKey companyKey = softwareKey.CreateSubKey("MivoVik");
-
-                Microsoft.Win32.RegistryKey applicationKey = companyKey.CreateSubKey("MPScanner");
-
-                applicationKey.SetValue("addresses", addressBox.Text);
-                applicationKey.SetValue("loginName", loginName.Text);
-
-                applicationKey.Close();
+                using (Microsoft.Win32.RegistryKey softwareKey = localMachine.OpenSubKey("Software", true))
+                using (Microsoft.Win32.RegistryKey companyKey = softwareKey.CreateSubKey("MivoVik"))
+                using (Microsoft.Win32.RegistryKey applicationKey = companyKey.CreateSubKey("MPScanner"))
+                {
+                    applicationKey.SetValue("addresses", addressBox.Text);
+                    applicationKey.SetValue("loginName", loginName.Text);
+                }
             }
             catch (UnauthorizedAccessException)
             { }
@@ -1213,7 +1214,7 @@ namespace BRIBELOR
                                     gridLine.SubItems.Add(parts[1]);
                                     gridLine.SubItems.Add(parts[2]);
                                     gridLine.SubItems.Add(parts[3]);
-                                    gridLine.SubItems.Add(parts[7]);
+                                    gridLine.SubItems.Add(parts.Length > 7 ? parts[7] : "");
                                     if (parts.Length > 8)
                                     {
                                         gridLine.SubItems.Add(parts[8]);
@@ -1233,6 +1234,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     try
@@ -1241,6 +1243,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     try
@@ -1249,6 +1252,7 @@ namespace BRIBELOR
                                     }
                                     catch (Exception)
                                     {
+                                        gridLine.SubItems.Add("");
                                     }
 
                                     //Remove entries in List View if they already exits. Associated with fixing Space Question #74. 
