@@ -95,7 +95,7 @@ namespace BRIBELOR
                 Microsoft.Win32.RegistryKey keyHP = Microsoft.Win32.Registry.LocalMachine;
                 // The container path is kept under HKLM\Software\MivoVik\MPScanner. If the key is
                 // absent, the field keeps its designer default.
-                Microsoft.Win32.RegistryKey keyOpt = keyHP.OpenSubKey(@"Software\MivoVik\MPScanner");
+                using (Microsoft.Win32.RegistryKey keyOpt = keyHP.OpenSubKey(@"Software\MivoVik\MPScanner"))
                 if (keyOpt != null)
                 {
                     // GetValue returns null when the value is missing, so ToString throws. The
@@ -107,8 +107,9 @@ namespace BRIBELOR
         }
         /// <summary>
         /// Saves the container DN to the same key the constructor reads, creating the subkeys if
-        /// needed. Only UnauthorizedAccessException is swallowed, so a non-admin run carries on
-        /// without saving; any other exception reaches the caller.
+        /// needed. Only a lack of write access (UnauthorizedAccessException, or SecurityException
+        /// when the Software key cannot be opened for writing) is swallowed, so a non-admin run
+        /// carries on without saving; any other exception reaches the caller.
         /// </summary>
         private void LatchSettings()
         {
@@ -118,16 +119,19 @@ namespace BRIBELOR
                 Microsoft.Win32.RegistryKey RegistryKeyHKLM = Microsoft.Win32.Registry.LocalMachine;
 
                 // Open up the SOFTWARE key. Set as read/write
-                Microsoft.Win32.RegistryKey RegistryKeySoftware = RegistryKeyHKLM.OpenSubKey("Software", true);
+                using (Microsoft.Win32.RegistryKey RegistryKeySoftware = RegistryKeyHKLM.OpenSubKey("Software", true))
 
                 // Create the sub keys. If a key already exists, it will be opened instead
-                Microsoft.Win32.RegistryKey RegistryKeyHP = RegistryKeySoftware.CreateSubKey("MivoVik");
-                Microsoft.Win32.RegistryKey RegistryKeySPG = RegistryKeyHP.CreateSubKey("MPScanner");
-
-                RegistryKeySPG.SetValue("containerDN", containerDN.Text);
-                RegistryKeySPG.Close();
+                using (Microsoft.Win32.RegistryKey RegistryKeyHP = RegistryKeySoftware.CreateSubKey("MivoVik"))
+                using (Microsoft.Win32.RegistryKey RegistryKeySPG = RegistryKeyHP.CreateSubKey("MPScanner"))
+                {
+                    RegistryKeySPG.SetValue("containerDN", containerDN.Text);
+                    RegistryKeySPG.Close();
+                }
             }
             catch (UnauthorizedAccessException) // ignore
+            { }
+            catch (System.Security.SecurityException) // ignore
             { }
         }
 

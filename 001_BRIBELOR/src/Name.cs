@@ -59,7 +59,7 @@ namespace BRIBELOR {
 			// leaves the later fields at their defaults.
 			try { 
 				Microsoft.Win32.RegistryKey HPRegKey    = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey HPKey       = HPRegKey.OpenSubKey("Software\\MivoVik\\MPScanner");
+				using ( Microsoft.Win32.RegistryKey HPKey = HPRegKey.OpenSubKey("Software\\MivoVik\\MPScanner") )
 				if ( HPKey != null ) {
 					indexBox.Text  = HPKey.GetValue("index").ToString();
 					prefixBox.Text = HPKey.GetValue("prefix").ToString();
@@ -501,26 +501,29 @@ namespace BRIBELOR {
 		}
 
 		/// <summary>
-		/// Only a lack of write access is ignored. Other registry errors reach the caller.
+		/// Only a lack of write access is ignored (UnauthorizedAccessException, or SecurityException
+		/// when the Software key cannot be opened for writing). Other registry errors reach the caller.
 		/// </summary>
 		private void LatchSettings() {
 			try {
 				Microsoft.Win32.RegistryKey HPRegKey    = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey SoftwareKey = HPRegKey.OpenSubKey("Software", true);
-				Microsoft.Win32.RegistryKey HPKey       = SoftwareKey.CreateSubKey("MivoVik");
-				Microsoft.Win32.RegistryKey HPevalKey   = HPKey.CreateSubKey("MPScanner");
-				HPevalKey.SetValue("prefix",  prefixBox.Text);
-				HPevalKey.SetValue("suffix",  sufixBox.Text);
-				HPevalKey.SetValue("index",   indexBox.Text);
-				if ( useNetworkButton.Checked ) {
-					HPevalKey.SetValue("nameScheme", "NETWORK");
-				} else if ( useDNSButton.Checked ) {
-					HPevalKey.SetValue("nameScheme", "DNS");
-				} else {
-					HPevalKey.SetValue("nameScheme", "CREATE");
+				using ( Microsoft.Win32.RegistryKey SoftwareKey = HPRegKey.OpenSubKey("Software", true) )
+				using ( Microsoft.Win32.RegistryKey HPKey       = SoftwareKey.CreateSubKey("MivoVik") )
+				using ( Microsoft.Win32.RegistryKey HPevalKey   = HPKey.CreateSubKey("MPScanner") ) {
+					HPevalKey.SetValue("prefix",  prefixBox.Text);
+					HPevalKey.SetValue("suffix",  sufixBox.Text);
+					HPevalKey.SetValue("index",   indexBox.Text);
+					if ( useNetworkButton.Checked ) {
+						HPevalKey.SetValue("nameScheme", "NETWORK");
+					} else if ( useDNSButton.Checked ) {
+						HPevalKey.SetValue("nameScheme", "DNS");
+					} else {
+						HPevalKey.SetValue("nameScheme", "CREATE");
+					}
+					HPevalKey.Close( );
 				}
-				HPevalKey.Close( );
 			}catch (System.UnauthorizedAccessException){
+			}catch (System.Security.SecurityException){
 			}
 
 		}

@@ -70,7 +70,7 @@ namespace BRIBELOR
                 try
                 {
                     RegistryKey local = Registry.LocalMachine;
-                    RegistryKey key = local.OpenSubKey(@"Software\MivoVik\MPScanner");
+                    using (RegistryKey key = local.OpenSubKey(@"Software\MivoVik\MPScanner"))
                     if (key != null)
                     {
                         context1.Text = key.GetValue("context1").ToString();
@@ -283,22 +283,30 @@ namespace BRIBELOR
 
         /// <summary>
         /// This writes the three contexts under HKLM\Software\MivoVik\MPScanner, where the
-        /// constructor reads them back. Only UnauthorizedAccessException is swallowed.
+        /// constructor reads them back. Only a lack of write access is swallowed:
+        /// UnauthorizedAccessException, or SecurityException when the Software key cannot be
+        /// opened for writing.
         /// </summary>
         private void LatchSettings()
         {
             try
             {
                 RegistryKey local = Registry.LocalMachine;
-                RegistryKey hp = local.OpenSubKey("Software", true);
-                RegistryKey hpsim = hp.CreateSubKey(@"MivoVik");
-                RegistryKey subKey = hpsim.CreateSubKey(@"MPScanner");
-                subKey.SetValue("context1", context1.Text);
-                subKey.SetValue("context2", context2.Text);
-                subKey.SetValue("context3", context3.Text);
-                subKey.Close();
+                using (RegistryKey hp = local.OpenSubKey("Software", true))
+                using (RegistryKey hpsim = hp.CreateSubKey(@"MivoVik"))
+                using (RegistryKey subKey = hpsim.CreateSubKey(@"MPScanner"))
+                {
+                    subKey.SetValue("context1", context1.Text);
+                    subKey.SetValue("context2", context2.Text);
+                    subKey.SetValue("context3", context3.Text);
+                    subKey.Close();
+                }
             }
             catch (UnauthorizedAccessException)
+            {
+                // be silent
+            }
+            catch (System.Security.SecurityException)
             {
                 // be silent
             }
