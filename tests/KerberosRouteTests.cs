@@ -76,8 +76,13 @@ namespace Security.Tests
 				objects.containerDN.Text = Computers;
 				// The page logs to c:\logadcmd.txt: Mono 6.8 turns the backslash but not the drive, so it lands in ./c:/
 				System.IO.Directory.CreateDirectory("c:");
+				// The runs' changes of their pages are made on the pages' thread
+				var offThread = OffThread(objects, Ui.Get<TextBox>(objects, "statusBar"), Ui.Get<Button>(objects, "createMPObjects"),
+					setup, Ui.Get<Label>(setup, "statusBar"), Ui.Get<Button>(setup, "configureButton"),
+					Ui.Get<Button>(wizard, "nextButton"), Ui.Get<Button>(wizard, "backButton"));
 				Ui.Click(objects, "createMPObjects");
 				Ui.Pump(() => Ui.Get<Button>(objects, "createMPObjects").Enabled, 60);
+				Assert.Empty(offThread);
 				try
 				{
 					foreach (string n in new[] { id + "a", id + "b" })
@@ -93,6 +98,7 @@ namespace Security.Tests
 					Ui.Click(setup, "configureButton");
 					Ui.Pump(() => Ui.Get<Button>(setup, "configureButton").Enabled, 60);
 					Assert.All(setup.setupRIBList.Items.Cast<ListViewItem>(), i => Assert.Equal("Configured.", i.SubItems[4].Text));
+					Assert.Empty(offThread);
 					foreach (string address in addresses)
 					{
 						Assert.Equal("Kerberos Enabled", new BRIBELOR.Version(address, "Administrator", "Passw0rd").KERBSetup);
@@ -151,6 +157,70 @@ namespace Security.Tests
 				Assert.True(ck.Visible);
 				Assert.Equal(new[] { "dc.security.test", "SECURITY\\Administrator", "Other!23" }, new[] { ck.dirAddress.Text, ck.dirLoginName.Text, ck.dirPassword.Text });
 			}
+		}
+
+		[Fact]
+		public void UpdateDirectoryAndConfigureEndWithWhatHappenedAndCanRunAgain()
+		{
+			using (var wizard = Ui.Show(new Wizard()))
+			{
+				var objects = Ui.Get<KerbObjectsDisplay>(wizard, "kerberosObjectsDisplay");
+				var setup = Ui.Get<SetupDirKerberos>(wizard, "setupDirKerberos");
+				var update = Ui.Get<Button>(objects, "createMPObjects");
+				var configure = Ui.Get<Button>(setup, "configureButton");
+				objects.Settings("127.0.0.1", "88", "SECURITY.TEST", "127.0.0.1", "389", "Administrator@SECURITY.TEST", "Passw0rd!23", new Dictionary<string, string>());
+				// address, object name, product, DN, iLO name, as CopyFromKerberosToObjectDisplay makes them
+				objects.iLOListObj.Items.Add(new ListViewItem(new[] { "127.0.5.6", "kbnowhere", "iLO 4", "", "kbnowhere" }));
+				objects.Show();
+				objects.BringToFront();
+				System.IO.Directory.CreateDirectory("c:");
+
+				// A container that does not exist: the object is not created, and the run does not say Done
+				objects.containerDN.Text = "CN=Nowhere,DC=security,DC=test";
+				Ui.Click(objects, "createMPObjects");
+				Ui.Pump(() => update.Enabled, 60);
+				Assert.Equal("Failed: CN=kbnowhere,CN=Nowhere,DC=security,DC=test", Ui.Get<TextBox>(objects, "statusBar").Text);
+
+				// A container of one letter: the run stops on it and gives the page back
+				objects.containerDN.Text = "C";
+				Ui.Click(objects, "createMPObjects");
+				Ui.Pump(() => update.Enabled, 60);
+				Assert.NotEqual("Done", Ui.Get<TextBox>(objects, "statusBar").Text);
+				Assert.True(Ui.Get<Button>(wizard, "nextButton").Enabled && Ui.Get<Button>(wizard, "backButton").Enabled);
+				objects.containerDN.Text = Computers;
+				Ui.Call(objects, "LatchSettings");
+
+				// Configure on an empty list, twice: each run ends
+				objects.Hide();
+				setup.Show();
+				setup.BringToFront();
+				for (int run = 0; run < 2; run++)
+				{
+					Ui.Click(setup, "configureButton");
+					Ui.Pump(() => configure.Enabled, 30);
+					Assert.Equal("Done", Ui.Get<Label>(setup, "statusBar").Text);
+				}
+			}
+		}
+
+		/// <summary>Names of the controls changed on a thread other than the one calling this.</summary>
+		static List<string> OffThread(params Control[] controls)
+		{
+			var names = new List<string>();
+			int page = System.Threading.Thread.CurrentThread.ManagedThreadId;
+			EventHandler check = (s, e) =>
+			{
+				if (System.Threading.Thread.CurrentThread.ManagedThreadId != page)
+					lock (names)
+						names.Add(((Control)s).Name);
+			};
+			foreach (Control c in controls)
+			{
+				c.TextChanged += check;
+				c.EnabledChanged += check;
+				c.CursorChanged += check;
+			}
+			return names;
 		}
 
 		/// <summary>Welcome -> Find on the addresses -> Firmware -> Select schema, with no box ticked.</summary>

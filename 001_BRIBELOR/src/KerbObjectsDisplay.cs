@@ -183,71 +183,116 @@ namespace BRIBELOR
 			}
 		}
 		/// <summary>
-		/// Runs on the worker thread started by createMPObjects_Click. The finally block always
-		/// closes the log and re-enables the buttons this method disabled.
+		/// Runs on the worker thread started by createMPObjects_Click; its changes of the page go to
+		/// the page's thread. The finally block always closes the log and re-enables the buttons
+		/// this method disabled.
 		/// </summary>
 		private void configureKerberosSettings()
 		{
-			nextButton.Enabled = false;
-			prevButton.Enabled = false;
-			statusBar.Text = "";
-			this.Cursor = Cursors.WaitCursor;
-			LatchSettings();
-
-			// One progress step per list row.
-			progressBar.Maximum = iLOListObj.Items.Count;
-			progressBar.Step = 1;
-			int e;
-			string dn = "";
-			string fqdn = "";
-			// Builds the realm from the DC parts of the container DN, e.g.
-			// "CN=Computers,DC=corp,DC=example,DC=com" becomes "corp,DC=example,DC=com" and then
-			// "corp.example.com".
-			string realmName = containerDN.Text;
-			int j = realmName.IndexOf("DC=");
-			realmName = realmName.Substring(j + 3);
-			realmName = realmName.Replace(",DC=", ".");
-			string[] keytabFiles = new string[1];
-
+			// The run ends with "Done", the objects that failed, or the error that
+			// stopped it.
+			string status = "Done";
 			try
 			{
+				OnPageThread(delegate
+				{
+					nextButton.Enabled = false;
+					prevButton.Enabled = false;
+					statusBar.Text = "";
+					this.Cursor = Cursors.WaitCursor;
+				});
+				LatchSettings();
+
+				// One progress step per list row.
+				OnPageThread(delegate
+				{
+					progressBar.Maximum = iLOListObj.Items.Count;
+					progressBar.Step = 1;
+				});
+				int e;
+				string dn = "";
+				string fqdn = "";
+				// Builds the realm from the DC parts of the container DN, e.g.
+				// "CN=Computers,DC=corp,DC=example,DC=com" becomes "corp,DC=example,DC=com" and then
+				// "corp.example.com".
+				string realmName = containerDN.Text;
+				int j = realmName.IndexOf("DC=");
+				realmName = realmName.Substring(j + 3);
+				realmName = realmName.Replace(",DC=", ".");
+				string[] keytabFiles = new string[1];
+				// The directory's own messages stay off the page, whose controls this thread must
+				// not change.
+				TextBox noStatus = null;
+
 				for (int i = 0; i < iLOListObj.Items.Count; i++)
 				{
 					// Columns used: 1 is the object name that becomes the CN, 3 receives the built
 					// DN, 4 is the host name. A row with fewer than five subitems throws, and the
 					// catch below ends the loop for the remaining rows.
 					dn = "CN=" + iLOListObj.Items[i].SubItems[1].Text + ',' + containerDN.Text;
-					iLOListObj.Items[i].SubItems[3].Text = dn;
 					fqdn = iLOListObj.Items[i].SubItems[4].Text;
-					statusBar.Text = "Creating " + dn;
+					ListViewItem row = iLOListObj.Items[i];
+					string rowDn = dn;
+					OnPageThread(delegate
+					{
+						row.SubItems[3].Text = rowDn;
+						statusBar.Text = "Creating " + rowDn;
+					});
 					strwt.Write("Common Name: " + dn + "\r\n");
 					Directories directories = new
-							Directories(directoryAddress, dn, dirLoginName, dirPassword, keytabFiles, ref statusBar);
+							Directories(directoryAddress, dn, dirLoginName, dirPassword, keytabFiles, ref noStatus);
 					e = directories.CreateADComputerObject(kerberosAddress, kerberosPort, kerberosRealm, fqdn, realmName);
+					if (e != 0)
+					{
+						status = (status == "Done" ? "Failed: " : status + "; ") + dn;
+					}
 
 					strwt.Write("Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text + "\r\n");
-					statusBar.Text = "Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text;
+					string keytab = "Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text;
+					OnPageThread(delegate
+					{
+						statusBar.Text = keytab;
+						progressBar.PerformStep();
+					});
 
 				}
 			}
 			catch (Exception ex)
 			{
-				statusBar.Text = ex.Message;
+				status = ex.Message;
 			}
 			finally
 			{
 				// strwt is opened by createMPObjects_Click for each run and closed only here.
 				strwt.Close();
-				// The progress bar goes back to zero only when it reached its maximum.
-				if (progressBar.Value == progressBar.Maximum)
+				OnPageThread(delegate
 				{
-					progressBar.Value = 0;
-				}
-				statusBar.Text = "Done";
-				createMPObjects.Enabled = true;
-				prevButton.Enabled = true;
-				nextButton.Enabled = true;
-				this.Cursor = Cursors.Default;
+					// The progress bar goes back to zero only when it reached its maximum.
+					if (progressBar.Value == progressBar.Maximum)
+					{
+						progressBar.Value = 0;
+					}
+					statusBar.Text = status;
+					createMPObjects.Enabled = true;
+					prevButton.Enabled = true;
+					nextButton.Enabled = true;
+					this.Cursor = Cursors.Default;
+				});
+			}
+		}
+
+		/// <summary>
+		/// Hands a change of the page's controls to the page's thread, without waiting for it: Mono's Windows
+		/// Forms is not thread-safe. Once the wizard is closed during a run the page is gone, and so is the change.
+		/// </summary>
+		private void OnPageThread(MethodInvoker change)
+		{
+			try
+			{
+				BeginInvoke(change);
+			}
+			catch (InvalidOperationException)
+			{
 			}
 		}
 

@@ -312,17 +312,25 @@ namespace BRIBELOR
             }
         }
 
+        /// <summary>
+        /// Runs on the thread configureButton_Click starts; its changes of the page go to the
+        /// page's thread.
+        /// </summary>
         private void Configure()
         {
-            progressBar.Value = 1;
-            progressBar.ForeColor = Color.DarkBlue;
+            OnPageThread(delegate
+            {
+                // An earlier run on an empty list left a maximum of zero.
+                progressBar.Value = Math.Min(1, progressBar.Maximum);
+                progressBar.ForeColor = Color.DarkBlue;
+            });
  
             int result = 0;
             
             try
             {
                 bool pass = true;
-                backButton.Enabled = false;
+                OnPageThread(delegate { backButton.Enabled = false; });
                 foreach (ListViewItem item in setupRIBList.Items)
                 {
                     // Every row is checked before any processor is written, so one blank address
@@ -336,12 +344,15 @@ namespace BRIBELOR
                 // status reads "Done".
                 if (pass == false)
                 {
-                    MessageBox.Show(this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    OnPageThread(delegate { MessageBox.Show(this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
                     return;
                 }
 
-                progressBar.Step = 1;
-                progressBar.Maximum = setupRIBList.Items.Count;
+                OnPageThread(delegate
+                {
+                    progressBar.Step = 1;
+                    progressBar.Maximum = setupRIBList.Items.Count;
+                });
                 foreach ( ListViewItem i in setupRIBList.Items )
                 {
                     try
@@ -358,7 +369,7 @@ namespace BRIBELOR
                         domainName = i.SubItems[8].Text + ";" + i.SubItems[9].Text;
 
                         System.Diagnostics.Trace.WriteLine(address + ": Configuring with " + dn + ".");
-                        statusBar.Text = "Configuring " + address + ".";
+                        OnPageThread(delegate { statusBar.Text = "Configuring " + address + "."; });
 
                         // Each row must have at least 11 sub-items (0 to 10). A shorter row
                         // throws, and the catch below marks only that row as an error.
@@ -381,51 +392,77 @@ namespace BRIBELOR
                         }
 
                         // A result code outside 0 to 5 leaves the Results cell unchanged.
-                        switch (result)
+                        int rowResult = result;
+                        OnPageThread(delegate
                         {
-                            case 0:
-                                i.SubItems[4].Text = "Configured.";
-                                break;
-                            case 1:
-                                i.SubItems[4].Text = "Insufficient Privilege.";
-                                break;
-                            case 2:
-                                i.SubItems[4].Text = "Configuration Incomplete. Invalid Group name.";
-                                break;
-                            case 3:
-                                i.SubItems[4].Text = "Configuration Incomplete. Duplicate Group name exist.";
-                                break;
-                            case 4:
-                                i.SubItems[4].Text = "Login failed.";
-                                break;
-                            case 5:
-                                i.SubItems[4].Text = "Cannot disable both LDAP and Local User Accounts.";
-                                break;
-                        }
+                            switch (rowResult)
+                            {
+                                case 0:
+                                    i.SubItems[4].Text = "Configured.";
+                                    break;
+                                case 1:
+                                    i.SubItems[4].Text = "Insufficient Privilege.";
+                                    break;
+                                case 2:
+                                    i.SubItems[4].Text = "Configuration Incomplete. Invalid Group name.";
+                                    break;
+                                case 3:
+                                    i.SubItems[4].Text = "Configuration Incomplete. Duplicate Group name exist.";
+                                    break;
+                                case 4:
+                                    i.SubItems[4].Text = "Login failed.";
+                                    break;
+                                case 5:
+                                    i.SubItems[4].Text = "Cannot disable both LDAP and Local User Accounts.";
+                                    break;
+                            }
+                        });
                     }
                     catch ( Exception e)
                     {
-                        statusBar.Text = i.SubItems[0].Text + ": " + e.Message;
-                        System.Diagnostics.Trace.WriteLine(statusBar.Text);
-                        i.SubItems[4].Text = "ERROR: " + e.Message;
+                        string error = i.SubItems[0].Text + ": " + e.Message;
+                        System.Diagnostics.Trace.WriteLine(error);
+                        OnPageThread(delegate
+                        {
+                            statusBar.Text = error;
+                            i.SubItems[4].Text = "ERROR: " + e.Message;
+                        });
                     }
                     finally
                     {
                         // The bar steps in finally, so it advances for failed rows too. With
                         // Maximum set to the row count and Step 1, it is full after the last row.
-                        progressBar.PerformStep();
+                        OnPageThread(delegate { progressBar.PerformStep(); });
                     }
                 }
             }
             finally
             {
-                statusBar.Text = "Done";
-                configureButton.Enabled = true;
-                nextButton.Enabled = true;
-                backButton.Enabled = true;
-                // This resets the bar colour that Configure set to DarkBlue at the start of the
-                // run.
-                this.progressBar.ForeColor = Color.LightGray;
+                OnPageThread(delegate
+                {
+                    statusBar.Text = "Done";
+                    configureButton.Enabled = true;
+                    nextButton.Enabled = true;
+                    backButton.Enabled = true;
+                    // This resets the bar colour that Configure set to DarkBlue at the start of the
+                    // run.
+                    this.progressBar.ForeColor = Color.LightGray;
+                });
+            }
+        }
+
+        /// <summary>
+        /// Hands a change of the page's controls to the page's thread, without waiting for it: Mono's Windows
+        /// Forms is not thread-safe. Once the wizard is closed during a run the page is gone, and so is the change.
+        /// </summary>
+        private void OnPageThread(MethodInvoker change)
+        {
+            try
+            {
+                BeginInvoke(change);
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 
