@@ -34,6 +34,12 @@ namespace Security.Tests
 				Assert.Equal(new[] { "2.62", "Updated" }, new[] { rows["127.0.2.2"][2], rows["127.0.2.2"][4] });
 				Assert.Equal(new[] { "1.40", "Skipped: TPM enabled." }, new[] { rows["127.0.2.3"][2], rows["127.0.2.3"][4] });
 
+				// An image that another program still holds open for writing cannot be read.
+				using (new FileStream(image, FileMode.Open, FileAccess.Write, FileShare.None))
+					SetupDirTests.Run(firmware, "updateButton", 60);
+				rows = SetupDirTests.Rows(firmware.firmwareView);
+				Assert.Equal(new[] { "2.62", "Image transfer failed." }, new[] { rows["127.0.2.2"][2], rows["127.0.2.2"][4] });
+
 				Ui.Click(wizard, "backButton");
 				var found = SetupDirTests.Find(wizard);
 				Assert.Equal("2.62", found["127.0.2.2"][2]);

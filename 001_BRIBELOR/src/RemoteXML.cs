@@ -695,6 +695,7 @@ namespace BRIBELOR
 			catch (Exception ex)
 			{
 				MessageBox.Show("Exception: " + ex.Message + " " + ex.Data + " " + ex.StackTrace);
+				resultValue = -1;
 			}
 
 			return resultValue;
