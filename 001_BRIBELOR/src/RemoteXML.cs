@@ -1103,6 +1103,7 @@ namespace BRIBELOR
 			catch (Exception e)
 			{
 				Trace.WriteLine("Exception: " + e.Message + " " + e.Data + " " + e.StackTrace + System.Environment.NewLine);
+				throw;
 			}
 			int bytesReceived = -1;
 			string res = "";
@@ -1212,6 +1213,7 @@ namespace BRIBELOR
 			catch (Exception e)
 			{
 				Trace.WriteLine("Exception: " + e.Message + " " + e.Data + " " + e.StackTrace + System.Environment.NewLine);
+				throw;
 			}
 			int bytesReceived = -1;
 			string res = "";
