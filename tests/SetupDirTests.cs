@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -78,7 +79,10 @@ namespace Security.Tests
 				Next(wizard);
 				SetupDir setup = Ui.Get<SetupDir>(wizard, "setupDir");
 				Type(setup, "context1=CN=Users,DC=security,DC=test", "context2=", "context3=");
-				Run(setup, "configureButton");
+				// Under a locale with a decimal comma 2.45 is still below 2.53, which takes generic LDAP.
+				CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+				try { Run(setup, "configureButton"); }
+				finally { CultureInfo.DefaultThreadCurrentCulture = null; }
 				Assert.All(Rows(setup.setupRIBList).Values, r => Assert.Equal("Configured.", r[4]));
 
 				// Certificate import takes iLO 4 from 2.53 on and iLO 5; the directory tests iLO 4 from 2.40.

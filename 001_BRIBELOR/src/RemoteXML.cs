@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
@@ -1004,14 +1005,14 @@ namespace BRIBELOR
 					myPackage.Add("<DIR_ENABLE_GRP_ACCT value= \"Yes\"/>\r\n");
 					if (this.genericLDAPEnabled)
 					{
-						if ((mpType == "iLO 4" && float.Parse(mpFWVer) >= 2.53f) || mpType == "iLO 5")
+						if ((mpType == "iLO 4" && float.Parse(mpFWVer, CultureInfo.InvariantCulture) >= 2.53f) || mpType == "iLO 5")
 						{
 							myPackage.Add("<DIR_GENERIC_LDAP_ENABLED value= \"Yes\"/>\r\n");
 						}
 					}
 					else
 					{
-						if ((mpType == "iLO 4" && float.Parse(mpFWVer) >= 2.53f) || mpType == "iLO 5")
+						if ((mpType == "iLO 4" && float.Parse(mpFWVer, CultureInfo.InvariantCulture) >= 2.53f) || mpType == "iLO 5")
 						{
 							myPackage.Add("<DIR_GENERIC_LDAP_ENABLED value= \"No\"/>\r\n");
 						}
@@ -1658,7 +1659,7 @@ namespace BRIBELOR
 
 				if (type != "Unknown")
 				{
-					if (((type == "iLO 4" && (float.Parse(version) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version) >= 2.53f)) || type == "iLO 5")
+					if (((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
 					{
 						OpenTCPSession();
 						List<String> ldapGetCaCertRequest = new List<String>();
