@@ -281,7 +281,6 @@ namespace BRIBELOR
 			this.gs = gs;
 			this.fips_status = fips_status;
 			progressBar.Minimum = 0;
-			this.iLODevice = false;
 			this.kerberosDisabled = false;
 			this.KerberosSettingRequired = false;
 		}
@@ -326,7 +325,6 @@ namespace BRIBELOR
 			this.gs = gs;
 			this.genericLDAPEnabled = genericLDAPEnabled;
 			progressBar.Minimum = 0;
-			this.iLODevice = false;
 			this.kerberosDisabled = false;
 			this.KerberosSettingRequired = false;
 		}
