@@ -448,7 +448,7 @@ namespace BRIBELOR
 			}
 			set
 			{
-				this.kerberosDisabled = true;
+				this.kerberosDisabled = value;
 			}
 		}
 
