@@ -1079,6 +1079,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				throw;
 			}
 
 			Byte[] responseString = new Byte[4096];
@@ -1190,6 +1191,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				throw;
 			}
 			Byte[] responseString = new Byte[4096];
 			try
