@@ -1611,11 +1611,15 @@ namespace BRIBELOR
 				{
 					authEnabled = GetXmlValue("DIR_AUTHENTICATION_ENABLED", str);
 				}
-				if ((authEnabled.ToUpper() == "Y") || (authEnabled.ToUpper() == "YES"))
+				if (authEnabled == null)
+				{
+					ldapSetup = "Unknown";
+				}
+				else if ((authEnabled.ToUpper() == "Y") || (authEnabled.ToUpper() == "YES"))
 				{
 					ldapSetup = "HPE Schema";
 					String localaccount = GetXmlValue("DIR_ENABLE_GRP_ACCT VALUE", str);
-					if ((localaccount.ToUpper() == "Y") || (localaccount.ToUpper() == "YES"))
+					if ((localaccount != null) && ((localaccount.ToUpper() == "Y") || (localaccount.ToUpper() == "YES")))
 					{
 						ldapSetup = "Default Schema";
 					}
