@@ -689,7 +689,7 @@ namespace BRIBELOR
 			}
 			try
 			{
-				resultValue = FlashiLO(fwPath, this.ipAddress, 443, tempScript, TPMStatus, maxTime);
+				resultValue = FlashiLO(fwPath, this.ipAddress, this.mpSSLPort, tempScript, TPMStatus, maxTime);
 			}
 			catch (Exception ex)
 			{
