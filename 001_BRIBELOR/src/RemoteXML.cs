@@ -737,6 +737,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				fileConnection.DisConnect();
 				return -1;
 			}
 			
@@ -753,6 +754,7 @@ namespace BRIBELOR
 				fileConnection.SendFWilo4(imageData, ref FW_ret);
 				if (FW_ret == 1)
 				{
+					fileConnection.DisConnect();
 					return -1;
 				}
 				String boundaryTag = "\r\n--" + boundary + "--\r\n";
