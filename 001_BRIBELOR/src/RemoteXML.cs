@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
@@ -280,7 +281,6 @@ namespace BRIBELOR
 			this.gs = gs;
 			this.fips_status = fips_status;
 			progressBar.Minimum = 0;
-			this.iLODevice = false;
 			this.kerberosDisabled = false;
 			this.KerberosSettingRequired = false;
 		}
@@ -325,7 +325,6 @@ namespace BRIBELOR
 			this.gs = gs;
 			this.genericLDAPEnabled = genericLDAPEnabled;
 			progressBar.Minimum = 0;
-			this.iLODevice = false;
 			this.kerberosDisabled = false;
 			this.KerberosSettingRequired = false;
 		}
@@ -449,7 +448,7 @@ namespace BRIBELOR
 			}
 			set
 			{
-				this.kerberosDisabled = true;
+				this.kerberosDisabled = value;
 			}
 		}
 
@@ -690,11 +689,12 @@ namespace BRIBELOR
 			}
 			try
 			{
-				resultValue = FlashiLO(fwPath, this.ipAddress, 443, tempScript, TPMStatus, maxTime);
+				resultValue = FlashiLO(fwPath, this.ipAddress, this.mpSSLPort, tempScript, TPMStatus, maxTime);
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show("Exception: " + ex.Message + " " + ex.Data + " " + ex.StackTrace);
+				resultValue = -1;
 			}
 
 			return resultValue;
@@ -737,6 +737,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				fileConnection.DisConnect();
 				return -1;
 			}
 			
@@ -753,6 +754,7 @@ namespace BRIBELOR
 				fileConnection.SendFWilo4(imageData, ref FW_ret);
 				if (FW_ret == 1)
 				{
+					fileConnection.DisConnect();
 					return -1;
 				}
 				String boundaryTag = "\r\n--" + boundary + "--\r\n";
@@ -1003,14 +1005,14 @@ namespace BRIBELOR
 					myPackage.Add("<DIR_ENABLE_GRP_ACCT value= \"Yes\"/>\r\n");
 					if (this.genericLDAPEnabled)
 					{
-						if ((mpType == "iLO 4" && float.Parse(mpFWVer) >= 2.53f) || mpType == "iLO 5")
+						if ((mpType == "iLO 4" && float.Parse(mpFWVer, CultureInfo.InvariantCulture) >= 2.53f) || mpType == "iLO 5")
 						{
 							myPackage.Add("<DIR_GENERIC_LDAP_ENABLED value= \"Yes\"/>\r\n");
 						}
 					}
 					else
 					{
-						if ((mpType == "iLO 4" && float.Parse(mpFWVer) >= 2.53f) || mpType == "iLO 5")
+						if ((mpType == "iLO 4" && float.Parse(mpFWVer, CultureInfo.InvariantCulture) >= 2.53f) || mpType == "iLO 5")
 						{
 							myPackage.Add("<DIR_GENERIC_LDAP_ENABLED value= \"No\"/>\r\n");
 						}
@@ -1079,6 +1081,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				throw;
 			}
 
 			Byte[] responseString = new Byte[4096];
@@ -1102,6 +1105,7 @@ namespace BRIBELOR
 			catch (Exception e)
 			{
 				Trace.WriteLine("Exception: " + e.Message + " " + e.Data + " " + e.StackTrace + System.Environment.NewLine);
+				throw;
 			}
 			int bytesReceived = -1;
 			string res = "";
@@ -1189,6 +1193,7 @@ namespace BRIBELOR
 			}
 			catch
 			{
+				throw;
 			}
 			Byte[] responseString = new Byte[4096];
 			try
@@ -1211,6 +1216,7 @@ namespace BRIBELOR
 			catch (Exception e)
 			{
 				Trace.WriteLine("Exception: " + e.Message + " " + e.Data + " " + e.StackTrace + System.Environment.NewLine);
+				throw;
 			}
 			int bytesReceived = -1;
 			string res = "";
@@ -1607,11 +1613,15 @@ namespace BRIBELOR
 				{
 					authEnabled = GetXmlValue("DIR_AUTHENTICATION_ENABLED", str);
 				}
-				if ((authEnabled.ToUpper() == "Y") || (authEnabled.ToUpper() == "YES"))
+				if (authEnabled == null)
+				{
+					ldapSetup = "Unknown";
+				}
+				else if ((authEnabled.ToUpper() == "Y") || (authEnabled.ToUpper() == "YES"))
 				{
 					ldapSetup = "HPE Schema";
 					String localaccount = GetXmlValue("DIR_ENABLE_GRP_ACCT VALUE", str);
-					if ((localaccount.ToUpper() == "Y") || (localaccount.ToUpper() == "YES"))
+					if ((localaccount != null) && ((localaccount.ToUpper() == "Y") || (localaccount.ToUpper() == "YES")))
 					{
 						ldapSetup = "Default Schema";
 					}
@@ -1655,7 +1665,7 @@ namespace BRIBELOR
 
 				if (type != "Unknown")
 				{
-					if (((type == "iLO 4" && (float.Parse(version) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version) >= 2.53f)) || type == "iLO 5")
+					if (((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
 					{
 						OpenTCPSession();
 						List<String> ldapGetCaCertRequest = new List<String>();
