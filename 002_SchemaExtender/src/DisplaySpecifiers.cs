@@ -91,7 +91,7 @@ namespace SchemaExtender
             configDN = (string)rootDSE.Properties["configurationNamingContext"][0];
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
             // Rethrowing ends InstallThread. An unhandled exception on a worker thread terminates
             // the process, so a failed RootDSE read stops the whole install.
             throw ce;
@@ -100,7 +100,7 @@ namespace SchemaExtender
             schemaDN = (string)rootDSE.Properties["schemaNamingContext"][0];
          }
          catch (System.Runtime.InteropServices.COMException ce2) {
-            resultsBox.Text += "<ERROR: 0x" + ce2.ErrorCode.ToString("x") + ": " + ce2.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: 0x" + ce2.ErrorCode.ToString("x") + ": " + ce2.Message + ">" + Environment.NewLine);
             throw ce2;
          }
       }
@@ -110,7 +110,7 @@ namespace SchemaExtender
       /// </summary>
       void InstallhpqRoleDisplay()
       {
-         resultsBox.Text += "...Installing cynotroRole-Display." + Environment.NewLine;
+         Results.AddResult(resultsBox, "...Installing cynotroRole-Display." + Environment.NewLine);
          DirectoryEntry entry = new DirectoryEntry();
          entry.AuthenticationType = authentication;
          entry.Password = password;
@@ -122,7 +122,7 @@ namespace SchemaExtender
             // the entry is absent, so an existing display entry is never modified and rerunning
             // leaves it as it is.
             entry.RefreshCache();
-            resultsBox.Text += "cynotroRole-Display exists. No changes made." + Environment.NewLine;
+            Results.AddResult(resultsBox, "cynotroRole-Display exists. No changes made." + Environment.NewLine);
          }
          catch {
             try {
@@ -184,15 +184,15 @@ namespace SchemaExtender
                // All the values above are written in this one create. If the server rejects any of
                // them, the whole entry is not created.
                roleDisplay.CommitChanges();
-               resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
             }
             catch (System.Runtime.InteropServices.COMException ce) {
                // A directory error is logged as a warning and the run goes on to the next step. An
                // access error is logged the same way and does not stop the install either.
-               resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
             }
             catch (System.UnauthorizedAccessException ae) {
-               resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
             }
          }
       }
@@ -202,7 +202,7 @@ namespace SchemaExtender
       /// </summary>
       void InstallhpqTargetDisplay()
       {
-         resultsBox.Text += "...Installing cynotroTarget-Display." + Environment.NewLine;
+         Results.AddResult(resultsBox, "...Installing cynotroTarget-Display." + Environment.NewLine);
          DirectoryEntry entry = new DirectoryEntry();
          entry.Password = password;
          entry.Username = userName;
@@ -211,7 +211,7 @@ namespace SchemaExtender
          // See if the entry already exists.
          try {
             entry.RefreshCache();
-            resultsBox.Text += "cynotroTarget-Display exists. No changes made." + Environment.NewLine;
+            Results.AddResult(resultsBox, "cynotroTarget-Display exists. No changes made." + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException) {
             try {
@@ -237,13 +237,13 @@ namespace SchemaExtender
                targetDisplay.Properties["iconPath"].Add("0,hpqdemco.dll,3");
                targetDisplay.Properties["showInAdvancedViewOnly"].Add(false);
                targetDisplay.CommitChanges();
-               resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
             }
             catch (System.Runtime.InteropServices.COMException ce) {
-               resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
             }
             catch (System.UnauthorizedAccessException ae) {
-               resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
             }
          }
       }
@@ -258,11 +258,11 @@ namespace SchemaExtender
          dsp409.Username = userName;
          dsp409.Path = "LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN;
          dsp409.AuthenticationType = authentication;
-         resultsBox.Text += Environment.NewLine;
-         resultsBox.Text += "Updating context menus." + Environment.NewLine;
-         resultsBox.Text += "-------- ------- ------" + Environment.NewLine;
+         Results.AddResult(resultsBox, Environment.NewLine);
+         Results.AddResult(resultsBox, "Updating context menus." + Environment.NewLine);
+         Results.AddResult(resultsBox, "-------- ------- ------" + Environment.NewLine);
          try {
-            resultsBox.Text += "...Modifying container-Display." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying container-Display." + Environment.NewLine);
             // Find throws a COMException if the child is absent. That is reported as a warning,
             // and the organizational-unit update below still runs.
             DirectoryEntry containerDisplay = dsp409.Children.Find("CN=container-Display");
@@ -270,29 +270,29 @@ namespace SchemaExtender
             // entries in place.
             containerDisplay.Properties["adminContextMenu"].Add("6,{18032652-F234-470D-BA25-2B34FD3F84BA}");
             containerDisplay.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
 
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          // Each display is updated in its own try block, so a failure on one does not skip the
          // other.
          try {
-            resultsBox.Text += "...Modifying organizationalUnit-Display." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying organizationalUnit-Display." + Environment.NewLine);
             DirectoryEntry ouDisplay = dsp409.Children.Find("CN=organizationalUnit-Display");
             ouDisplay.Properties["adminContextMenu"].Add("6,{18032652-F234-470D-BA25-2B34FD3F84BA}");
             ouDisplay.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
       }
 
@@ -308,22 +308,22 @@ namespace SchemaExtender
          cynotroClass.Username = userName;
          cynotroClass.Path = "LDAP://" + directoryServer + "/cn=cynotroRole," + schemaDN;
          cynotroClass.AuthenticationType = authentication;
-         resultsBox.Text += Environment.NewLine;
-         resultsBox.Text += "Binding auxiliary classes." + Environment.NewLine;
-         resultsBox.Text += "------- --------- --------" + Environment.NewLine;
+         Results.AddResult(resultsBox, Environment.NewLine);
+         Results.AddResult(resultsBox, "Binding auxiliary classes." + Environment.NewLine);
+         Results.AddResult(resultsBox, "------- --------- --------" + Environment.NewLine);
          // Each class is bound and committed separately, so one failure does not prevent the other
          // two from being attempted.
          try {
-            resultsBox.Text += "...Modifying cynotroRole." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroRole." + Environment.NewLine);
             cynotroClass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             cynotroClass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          DirectoryEntry tgtclass = new DirectoryEntry();
          tgtclass.Password = password;
@@ -331,16 +331,16 @@ namespace SchemaExtender
          tgtclass.Path = "LDAP://" + directoryServer + "/cn=cynotroTarget," + schemaDN;
          tgtclass.AuthenticationType = authentication;
          try {
-            resultsBox.Text += "...Modifying cynotroTarget." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroTarget." + Environment.NewLine);
             tgtclass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             tgtclass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          DirectoryEntry polclass = new DirectoryEntry();
          polclass.Password = password;
@@ -348,16 +348,16 @@ namespace SchemaExtender
          polclass.Path = "LDAP://" + directoryServer + "/cn=cynotroPolicy," + schemaDN;
          polclass.AuthenticationType = authentication;
          try {
-            resultsBox.Text += "...Modifying cynotroPolicy." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroPolicy." + Environment.NewLine);
             polclass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             polclass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
       }
 
@@ -366,8 +366,8 @@ namespace SchemaExtender
       /// </summary>
       void InstallThread()
       {
-         resultsBox.Text += "Updating display specifiers." + Environment.NewLine;
-         resultsBox.Text += "-------- ------- ----------" + Environment.NewLine;
+         Results.AddResult(resultsBox, "Updating display specifiers." + Environment.NewLine);
+         Results.AddResult(resultsBox, "-------- ------- ----------" + Environment.NewLine);
          // This must run first. Every later step builds its paths from configDN or schemaDN. If it
          // throws, no later step runs and the done marker is never written.
          GetConfigNamingContext();
@@ -377,7 +377,7 @@ namespace SchemaExtender
          BindAuxClasses();
          // This is reached only if GetConfigNamingContext succeeded. Warnings from the earlier
          // steps do not prevent it.
-         resultsBox.Text += "<DONE.>" + Environment.NewLine;
+         Results.AddResult(resultsBox, "<DONE.>" + Environment.NewLine);
       }
 
       /// <summary>

@@ -101,6 +101,29 @@ namespace SchemaExtender
 			this.ResumeLayout(false);
 		}
 
+		/// <summary>
+		/// Hands a change of a page's controls to the page's thread, without waiting for it: Mono's Windows
+		/// Forms is not thread-safe. Once the wizard is closed during an update the page is gone, and so is the change.
+		/// </summary>
+		internal static void OnPageThread(Control page, MethodInvoker change)
+		{
+			try
+			{
+				page.BeginInvoke(change);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Adds text to a results box on its page's thread, in the order the text comes.
+		/// </summary>
+		internal static void AddResult(TextBox box, String text)
+		{
+			OnPageThread(box, delegate { box.Text += text; });
+		}
+
 		private void VerifyNetworkAddress(String networkAddress)
 		{
 			// Skip the ping if we are using localhost
@@ -116,8 +139,8 @@ namespace SchemaExtender
 			// swallowed in ExtendSchemaThread.
 			if (!networkCheck.PingHost(networkAddress, 10, 1, 1000))
 			{
-				resultsBox.Text += "<ERROR: " + networkAddress
-					+ " is not responding.>" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: " + networkAddress
+					+ " is not responding.>" + System.Environment.NewLine);
 				throw new SystemException("Network address is invalid.");
 			}
 		}
@@ -140,7 +163,7 @@ namespace SchemaExtender
 			// Convert.ToInt32 throws on a non-numeric port, which also ends the run.
 			if (!networkCheck.Feel(networkAddress, Convert.ToInt32(portNumber, 10)))
 			{
-				resultsBox.Text += "<ERROR: Port not responding.>" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: Port not responding.>" + System.Environment.NewLine);
 				throw new SystemException("Network address is invalid.");
 			}
 		}
@@ -174,8 +197,8 @@ namespace SchemaExtender
 			}
 			catch (System.Runtime.InteropServices.COMException ce)
 			{
-				resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x")
-					+ ": " + ce.Message + ">" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x")
+					+ ": " + ce.Message + ">" + System.Environment.NewLine);
 				System.Console.WriteLine("VerifyDirectory failed due to: " + ce.Message);
 				throw ce;
 			}
@@ -241,8 +264,8 @@ namespace SchemaExtender
 			}
 			catch (System.Runtime.InteropServices.COMException ce)
 			{
-				resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x")
-					+ ": " + ce.Message + ">" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x")
+					+ ": " + ce.Message + ">" + System.Environment.NewLine);
 				throw ce;
 			}
 		}
@@ -269,13 +292,13 @@ namespace SchemaExtender
 			}
 			catch
 			{
-				resultsBox.Text += "Unable to access the registry on " + directoryServer
-					+ " in order to make the schema writable. ";
-				resultsBox.Text += "Please make sure that " + userName
-					+ " has an account and has administrative access. Otherwise, use the ";
-				resultsBox.Text += "\"Active Directory Schema\" snap-in to MMC, bring up the \"Operations Master\" dialog box, and check ";
-				resultsBox.Text += "\"The Schema may be modified on this Domain Controller\". This might only be necessary if you are running Microsoft";
-				resultsBox.Text += " Windows 2000 on the server.";
+				AddResult(resultsBox, "Unable to access the registry on " + directoryServer
+					+ " in order to make the schema writable. ");
+				AddResult(resultsBox, "Please make sure that " + userName
+					+ " has an account and has administrative access. Otherwise, use the ");
+				AddResult(resultsBox, "\"Active Directory Schema\" snap-in to MMC, bring up the \"Operations Master\" dialog box, and check ");
+				AddResult(resultsBox, "\"The Schema may be modified on this Domain Controller\". This might only be necessary if you are running Microsoft");
+				AddResult(resultsBox, " Windows 2000 on the server.");
 			}
 		}
 
@@ -341,8 +364,8 @@ namespace SchemaExtender
 			int origDepth = reader.Depth;
 			bool success = true;
 
-			resultsBox.Text += "Attributes:" + System.Environment.NewLine;
-			resultsBox.Text += "----------" + System.Environment.NewLine;
+			AddResult(resultsBox, "Attributes:" + System.Environment.NewLine);
+			AddResult(resultsBox, "----------" + System.Environment.NewLine);
 			while (reader.Read() && success != false)
 			{
 				switch (reader.NodeType)
@@ -388,11 +411,11 @@ namespace SchemaExtender
 						/* if this is the end of the original tag, add the schema element */
 						if (origDepth == reader.Depth)
 						{
-							resultsBox.Text += name + System.Environment.NewLine;
-							resultsBox.Text += "   OID:          " + oid + System.Environment.NewLine;
-							resultsBox.Text += "   Syntax:       " + syntax + System.Environment.NewLine;
-							resultsBox.Text += "   Single Value: " + sVal + System.Environment.NewLine;
-							resultsBox.Text += "   Description:  " + desc + System.Environment.NewLine;
+							AddResult(resultsBox, name + System.Environment.NewLine);
+							AddResult(resultsBox, "   OID:          " + oid + System.Environment.NewLine);
+							AddResult(resultsBox, "   Syntax:       " + syntax + System.Environment.NewLine);
+							AddResult(resultsBox, "   Single Value: " + sVal + System.Environment.NewLine);
+							AddResult(resultsBox, "   Description:  " + desc + System.Environment.NewLine);
 
 							try
 							{
@@ -424,20 +447,20 @@ namespace SchemaExtender
 									}
 								}
 								newClass.CommitChanges();
-								resultsBox.Text += "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
 							{
 								// A COM error is only reported as a warning, and parsing moves on
 								// to the next attribute. Only the access error below is rethrown,
 								// which ends the run.
-								resultsBox.Text += "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
-									System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
+									System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.UnauthorizedAccessException ue)
 							{
-								resultsBox.Text += "<ERROR: " + ue.Message + ">" + System.Environment.NewLine;
-								resultsBox.Text += "Verify that " + userName + " is a Schema Administrator for this domain." + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<ERROR: " + ue.Message + ">" + System.Environment.NewLine);
+								AddResult(resultsBox, "Verify that " + userName + " is a Schema Administrator for this domain." + System.Environment.NewLine + System.Environment.NewLine);
 
 								throw ue;
 							}
@@ -452,7 +475,7 @@ namespace SchemaExtender
 						break;
 				}
 			}
-			resultsBox.Text += System.Environment.NewLine;
+			AddResult(resultsBox, System.Environment.NewLine);
 		}
 
 		private void ParseObjectClasses(XmlTextReader reader, DirectoryEntries dc)
@@ -471,8 +494,8 @@ namespace SchemaExtender
 			int depth = reader.Depth;
 			int origDepth = reader.Depth;
 
-			resultsBox.Text += "Classes:" + System.Environment.NewLine;
-			resultsBox.Text += "-------" + System.Environment.NewLine;
+			AddResult(resultsBox, "Classes:" + System.Environment.NewLine);
+			AddResult(resultsBox, "-------" + System.Environment.NewLine);
 			while (reader.Read() && success != false)
 			{
 				switch (reader.NodeType)
@@ -580,7 +603,7 @@ namespace SchemaExtender
 							{
 								// ATTRIBUTE elements outside MAY and MUST are only echoed, one
 								// line per attribute value, and are not added to the class.
-								resultsBox.Text += "Name:          " + reader.GetAttribute(i) + System.Environment.NewLine;
+								AddResult(resultsBox, "Name:          " + reader.GetAttribute(i) + System.Environment.NewLine);
 							}
 						}
 						break;
@@ -590,10 +613,10 @@ namespace SchemaExtender
 						/* If this is the end of the object class element, update AD */
 						if (origDepth == reader.Depth)
 						{
-							resultsBox.Text += name + System.Environment.NewLine;
-							resultsBox.Text += "   OID:          " + oid + System.Environment.NewLine;
-							resultsBox.Text += "   Type:         " + type + System.Environment.NewLine;
-							resultsBox.Text += "   Description:  " + desc + System.Environment.NewLine;
+							AddResult(resultsBox, name + System.Environment.NewLine);
+							AddResult(resultsBox, "   OID:          " + oid + System.Environment.NewLine);
+							AddResult(resultsBox, "   Type:         " + type + System.Environment.NewLine);
+							AddResult(resultsBox, "   Description:  " + desc + System.Environment.NewLine);
 
 							try
 							{
@@ -611,7 +634,7 @@ namespace SchemaExtender
 								{
 									String superClassName = (String)superClasses.Dequeue();
 									newClass.Properties["subClassOf"].Add(superClassName);
-									resultsBox.Text += "   Superclass:   " + superClassName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Superclass:   " + superClassName + System.Environment.NewLine);
 								}
 
 								/* for all saved "may contain" attributes... add them to the directory server */
@@ -619,7 +642,7 @@ namespace SchemaExtender
 								{
 									String mayContainName = (String)mayContain.Dequeue();
 									newClass.Properties["mayContain"].Add(mayContainName);
-									resultsBox.Text += "   Attrib (may): " + mayContainName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Attrib (may): " + mayContainName + System.Environment.NewLine);
 								}
 
 								/* for all saved "must contain" attributes... add them to the directory server */
@@ -627,7 +650,7 @@ namespace SchemaExtender
 								{
 									String mustContainName = (String)mustContain.Dequeue();
 									newClass.Properties["mustContain"].Add(mustContainName);
-									resultsBox.Text += "   Attrib (must):" + mustContainName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Attrib (must):" + mustContainName + System.Environment.NewLine);
 								}
 
 								/* Figure out what type the class is */
@@ -649,12 +672,12 @@ namespace SchemaExtender
 									throw se;
 								}
 								newClass.CommitChanges();
-								resultsBox.Text += "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
 							{
-								resultsBox.Text += "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
-									System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
+									System.Environment.NewLine + System.Environment.NewLine);
 								// Only this one error code lets the remaining classes be
 								// processed. Any other COM error stops this loop, and ExtendSchema
 								// then goes on reading the rest of the same file.
@@ -673,7 +696,7 @@ namespace SchemaExtender
 						break;
 				}
 			}
-			resultsBox.Text += System.Environment.NewLine;
+			AddResult(resultsBox, System.Environment.NewLine);
 		}
 
 		private void ExtendSchema(XmlTextReader reader)
@@ -690,8 +713,8 @@ namespace SchemaExtender
 					{
 						// GetAttribute(0) is the first attribute of SCHEMADEF, and it throws if
 						// the element has none.
-						resultsBox.Text += "Sending " + reader.GetAttribute(0) + " schema:" + System.Environment.NewLine;
-						resultsBox.Text += "******************************************************************" + System.Environment.NewLine + System.Environment.NewLine;
+						AddResult(resultsBox, "Sending " + reader.GetAttribute(0) + " schema:" + System.Environment.NewLine);
+						AddResult(resultsBox, "******************************************************************" + System.Environment.NewLine + System.Environment.NewLine);
 						schemadefFound = true;
 					}
 					/* Find the beginning tag indicating that attributes are defined */
@@ -739,7 +762,7 @@ namespace SchemaExtender
 		private void ExtendSchemaThread()
 		{
 			// Clear out old results
-			resultsBox.Text = "";
+			OnPageThread(resultsBox, delegate { resultsBox.Text = ""; });
 
 			try
 			{
@@ -773,7 +796,7 @@ namespace SchemaExtender
 
 						// ... and extend the schema
 						ExtendSchema(reader);
-						resultsBox.Text += System.Environment.NewLine;
+						AddResult(resultsBox, System.Environment.NewLine);
 					}
 				}
 
@@ -788,9 +811,9 @@ namespace SchemaExtender
 			}
 			finally
 			{
-				// This runs on success and on failure, so the caller is always notified, on this
-				// worker thread.
-				finishedUpdate();
+				// This runs on success and on failure, so the caller is always notified, on the
+				// page's thread.
+				OnPageThread(this, delegate { finishedUpdate(); });
 			}
 		}
 

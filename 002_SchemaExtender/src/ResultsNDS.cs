@@ -151,7 +151,7 @@ namespace SchemaExtender
 		/// </summary>
 		void UpdateThread()
 		{
-			resultsBoxNDS.Text = "";
+			Results.OnPageThread(this, delegate { resultsBoxNDS.Text = ""; });
 
 			try {
 				Process P = new Process();
@@ -169,22 +169,22 @@ namespace SchemaExtender
 				// Stdout is drained before WaitForExit so a full pipe cannot stall the exit.
 				// Stderr is shown only on a nonzero exit code.
 				string result = P.StandardOutput.ReadToEnd();
-				resultsBoxNDS.Text += result;
+				Results.AddResult(resultsBoxNDS, result);
 				P.WaitForExit();
 		
 				if (P.ExitCode != 0)
 				{
-					resultsBoxNDS.Text += P.StandardError.ReadToEnd();
+					Results.AddResult(resultsBoxNDS, P.StandardError.ReadToEnd());
 				}
 				P.Close();
 			}
 			catch {
-				resultsBoxNDS.Text += "Unable to start JAVA. Please verify that the JRE is installed and that the path environment variable points to it.";
+				Results.AddResult(resultsBoxNDS, "Unable to start JAVA. Please verify that the JRE is installed and that the path environment variable points to it.");
 			}
 			finally {
 				// In finally, so the callback fires on success, failure or start error, always on
-				// the worker thread.
-				finishedUpdate();
+				// the page's thread.
+				Results.OnPageThread(this, delegate { finishedUpdate(); });
 			}
 		}
 
