@@ -76,9 +76,9 @@ namespace SchemaExtender
          schemaDN = null;
          // Get handle to rootDSE for schema naming context and config naming context.
          DirectoryEntry rootDSE = new DirectoryEntry();
-         // RootDSE is read with FastBind regardless of the authentication setting passed to the
-         // constructor.
-         rootDSE.AuthenticationType = AuthenticationTypes.FastBind;
+         // RootDSE is read with the authentication setting passed to the constructor, like every
+         // later step.
+         rootDSE.AuthenticationType = authentication;
          rootDSE.Path = "LDAP://" + directoryServer;
          if (directoryServer.Length != 0)
             rootDSE.Path += "/";
@@ -218,7 +218,7 @@ namespace SchemaExtender
                DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
                dsp409.Password = password;
                dsp409.Username = userName;
-               dsp409.AuthenticationType = AuthenticationTypes.ServerBind;
+               dsp409.AuthenticationType = authentication;
 
                DirectoryEntries children = dsp409.Children;
                DirectoryEntry targetDisplay = children.Add("CN=cynotroTarget-Display", "Display-Specifier");

@@ -177,7 +177,7 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.FastBind;
+				dc.AuthenticationType = authentication;
 			}
 			if (portNumber.Length > 0)
 			{
@@ -214,7 +214,7 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.ServerBind;
+				dc.AuthenticationType = authentication | AuthenticationTypes.ServerBind;
 			}
 			if (portNumber.Length > 0)
 			{
@@ -248,7 +248,7 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.ServerBind;
+				dc.AuthenticationType = authentication | AuthenticationTypes.ServerBind;
 			}
 			if (portNumber.Length > 0)
 			{
