@@ -92,8 +92,7 @@ namespace SchemaExtender
          }
          catch (System.Runtime.InteropServices.COMException ce) {
             Results.AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
-            // Rethrowing ends InstallThread. An unhandled exception on a worker thread terminates
-            // the process, so a failed RootDSE read stops the whole install.
+            // Rethrowing ends InstallThread, so a failed RootDSE read stops the whole install.
             throw ce;
          }
          try {
@@ -115,7 +114,7 @@ namespace SchemaExtender
          entry.AuthenticationType = authentication;
          entry.Password = password;
          entry.Username = userName;
-         entry.Path = "LDAP://" + directoryServer + "/cn=cynotroRole-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+         entry.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroRole-Display,cn=409,cn=DisplaySpecifiers," + configDN;
          // See if the entry already exists.
          try {
             // RefreshCache throws when the object cannot be read. That exception is taken to mean
@@ -126,7 +125,7 @@ namespace SchemaExtender
          }
          catch {
             try {
-               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN);
                dsp409.Password = password;
                dsp409.Username = userName;
                dsp409.AuthenticationType = authentication;
@@ -207,7 +206,7 @@ namespace SchemaExtender
          entry.Password = password;
          entry.Username = userName;
          entry.AuthenticationType = authentication;
-         entry.Path = "LDAP://" + directoryServer + "/cn=cynotroTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+         entry.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN;
          // See if the entry already exists.
          try {
             entry.RefreshCache();
@@ -215,7 +214,7 @@ namespace SchemaExtender
          }
          catch (System.Runtime.InteropServices.COMException) {
             try {
-               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN);
                dsp409.Password = password;
                dsp409.Username = userName;
                dsp409.AuthenticationType = authentication;
@@ -256,7 +255,7 @@ namespace SchemaExtender
          DirectoryEntry dsp409 = new DirectoryEntry();
          dsp409.Password = password;
          dsp409.Username = userName;
-         dsp409.Path = "LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN;
+         dsp409.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN;
          dsp409.AuthenticationType = authentication;
          Results.AddResult(resultsBox, Environment.NewLine);
          Results.AddResult(resultsBox, "Updating context menus." + Environment.NewLine);
@@ -306,7 +305,7 @@ namespace SchemaExtender
          DirectoryEntry cynotroClass = new DirectoryEntry();
          cynotroClass.Password = password;
          cynotroClass.Username = userName;
-         cynotroClass.Path = "LDAP://" + directoryServer + "/cn=cynotroRole," + schemaDN;
+         cynotroClass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroRole," + schemaDN;
          cynotroClass.AuthenticationType = authentication;
          Results.AddResult(resultsBox, Environment.NewLine);
          Results.AddResult(resultsBox, "Binding auxiliary classes." + Environment.NewLine);
@@ -328,7 +327,7 @@ namespace SchemaExtender
          DirectoryEntry tgtclass = new DirectoryEntry();
          tgtclass.Password = password;
          tgtclass.Username = userName;
-         tgtclass.Path = "LDAP://" + directoryServer + "/cn=cynotroTarget," + schemaDN;
+         tgtclass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroTarget," + schemaDN;
          tgtclass.AuthenticationType = authentication;
          try {
             Results.AddResult(resultsBox, "...Modifying cynotroTarget." + Environment.NewLine);
@@ -345,7 +344,7 @@ namespace SchemaExtender
          DirectoryEntry polclass = new DirectoryEntry();
          polclass.Password = password;
          polclass.Username = userName;
-         polclass.Path = "LDAP://" + directoryServer + "/cn=cynotroPolicy," + schemaDN;
+         polclass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroPolicy," + schemaDN;
          polclass.AuthenticationType = authentication;
          try {
             Results.AddResult(resultsBox, "...Modifying cynotroPolicy." + Environment.NewLine);
@@ -370,7 +369,14 @@ namespace SchemaExtender
          Results.AddResult(resultsBox, "-------- ------- ----------" + Environment.NewLine);
          // This must run first. Every later step builds its paths from configDN or schemaDN. If it
          // throws, no later step runs and the done marker is never written.
-         GetConfigNamingContext();
+         try {
+            GetConfigNamingContext();
+         }
+         catch (System.Runtime.InteropServices.COMException) {
+            // The error is written already. An exception left unhandled on this worker thread
+            // would terminate the process.
+            return;
+         }
          InstallhpqRoleDisplay();
          InstallhpqTargetDisplay();
          InstallContextMenus();

@@ -184,7 +184,7 @@ namespace SchemaExtender
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			dc.Username = userName;
 			dc.Password = password;
@@ -221,7 +221,7 @@ namespace SchemaExtender
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			dc.Username = userName;
 			dc.Password = password;
@@ -255,7 +255,7 @@ namespace SchemaExtender
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			try
 			{
@@ -725,7 +725,7 @@ namespace SchemaExtender
 							throw new Exception("Invalid XML file");
 
 						// Connect to the directory
-						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + schemaDN);
 						dc.Password = password;
 						dc.Username = userName;
 						dc.AuthenticationType = authentication;
@@ -745,7 +745,7 @@ namespace SchemaExtender
 							throw new Exception("Invalid XML file");
 
 						// Connect to the directory
-						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + schemaDN);
 						dc.Password = password;
 						dc.Username = userName;
 						dc.AuthenticationType = authentication;
