@@ -39,5 +39,13 @@ namespace Security.Tests
 				Control.CheckForIllegalCrossThreadCalls = check;
 			}
 		}
+
+		/// <summary>The port check of a server with no IPv4 address says no.</summary>
+		[Fact]
+		public void PortCheckOfAnIPv6OnlyHostSaysNo()
+		{
+			object ping = Activator.CreateInstance(typeof(SchemaExtender.Results).Assembly.GetType("SchemaExtender.Ping"), true);
+			Assert.False((bool)Ui.Call(ping, "Feel", "::1", 389));
+		}
 	}
 }

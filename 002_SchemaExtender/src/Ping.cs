@@ -26,8 +26,18 @@ namespace SchemaExtender
     
 			// Dns.GetHostByName returns IPv4 and IPv6 entries alike, so the first IPv4 one is
 			// picked to match the InterNetwork socket below.
-			hostEntry=Dns.GetHostByName(host);
-			hostadd=GetIP4Address(hostEntry);
+			// A host that cannot be looked up, or that has no IPv4 address, answers on no port.
+			try{
+				hostEntry=Dns.GetHostByName(host);
+				hostadd=GetIP4Address(hostEntry);
+				if(hostadd==null){
+					throw (new Exception("Target IP address is null"));
+				}
+			}
+			catch{
+				Console.WriteLine("Unknown host {0}",host);
+				return feelit;
+			}
 			IPEndPoint hostep = new IPEndPoint(hostadd,port);
 			EndPoint ep=(EndPoint)hostep;
 
