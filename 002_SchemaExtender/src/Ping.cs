@@ -126,7 +126,8 @@ namespace SchemaExtender
 			// Get DNS host information
 			IPHostEntry iphe2;
 			iphe2=Dns.GetHostByName(Dns.GetHostName());
-			IPEndPoint ipepRecvHost = new IPEndPoint(iphe2.AddressList[0],0);
+			// Any IPv4 address: the raw socket below is IPv4 whatever this machine lists first.
+			IPEndPoint ipepRecvHost = new IPEndPoint(IPAddress.Any,0);
 
 			// Create IPEndPoint to capture source IPendPoint
 			EndPoint eptRecvFrom   = (EndPoint)ipepRecvHost;
@@ -311,6 +312,15 @@ namespace SchemaExtender
 										 * The code only appears to work fine because receivefrom() actually
 										 * is blocking for the amount of time specified in SetSocketOption.
 										 */                      
+						// A raw socket receives every ICMP message: only the host's echo reply
+						// (type 0) to this ping's identifier counts, anything else is passed over.
+						int header = (ReceiveBuffer[0] & 0x0F) * 4;
+						if (!((IPEndPoint)eptRecvFrom).Address.Equals(hostadd) || ReceiveBuffer[header] != 0
+							|| BitConverter.ToUInt16(ReceiveBuffer, header + 4) != PingPacket.Identifier)
+						{
+							bPingSuccess = false;
+							continue;
+						}
 						if (RoundTripTime < 10) 
 						{
 							// A raw socket returns the IP header with the ICMP message, so 28
