@@ -1,5 +1,8 @@
 using System;
+using System.DirectoryServices;
+using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using Xunit;
 
 namespace Security.Tests
@@ -46,6 +49,30 @@ namespace Security.Tests
 		{
 			object ping = Activator.CreateInstance(typeof(SchemaExtender.Results).Assembly.GetType("SchemaExtender.Ping"), true);
 			Assert.False((bool)Ui.Call(ping, "Feel", "::1", 389));
+		}
+
+		/// <summary>Attribute definitions with a length bound of any size, or no SINGLE_VALUE (many
+		/// values), are written out and go on to the directory. Mono refuses their bool values when
+		/// it commits them, before anything is sent, so the container given takes nothing.</summary>
+		[Fact]
+		public void AttributesOfAnyBoundOrNoSingleValueGoOnToTheDirectory()
+		{
+			using (var form = Ui.Show(new Form()))
+			using (var users = new DirectoryEntry("LDAP://127.0.0.1/CN=Users,DC=security,DC=test", CreateObjectTests.Login, CreateObjectTests.Password))
+			{
+				var results = new SchemaExtender.Results { Parent = form };
+				foreach (string attribute in new[] { "SYNTAX=\"1.3.6.1.4.1.1466.115.121.1.15{8}\" SINGLE_VALUE=\"TRUE\"",
+					"SYNTAX=\"1.3.6.1.4.1.1466.115.121.1.15{256}\" SINGLE_VALUE=\"TRUE\"", "SYNTAX=\"1.3.6.1.4.1.1466.115.121.1.15\"" })
+				{
+					results.resultsBox.Text = "";
+					var reader = new XmlTextReader(new StringReader("<ATTRIBUTETYPES><ATTRIBUTE OID=\"1.2.3\" " + attribute + "><NAME>t22</NAME></ATTRIBUTE></ATTRIBUTETYPES>"));
+					reader.Read();
+					Exception e = Record.Exception(() => Ui.Call(results, "ParseAttributeTypes", reader, users.Children));
+					Ui.Pump(() => true, 1);
+					Assert.Contains("   Syntax:       1.3.6.1.4.1.1466.115.121.1.15" + Environment.NewLine, results.resultsBox.Text);
+					Assert.IsType<InvalidCastException>(e.InnerException);
+				}
+			}
 		}
 	}
 }

@@ -375,9 +375,11 @@ namespace SchemaExtender
 						/* If we find an attribute element, pass along the text */
 						if (reader.Name.Equals("ATTRIBUTE"))
 						{
-							// name and desc are not reset for each element, so an ATTRIBUTE
-							// without NAME or DESC reuses the previous values.
+							// name and desc are reset for each element, so an ATTRIBUTE
+							// without NAME or DESC does not reuse the previous values.
 							origDepth = reader.Depth;
+							name = "";
+							desc = "";
 							oid = reader.GetAttribute("OID");
 							syntax = reader.GetAttribute("SYNTAX");
 							sVal = reader.GetAttribute("SINGLE_VALUE");
@@ -386,11 +388,11 @@ namespace SchemaExtender
 							int temp = syntax.IndexOf('{');
 							if (temp > 0)
 							{
-								// Drops the '{' and the three characters after it, so
+								// Drops the '{' and the bound after it, so
 								// "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
-								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. Only a
-								// two-digit bound is removed whole, and a '{' at index 0 is kept.
-								syntax = syntax.Remove(temp, 4);
+								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. A '{' at
+								// index 0 is kept.
+								syntax = syntax.Remove(temp);
 							}
 						}
 						/* If we find the name element, move along the text to the next tag */
@@ -426,7 +428,7 @@ namespace SchemaExtender
 								newClass.Properties["description"].Add(desc);
 								newClass.Properties["lDAPDisplayName"].Add(name);
 								newClass.Properties["showInAdvancedViewOnly"].Add(false);
-								if (sVal.Equals("TRUE"))
+								if ("TRUE".Equals(sVal))
 								{
 									newClass.Properties["isSingleValued"].Add(true);
 								}
