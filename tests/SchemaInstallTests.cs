@@ -35,6 +35,17 @@ namespace Security.Tests
 					Ui.Pump(() => Ui.Get<Button>(wizard, "backButton").Enabled, 30);
 					Assert.Equal("<ERROR: Port not responding.>" + Environment.NewLine, wizard.rs.resultsBox.Text);
 					Assert.Equal("Finish", Ui.Get<Button>(wizard, "cancelButton").Text);
+
+					// a port no server can have: what ends the install is written too
+					Ui.Click(wizard, "backButton");
+					ds.port.Text = "70000";
+					Ui.Click(wizard, "nextButton");
+					Ui.Pump(() => Ui.Get<Button>(wizard, "backButton").Enabled, 30);
+					Assert.StartsWith("<ERROR: ", wizard.rs.resultsBox.Text);
+					// the saved settings keep the port above
+					Ui.Click(wizard, "backButton");
+					ds.port.Text = "389";
+					ds.LatchSettings();
 				}
 			}
 			finally

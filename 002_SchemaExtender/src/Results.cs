@@ -135,8 +135,8 @@ namespace SchemaExtender
 			// Ping the network address before beginning.
 			Ping networkCheck = new Ping();
 
-			// The failure is written to resultsBox first, because the thrown exception is
-			// swallowed in ExtendSchemaThread.
+			// The failure is written to resultsBox first, because ExtendSchemaThread does not
+			// write the thrown exception again.
 			if (!networkCheck.PingHost(networkAddress, 10, 1, 1000))
 			{
 				AddResult(resultsBox, "<ERROR: " + networkAddress
@@ -765,12 +765,14 @@ namespace SchemaExtender
 		{
 			// Clear out old results
 			OnPageThread(resultsBox, delegate { resultsBox.Text = ""; });
+			bool verified = false;
 
 			try
 			{
-				// Every failure is swallowed by the catch below, so the messages already written
-				// to resultsBox are the only report.
+				// A failed verify writes its own message before it throws; any other failure is
+				// written by the catch below.
 				VerifySettings();
+				verified = true;
 
 				// If we have a port number... we have to join it to the network name
 				if (portName.Length > 0)
@@ -807,9 +809,14 @@ namespace SchemaExtender
 					authentication, userName, password, ref resultsBox);
 				dpd.Install();
 			}
-			catch
+			catch (Exception e)
 			{
-				// This gets caught if a bad verify gets called also
+				// This gets caught if a bad verify gets called also: the network and directory
+				// errors it throws are written already
+				if (verified || (!(e is System.Runtime.InteropServices.COMException) && e.GetType() != typeof(SystemException)))
+				{
+					AddResult(resultsBox, "<ERROR: " + e.Message + ">" + System.Environment.NewLine);
+				}
 			}
 			finally
 			{
