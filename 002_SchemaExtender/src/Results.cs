@@ -528,11 +528,11 @@ namespace SchemaExtender
 						{
 							bool subFound = false;
 
-							// The condition calls Read before testing subFound, so one more node
-							// is consumed after the first end tag and never reaches the outer
-							// switch. That first end tag ends the list, so CLASS children must be
+							// The condition tests subFound before calling Read, so the reader stops
+							// on the first end tag and the node after it reaches the outer switch.
+							// That first end tag ends the list, so CLASS children must be
 							// self-closing.
-							while (reader.Read() && subFound == false)
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
@@ -556,8 +556,8 @@ namespace SchemaExtender
 							bool subFound = false;
 
 							// Same reading rule as the SUPERCLASSES loop: the first end tag ends
-							// the list, and the node after it is skipped.
-							while (reader.Read() && subFound == false)
+							// the list, and the node after it is read by the outer switch.
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
@@ -581,8 +581,8 @@ namespace SchemaExtender
 							bool subFound = false;
 
 							// Same reading rule as the SUPERCLASSES loop: the first end tag ends
-							// the list, and the node after it is skipped.
-							while (reader.Read() && subFound == false)
+							// the list, and the node after it is read by the outer switch.
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
