@@ -793,13 +793,15 @@ namespace SchemaExtender
 					if (selectedFile != null)
 					{
 						// ... open the file...
-						XmlTextReader reader = new XmlTextReader(selectedFile);
-						// With no resolver, DTDs and external entities named by the definition
-						// files are not fetched.
-						reader.XmlResolver = null;
+						using (XmlTextReader reader = new XmlTextReader(selectedFile))
+						{
+							// With no resolver, DTDs and external entities named by the definition
+							// files are not fetched.
+							reader.XmlResolver = null;
 
-						// ... and extend the schema
-						ExtendSchema(reader);
+							// ... and extend the schema
+							ExtendSchema(reader);
+						}
 						AddResult(resultsBox, System.Environment.NewLine);
 					}
 				}
