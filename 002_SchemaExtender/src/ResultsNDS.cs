@@ -166,15 +166,16 @@ namespace SchemaExtender
 	
 				P.Start();
 	
-				// Stdout is drained before WaitForExit so a full pipe cannot stall the exit.
-				// Stderr is shown only on a nonzero exit code.
+				// Stderr is read on its own while stdout is drained before WaitForExit, so neither
+				// full pipe can stall the exit. Stderr is shown only on a nonzero exit code.
+				System.Threading.Tasks.Task<string> error = P.StandardError.ReadToEndAsync();
 				string result = P.StandardOutput.ReadToEnd();
 				Results.AddResult(resultsBoxNDS, result);
 				P.WaitForExit();
 		
 				if (P.ExitCode != 0)
 				{
-					Results.AddResult(resultsBoxNDS, P.StandardError.ReadToEnd());
+					Results.AddResult(resultsBoxNDS, error.Result);
 				}
 				P.Close();
 			}
