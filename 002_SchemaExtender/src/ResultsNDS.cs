@@ -152,9 +152,10 @@ namespace SchemaExtender
 		void UpdateThread()
 		{
 			Results.OnPageThread(this, delegate { resultsBoxNDS.Text = ""; });
+			Process P = null;
 
 			try {
-				Process P = new Process();
+				P = new Process();
 				P.StartInfo.CreateNoWindow = true;
 				// UseShellExecute is false, so "JAVA" is resolved through PATH. A start failure
 				// lands in the catch.
@@ -183,6 +184,9 @@ namespace SchemaExtender
 				Results.AddResult(resultsBoxNDS, "Unable to start JAVA. Please verify that the JRE is installed and that the path environment variable points to it.");
 			}
 			finally {
+				if (P != null) {
+					P.Close();
+				}
 				// In finally, so the callback fires on success, failure or start error, always on
 				// the page's thread.
 				Results.OnPageThread(this, delegate { finishedUpdate(); });
@@ -207,11 +211,11 @@ namespace SchemaExtender
 
 			try {
 				Microsoft.Win32.RegistryKey HKLM = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\JavaSoft\Java Runtime Environment");
+				using (Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\JavaSoft\Java Runtime Environment"))
 				if (k1 != null) {
 					string version = k1.GetValue("CurrentVersion").ToString();
 					// Only a registry CurrentVersion starting with "1." starts the installer.
-					// Otherwise, finishedUpdate is never called.
+					// Otherwise, finishedUpdate is called below with the error shown.
 					if (version.StartsWith("1.")) {
 						Thread up = new Thread(new ThreadStart(UpdateThread));
 						up.Start();
@@ -221,11 +225,14 @@ namespace SchemaExtender
 
 				if (!found) {
 					resultsBoxNDS.Text =  "ERROR: The Sun JVM must be installed in order to update the schema in eDirectory.";
+					finishedUpdate();
 				}
 			}
 			catch (Exception e) {
-				// A missing CurrentVersion value throws here and is only written to the console.
+				// A missing CurrentVersion value throws here.
 				Console.WriteLine("Exception when starting Java: "+e.Message);
+				resultsBoxNDS.Text = "Exception when starting Java: "+e.Message;
+				finishedUpdate();
 			}
 		}
 
