@@ -42,7 +42,7 @@ namespace SchemaExtender
 			try
 			{ 
 				Microsoft.Win32.RegistryKey HKLM = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\MivoVik\SchemaExtender");
+				using (Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\MivoVik\SchemaExtender"))
 				// If the key is absent, the designer defaults stay: Active Directory, SSL on, port
 				// 636.
 				if (k1 != null) 
@@ -312,6 +312,8 @@ namespace SchemaExtender
 				Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software", true);
 				Microsoft.Win32.RegistryKey k2 = k1.CreateSubKey(@"MivoVik");
 				Microsoft.Win32.RegistryKey k3 = k2.CreateSubKey(@"SchemaExtender");
+				k2.Close();
+				k1.Close();
 
 				k3.SetValue("serverName",serverName.Text); 
 				k3.SetValue("portName",port.Text); 
