@@ -76,9 +76,9 @@ namespace SchemaExtender
          schemaDN = null;
          // Get handle to rootDSE for schema naming context and config naming context.
          DirectoryEntry rootDSE = new DirectoryEntry();
-         // RootDSE is read with FastBind regardless of the authentication setting passed to the
-         // constructor.
-         rootDSE.AuthenticationType = AuthenticationTypes.FastBind;
+         // RootDSE is read with the authentication setting passed to the constructor, like every
+         // later step.
+         rootDSE.AuthenticationType = authentication;
          rootDSE.Path = "LDAP://" + directoryServer;
          if (directoryServer.Length != 0)
             rootDSE.Path += "/";
@@ -91,16 +91,15 @@ namespace SchemaExtender
             configDN = (string)rootDSE.Properties["configurationNamingContext"][0];
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
-            // Rethrowing ends InstallThread. An unhandled exception on a worker thread terminates
-            // the process, so a failed RootDSE read stops the whole install.
+            Results.AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
+            // Rethrowing ends InstallThread, so a failed RootDSE read stops the whole install.
             throw ce;
          }
          try {
             schemaDN = (string)rootDSE.Properties["schemaNamingContext"][0];
          }
          catch (System.Runtime.InteropServices.COMException ce2) {
-            resultsBox.Text += "<ERROR: 0x" + ce2.ErrorCode.ToString("x") + ": " + ce2.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: 0x" + ce2.ErrorCode.ToString("x") + ": " + ce2.Message + ">" + Environment.NewLine);
             throw ce2;
          }
       }
@@ -110,23 +109,23 @@ namespace SchemaExtender
       /// </summary>
       void InstallhpqRoleDisplay()
       {
-         resultsBox.Text += "...Installing cynotroRole-Display." + Environment.NewLine;
+         Results.AddResult(resultsBox, "...Installing cynotroRole-Display." + Environment.NewLine);
          DirectoryEntry entry = new DirectoryEntry();
          entry.AuthenticationType = authentication;
          entry.Password = password;
          entry.Username = userName;
-         entry.Path = "LDAP://" + directoryServer + "/cn=cynotroRole-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+         entry.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroRole-Display,cn=409,cn=DisplaySpecifiers," + configDN;
          // See if the entry already exists.
          try {
             // RefreshCache throws when the object cannot be read. That exception is taken to mean
             // the entry is absent, so an existing display entry is never modified and rerunning
             // leaves it as it is.
             entry.RefreshCache();
-            resultsBox.Text += "cynotroRole-Display exists. No changes made." + Environment.NewLine;
+            Results.AddResult(resultsBox, "cynotroRole-Display exists. No changes made." + Environment.NewLine);
          }
          catch {
             try {
-               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN);
                dsp409.Password = password;
                dsp409.Username = userName;
                dsp409.AuthenticationType = authentication;
@@ -184,15 +183,15 @@ namespace SchemaExtender
                // All the values above are written in this one create. If the server rejects any of
                // them, the whole entry is not created.
                roleDisplay.CommitChanges();
-               resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
             }
             catch (System.Runtime.InteropServices.COMException ce) {
                // A directory error is logged as a warning and the run goes on to the next step. An
                // access error is logged the same way and does not stop the install either.
-               resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
             }
             catch (System.UnauthorizedAccessException ae) {
-               resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
             }
          }
       }
@@ -202,23 +201,23 @@ namespace SchemaExtender
       /// </summary>
       void InstallhpqTargetDisplay()
       {
-         resultsBox.Text += "...Installing cynotroTarget-Display." + Environment.NewLine;
+         Results.AddResult(resultsBox, "...Installing cynotroTarget-Display." + Environment.NewLine);
          DirectoryEntry entry = new DirectoryEntry();
          entry.Password = password;
          entry.Username = userName;
          entry.AuthenticationType = authentication;
-         entry.Path = "LDAP://" + directoryServer + "/cn=cynotroTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+         entry.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN;
          // See if the entry already exists.
          try {
             entry.RefreshCache();
-            resultsBox.Text += "cynotroTarget-Display exists. No changes made." + Environment.NewLine;
+            Results.AddResult(resultsBox, "cynotroTarget-Display exists. No changes made." + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException) {
             try {
-               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+               DirectoryEntry dsp409 = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN);
                dsp409.Password = password;
                dsp409.Username = userName;
-               dsp409.AuthenticationType = AuthenticationTypes.ServerBind;
+               dsp409.AuthenticationType = authentication;
 
                DirectoryEntries children = dsp409.Children;
                DirectoryEntry targetDisplay = children.Add("CN=cynotroTarget-Display", "Display-Specifier");
@@ -237,13 +236,13 @@ namespace SchemaExtender
                targetDisplay.Properties["iconPath"].Add("0,hpqdemco.dll,3");
                targetDisplay.Properties["showInAdvancedViewOnly"].Add(false);
                targetDisplay.CommitChanges();
-               resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
             }
             catch (System.Runtime.InteropServices.COMException ce) {
-               resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
             }
             catch (System.UnauthorizedAccessException ae) {
-               resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+               Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
             }
          }
       }
@@ -256,13 +255,13 @@ namespace SchemaExtender
          DirectoryEntry dsp409 = new DirectoryEntry();
          dsp409.Password = password;
          dsp409.Username = userName;
-         dsp409.Path = "LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN;
+         dsp409.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=409,cn=DisplaySpecifiers," + configDN;
          dsp409.AuthenticationType = authentication;
-         resultsBox.Text += Environment.NewLine;
-         resultsBox.Text += "Updating context menus." + Environment.NewLine;
-         resultsBox.Text += "-------- ------- ------" + Environment.NewLine;
+         Results.AddResult(resultsBox, Environment.NewLine);
+         Results.AddResult(resultsBox, "Updating context menus." + Environment.NewLine);
+         Results.AddResult(resultsBox, "-------- ------- ------" + Environment.NewLine);
          try {
-            resultsBox.Text += "...Modifying container-Display." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying container-Display." + Environment.NewLine);
             // Find throws a COMException if the child is absent. That is reported as a warning,
             // and the organizational-unit update below still runs.
             DirectoryEntry containerDisplay = dsp409.Children.Find("CN=container-Display");
@@ -270,29 +269,29 @@ namespace SchemaExtender
             // entries in place.
             containerDisplay.Properties["adminContextMenu"].Add("6,{18032652-F234-470D-BA25-2B34FD3F84BA}");
             containerDisplay.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
 
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          // Each display is updated in its own try block, so a failure on one does not skip the
          // other.
          try {
-            resultsBox.Text += "...Modifying organizationalUnit-Display." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying organizationalUnit-Display." + Environment.NewLine);
             DirectoryEntry ouDisplay = dsp409.Children.Find("CN=organizationalUnit-Display");
             ouDisplay.Properties["adminContextMenu"].Add("6,{18032652-F234-470D-BA25-2B34FD3F84BA}");
             ouDisplay.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
       }
 
@@ -306,58 +305,58 @@ namespace SchemaExtender
          DirectoryEntry cynotroClass = new DirectoryEntry();
          cynotroClass.Password = password;
          cynotroClass.Username = userName;
-         cynotroClass.Path = "LDAP://" + directoryServer + "/cn=cynotroRole," + schemaDN;
+         cynotroClass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroRole," + schemaDN;
          cynotroClass.AuthenticationType = authentication;
-         resultsBox.Text += Environment.NewLine;
-         resultsBox.Text += "Binding auxiliary classes." + Environment.NewLine;
-         resultsBox.Text += "------- --------- --------" + Environment.NewLine;
+         Results.AddResult(resultsBox, Environment.NewLine);
+         Results.AddResult(resultsBox, "Binding auxiliary classes." + Environment.NewLine);
+         Results.AddResult(resultsBox, "------- --------- --------" + Environment.NewLine);
          // Each class is bound and committed separately, so one failure does not prevent the other
          // two from being attempted.
          try {
-            resultsBox.Text += "...Modifying cynotroRole." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroRole." + Environment.NewLine);
             cynotroClass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             cynotroClass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          DirectoryEntry tgtclass = new DirectoryEntry();
          tgtclass.Password = password;
          tgtclass.Username = userName;
-         tgtclass.Path = "LDAP://" + directoryServer + "/cn=cynotroTarget," + schemaDN;
+         tgtclass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroTarget," + schemaDN;
          tgtclass.AuthenticationType = authentication;
          try {
-            resultsBox.Text += "...Modifying cynotroTarget." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroTarget." + Environment.NewLine);
             tgtclass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             tgtclass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
          DirectoryEntry polclass = new DirectoryEntry();
          polclass.Password = password;
          polclass.Username = userName;
-         polclass.Path = "LDAP://" + directoryServer + "/cn=cynotroPolicy," + schemaDN;
+         polclass.Path = "LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + "cn=cynotroPolicy," + schemaDN;
          polclass.AuthenticationType = authentication;
          try {
-            resultsBox.Text += "...Modifying cynotroPolicy." + Environment.NewLine;
+            Results.AddResult(resultsBox, "...Modifying cynotroPolicy." + Environment.NewLine);
             polclass.Properties["auxiliaryClass"].Add("cynotroLOMv100");
             polclass.CommitChanges();
-            resultsBox.Text += "<SUCCESS>" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<SUCCESS>" + Environment.NewLine);
          }
          catch (System.Runtime.InteropServices.COMException ce) {
-            resultsBox.Text += "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<WARNING: 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" + Environment.NewLine);
          }
          catch (System.UnauthorizedAccessException ae) {
-            resultsBox.Text += "<ERROR: " + ae.Message + ">" + Environment.NewLine;
+            Results.AddResult(resultsBox, "<ERROR: " + ae.Message + ">" + Environment.NewLine);
          }
       }
 
@@ -366,18 +365,25 @@ namespace SchemaExtender
       /// </summary>
       void InstallThread()
       {
-         resultsBox.Text += "Updating display specifiers." + Environment.NewLine;
-         resultsBox.Text += "-------- ------- ----------" + Environment.NewLine;
+         Results.AddResult(resultsBox, "Updating display specifiers." + Environment.NewLine);
+         Results.AddResult(resultsBox, "-------- ------- ----------" + Environment.NewLine);
          // This must run first. Every later step builds its paths from configDN or schemaDN. If it
          // throws, no later step runs and the done marker is never written.
-         GetConfigNamingContext();
+         try {
+            GetConfigNamingContext();
+         }
+         catch (System.Runtime.InteropServices.COMException) {
+            // The error is written already. An exception left unhandled on this worker thread
+            // would terminate the process.
+            return;
+         }
          InstallhpqRoleDisplay();
          InstallhpqTargetDisplay();
          InstallContextMenus();
          BindAuxClasses();
          // This is reached only if GetConfigNamingContext succeeded. Warnings from the earlier
          // steps do not prevent it.
-         resultsBox.Text += "<DONE.>" + Environment.NewLine;
+         Results.AddResult(resultsBox, "<DONE.>" + Environment.NewLine);
       }
 
       /// <summary>

@@ -101,6 +101,29 @@ namespace SchemaExtender
 			this.ResumeLayout(false);
 		}
 
+		/// <summary>
+		/// Hands a change of a page's controls to the page's thread, without waiting for it: Mono's Windows
+		/// Forms is not thread-safe. Once the wizard is closed during an update the page is gone, and so is the change.
+		/// </summary>
+		internal static void OnPageThread(Control page, MethodInvoker change)
+		{
+			try
+			{
+				page.BeginInvoke(change);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Adds text to a results box on its page's thread, in the order the text comes.
+		/// </summary>
+		internal static void AddResult(TextBox box, String text)
+		{
+			OnPageThread(box, delegate { box.Text += text; });
+		}
+
 		private void VerifyNetworkAddress(String networkAddress)
 		{
 			// Skip the ping if we are using localhost
@@ -112,12 +135,12 @@ namespace SchemaExtender
 			// Ping the network address before beginning.
 			Ping networkCheck = new Ping();
 
-			// The failure is written to resultsBox first, because the thrown exception is
-			// swallowed in ExtendSchemaThread.
+			// The failure is written to resultsBox first, because ExtendSchemaThread does not
+			// write the thrown exception again.
 			if (!networkCheck.PingHost(networkAddress, 10, 1, 1000))
 			{
-				resultsBox.Text += "<ERROR: " + networkAddress
-					+ " is not responding.>" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: " + networkAddress
+					+ " is not responding.>" + System.Environment.NewLine);
 				throw new SystemException("Network address is invalid.");
 			}
 		}
@@ -140,7 +163,7 @@ namespace SchemaExtender
 			// Convert.ToInt32 throws on a non-numeric port, which also ends the run.
 			if (!networkCheck.Feel(networkAddress, Convert.ToInt32(portNumber, 10)))
 			{
-				resultsBox.Text += "<ERROR: Port not responding.>" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: Port not responding.>" + System.Environment.NewLine);
 				throw new SystemException("Network address is invalid.");
 			}
 		}
@@ -154,14 +177,14 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.FastBind;
+				dc.AuthenticationType = authentication;
 			}
 			if (portNumber.Length > 0)
 			{
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			dc.Username = userName;
 			dc.Password = password;
@@ -174,8 +197,8 @@ namespace SchemaExtender
 			}
 			catch (System.Runtime.InteropServices.COMException ce)
 			{
-				resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x")
-					+ ": " + ce.Message + ">" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x")
+					+ ": " + ce.Message + ">" + System.Environment.NewLine);
 				System.Console.WriteLine("VerifyDirectory failed due to: " + ce.Message);
 				throw ce;
 			}
@@ -191,14 +214,14 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.ServerBind;
+				dc.AuthenticationType = authentication | AuthenticationTypes.ServerBind;
 			}
 			if (portNumber.Length > 0)
 			{
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			dc.Username = userName;
 			dc.Password = password;
@@ -225,14 +248,14 @@ namespace SchemaExtender
 			if (networkAddress.Length > 0)
 			{
 				dc.Path += networkAddress;
-				dc.AuthenticationType = AuthenticationTypes.ServerBind;
+				dc.AuthenticationType = authentication | AuthenticationTypes.ServerBind;
 			}
 			if (portNumber.Length > 0)
 			{
 				dc.Path += ":" + portNumber;
 			}
 
-			dc.Path += "/RootDSE";
+			dc.Path += dc.Path.EndsWith("//") ? "RootDSE" : "/RootDSE";
 
 			try
 			{
@@ -241,8 +264,8 @@ namespace SchemaExtender
 			}
 			catch (System.Runtime.InteropServices.COMException ce)
 			{
-				resultsBox.Text += "<ERROR: 0x" + ce.ErrorCode.ToString("x")
-					+ ": " + ce.Message + ">" + System.Environment.NewLine;
+				AddResult(resultsBox, "<ERROR: 0x" + ce.ErrorCode.ToString("x")
+					+ ": " + ce.Message + ">" + System.Environment.NewLine);
 				throw ce;
 			}
 		}
@@ -269,13 +292,13 @@ namespace SchemaExtender
 			}
 			catch
 			{
-				resultsBox.Text += "Unable to access the registry on " + directoryServer
-					+ " in order to make the schema writable. ";
-				resultsBox.Text += "Please make sure that " + userName
-					+ " has an account and has administrative access. Otherwise, use the ";
-				resultsBox.Text += "\"Active Directory Schema\" snap-in to MMC, bring up the \"Operations Master\" dialog box, and check ";
-				resultsBox.Text += "\"The Schema may be modified on this Domain Controller\". This might only be necessary if you are running Microsoft";
-				resultsBox.Text += " Windows 2000 on the server.";
+				AddResult(resultsBox, "Unable to access the registry on " + directoryServer
+					+ " in order to make the schema writable. ");
+				AddResult(resultsBox, "Please make sure that " + userName
+					+ " has an account and has administrative access. Otherwise, use the ");
+				AddResult(resultsBox, "\"Active Directory Schema\" snap-in to MMC, bring up the \"Operations Master\" dialog box, and check ");
+				AddResult(resultsBox, "\"The Schema may be modified on this Domain Controller\". This might only be necessary if you are running Microsoft");
+				AddResult(resultsBox, " Windows 2000 on the server.");
 			}
 		}
 
@@ -341,8 +364,8 @@ namespace SchemaExtender
 			int origDepth = reader.Depth;
 			bool success = true;
 
-			resultsBox.Text += "Attributes:" + System.Environment.NewLine;
-			resultsBox.Text += "----------" + System.Environment.NewLine;
+			AddResult(resultsBox, "Attributes:" + System.Environment.NewLine);
+			AddResult(resultsBox, "----------" + System.Environment.NewLine);
 			while (reader.Read() && success != false)
 			{
 				switch (reader.NodeType)
@@ -352,9 +375,11 @@ namespace SchemaExtender
 						/* If we find an attribute element, pass along the text */
 						if (reader.Name.Equals("ATTRIBUTE"))
 						{
-							// name and desc are not reset for each element, so an ATTRIBUTE
-							// without NAME or DESC reuses the previous values.
+							// name and desc are reset for each element, so an ATTRIBUTE
+							// without NAME or DESC does not reuse the previous values.
 							origDepth = reader.Depth;
+							name = "";
+							desc = "";
 							oid = reader.GetAttribute("OID");
 							syntax = reader.GetAttribute("SYNTAX");
 							sVal = reader.GetAttribute("SINGLE_VALUE");
@@ -363,11 +388,11 @@ namespace SchemaExtender
 							int temp = syntax.IndexOf('{');
 							if (temp > 0)
 							{
-								// Drops the '{' and the three characters after it, so
+								// Drops the '{' and the bound after it, so
 								// "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
-								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. Only a
-								// two-digit bound is removed whole, and a '{' at index 0 is kept.
-								syntax = syntax.Remove(temp, 4);
+								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. A '{' at
+								// index 0 is kept.
+								syntax = syntax.Remove(temp);
 							}
 						}
 						/* If we find the name element, move along the text to the next tag */
@@ -388,11 +413,11 @@ namespace SchemaExtender
 						/* if this is the end of the original tag, add the schema element */
 						if (origDepth == reader.Depth)
 						{
-							resultsBox.Text += name + System.Environment.NewLine;
-							resultsBox.Text += "   OID:          " + oid + System.Environment.NewLine;
-							resultsBox.Text += "   Syntax:       " + syntax + System.Environment.NewLine;
-							resultsBox.Text += "   Single Value: " + sVal + System.Environment.NewLine;
-							resultsBox.Text += "   Description:  " + desc + System.Environment.NewLine;
+							AddResult(resultsBox, name + System.Environment.NewLine);
+							AddResult(resultsBox, "   OID:          " + oid + System.Environment.NewLine);
+							AddResult(resultsBox, "   Syntax:       " + syntax + System.Environment.NewLine);
+							AddResult(resultsBox, "   Single Value: " + sVal + System.Environment.NewLine);
+							AddResult(resultsBox, "   Description:  " + desc + System.Environment.NewLine);
 
 							try
 							{
@@ -403,7 +428,7 @@ namespace SchemaExtender
 								newClass.Properties["description"].Add(desc);
 								newClass.Properties["lDAPDisplayName"].Add(name);
 								newClass.Properties["showInAdvancedViewOnly"].Add(false);
-								if (sVal.Equals("TRUE"))
+								if ("TRUE".Equals(sVal))
 								{
 									newClass.Properties["isSingleValued"].Add(true);
 								}
@@ -424,20 +449,20 @@ namespace SchemaExtender
 									}
 								}
 								newClass.CommitChanges();
-								resultsBox.Text += "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
 							{
 								// A COM error is only reported as a warning, and parsing moves on
 								// to the next attribute. Only the access error below is rethrown,
 								// which ends the run.
-								resultsBox.Text += "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
-									System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
+									System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.UnauthorizedAccessException ue)
 							{
-								resultsBox.Text += "<ERROR: " + ue.Message + ">" + System.Environment.NewLine;
-								resultsBox.Text += "Verify that " + userName + " is a Schema Administrator for this domain." + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<ERROR: " + ue.Message + ">" + System.Environment.NewLine);
+								AddResult(resultsBox, "Verify that " + userName + " is a Schema Administrator for this domain." + System.Environment.NewLine + System.Environment.NewLine);
 
 								throw ue;
 							}
@@ -452,7 +477,7 @@ namespace SchemaExtender
 						break;
 				}
 			}
-			resultsBox.Text += System.Environment.NewLine;
+			AddResult(resultsBox, System.Environment.NewLine);
 		}
 
 		private void ParseObjectClasses(XmlTextReader reader, DirectoryEntries dc)
@@ -471,8 +496,8 @@ namespace SchemaExtender
 			int depth = reader.Depth;
 			int origDepth = reader.Depth;
 
-			resultsBox.Text += "Classes:" + System.Environment.NewLine;
-			resultsBox.Text += "-------" + System.Environment.NewLine;
+			AddResult(resultsBox, "Classes:" + System.Environment.NewLine);
+			AddResult(resultsBox, "-------" + System.Environment.NewLine);
 			while (reader.Read() && success != false)
 			{
 				switch (reader.NodeType)
@@ -503,11 +528,11 @@ namespace SchemaExtender
 						{
 							bool subFound = false;
 
-							// The condition calls Read before testing subFound, so one more node
-							// is consumed after the first end tag and never reaches the outer
-							// switch. That first end tag ends the list, so CLASS children must be
+							// The condition tests subFound before calling Read, so the reader stops
+							// on the first end tag and the node after it reaches the outer switch.
+							// That first end tag ends the list, so CLASS children must be
 							// self-closing.
-							while (reader.Read() && subFound == false)
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
@@ -531,8 +556,8 @@ namespace SchemaExtender
 							bool subFound = false;
 
 							// Same reading rule as the SUPERCLASSES loop: the first end tag ends
-							// the list, and the node after it is skipped.
-							while (reader.Read() && subFound == false)
+							// the list, and the node after it is read by the outer switch.
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
@@ -556,8 +581,8 @@ namespace SchemaExtender
 							bool subFound = false;
 
 							// Same reading rule as the SUPERCLASSES loop: the first end tag ends
-							// the list, and the node after it is skipped.
-							while (reader.Read() && subFound == false)
+							// the list, and the node after it is read by the outer switch.
+							while (subFound == false && reader.Read())
 							{
 								switch (reader.NodeType)
 								{
@@ -580,7 +605,7 @@ namespace SchemaExtender
 							{
 								// ATTRIBUTE elements outside MAY and MUST are only echoed, one
 								// line per attribute value, and are not added to the class.
-								resultsBox.Text += "Name:          " + reader.GetAttribute(i) + System.Environment.NewLine;
+								AddResult(resultsBox, "Name:          " + reader.GetAttribute(i) + System.Environment.NewLine);
 							}
 						}
 						break;
@@ -590,10 +615,10 @@ namespace SchemaExtender
 						/* If this is the end of the object class element, update AD */
 						if (origDepth == reader.Depth)
 						{
-							resultsBox.Text += name + System.Environment.NewLine;
-							resultsBox.Text += "   OID:          " + oid + System.Environment.NewLine;
-							resultsBox.Text += "   Type:         " + type + System.Environment.NewLine;
-							resultsBox.Text += "   Description:  " + desc + System.Environment.NewLine;
+							AddResult(resultsBox, name + System.Environment.NewLine);
+							AddResult(resultsBox, "   OID:          " + oid + System.Environment.NewLine);
+							AddResult(resultsBox, "   Type:         " + type + System.Environment.NewLine);
+							AddResult(resultsBox, "   Description:  " + desc + System.Environment.NewLine);
 
 							try
 							{
@@ -611,7 +636,7 @@ namespace SchemaExtender
 								{
 									String superClassName = (String)superClasses.Dequeue();
 									newClass.Properties["subClassOf"].Add(superClassName);
-									resultsBox.Text += "   Superclass:   " + superClassName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Superclass:   " + superClassName + System.Environment.NewLine);
 								}
 
 								/* for all saved "may contain" attributes... add them to the directory server */
@@ -619,7 +644,7 @@ namespace SchemaExtender
 								{
 									String mayContainName = (String)mayContain.Dequeue();
 									newClass.Properties["mayContain"].Add(mayContainName);
-									resultsBox.Text += "   Attrib (may): " + mayContainName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Attrib (may): " + mayContainName + System.Environment.NewLine);
 								}
 
 								/* for all saved "must contain" attributes... add them to the directory server */
@@ -627,7 +652,7 @@ namespace SchemaExtender
 								{
 									String mustContainName = (String)mustContain.Dequeue();
 									newClass.Properties["mustContain"].Add(mustContainName);
-									resultsBox.Text += "   Attrib (must):" + mustContainName + System.Environment.NewLine;
+									AddResult(resultsBox, "   Attrib (must):" + mustContainName + System.Environment.NewLine);
 								}
 
 								/* Figure out what type the class is */
@@ -649,12 +674,12 @@ namespace SchemaExtender
 									throw se;
 								}
 								newClass.CommitChanges();
-								resultsBox.Text += "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
 							{
-								resultsBox.Text += "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
-									System.Environment.NewLine + System.Environment.NewLine;
+								AddResult(resultsBox, "<WARNING 0x" + ce.ErrorCode.ToString("x") + ": " + ce.Message + ">" +
+									System.Environment.NewLine + System.Environment.NewLine);
 								// Only this one error code lets the remaining classes be
 								// processed. Any other COM error stops this loop, and ExtendSchema
 								// then goes on reading the rest of the same file.
@@ -673,7 +698,7 @@ namespace SchemaExtender
 						break;
 				}
 			}
-			resultsBox.Text += System.Environment.NewLine;
+			AddResult(resultsBox, System.Environment.NewLine);
 		}
 
 		private void ExtendSchema(XmlTextReader reader)
@@ -690,8 +715,8 @@ namespace SchemaExtender
 					{
 						// GetAttribute(0) is the first attribute of SCHEMADEF, and it throws if
 						// the element has none.
-						resultsBox.Text += "Sending " + reader.GetAttribute(0) + " schema:" + System.Environment.NewLine;
-						resultsBox.Text += "******************************************************************" + System.Environment.NewLine + System.Environment.NewLine;
+						AddResult(resultsBox, "Sending " + reader.GetAttribute(0) + " schema:" + System.Environment.NewLine);
+						AddResult(resultsBox, "******************************************************************" + System.Environment.NewLine + System.Environment.NewLine);
 						schemadefFound = true;
 					}
 					/* Find the beginning tag indicating that attributes are defined */
@@ -702,7 +727,7 @@ namespace SchemaExtender
 							throw new Exception("Invalid XML file");
 
 						// Connect to the directory
-						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + schemaDN);
 						dc.Password = password;
 						dc.Username = userName;
 						dc.AuthenticationType = authentication;
@@ -722,7 +747,7 @@ namespace SchemaExtender
 							throw new Exception("Invalid XML file");
 
 						// Connect to the directory
-						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						DirectoryEntry dc = new DirectoryEntry("LDAP://" + directoryServer + (directoryServer.Length != 0 ? "/" : "") + schemaDN);
 						dc.Password = password;
 						dc.Username = userName;
 						dc.AuthenticationType = authentication;
@@ -739,13 +764,15 @@ namespace SchemaExtender
 		private void ExtendSchemaThread()
 		{
 			// Clear out old results
-			resultsBox.Text = "";
+			OnPageThread(resultsBox, delegate { resultsBox.Text = ""; });
+			bool verified = false;
 
 			try
 			{
-				// Every failure is swallowed by the catch below, so the messages already written
-				// to resultsBox are the only report.
+				// A failed verify writes its own message before it throws; any other failure is
+				// written by the catch below.
 				VerifySettings();
+				verified = true;
 
 				// If we have a port number... we have to join it to the network name
 				if (portName.Length > 0)
@@ -766,14 +793,16 @@ namespace SchemaExtender
 					if (selectedFile != null)
 					{
 						// ... open the file...
-						XmlTextReader reader = new XmlTextReader(selectedFile);
-						// With no resolver, DTDs and external entities named by the definition
-						// files are not fetched.
-						reader.XmlResolver = null;
+						using (XmlTextReader reader = new XmlTextReader(selectedFile))
+						{
+							// With no resolver, DTDs and external entities named by the definition
+							// files are not fetched.
+							reader.XmlResolver = null;
 
-						// ... and extend the schema
-						ExtendSchema(reader);
-						resultsBox.Text += System.Environment.NewLine;
+							// ... and extend the schema
+							ExtendSchema(reader);
+						}
+						AddResult(resultsBox, System.Environment.NewLine);
 					}
 				}
 
@@ -782,15 +811,20 @@ namespace SchemaExtender
 					authentication, userName, password, ref resultsBox);
 				dpd.Install();
 			}
-			catch
+			catch (Exception e)
 			{
-				// This gets caught if a bad verify gets called also
+				// This gets caught if a bad verify gets called also: the network and directory
+				// errors it throws are written already
+				if (verified || (!(e is System.Runtime.InteropServices.COMException) && e.GetType() != typeof(SystemException)))
+				{
+					AddResult(resultsBox, "<ERROR: " + e.Message + ">" + System.Environment.NewLine);
+				}
 			}
 			finally
 			{
-				// This runs on success and on failure, so the caller is always notified, on this
-				// worker thread.
-				finishedUpdate();
+				// This runs on success and on failure, so the caller is always notified, on the
+				// page's thread.
+				OnPageThread(this, delegate { finishedUpdate(); });
 			}
 		}
 

@@ -151,10 +151,11 @@ namespace SchemaExtender
 		/// </summary>
 		void UpdateThread()
 		{
-			resultsBoxNDS.Text = "";
+			Results.OnPageThread(this, delegate { resultsBoxNDS.Text = ""; });
+			Process P = null;
 
 			try {
-				Process P = new Process();
+				P = new Process();
 				P.StartInfo.CreateNoWindow = true;
 				// UseShellExecute is false, so "JAVA" is resolved through PATH. A start failure
 				// lands in the catch.
@@ -166,25 +167,29 @@ namespace SchemaExtender
 	
 				P.Start();
 	
-				// Stdout is drained before WaitForExit so a full pipe cannot stall the exit.
-				// Stderr is shown only on a nonzero exit code.
+				// Stderr is read on its own while stdout is drained before WaitForExit, so neither
+				// full pipe can stall the exit. Stderr is shown only on a nonzero exit code.
+				System.Threading.Tasks.Task<string> error = P.StandardError.ReadToEndAsync();
 				string result = P.StandardOutput.ReadToEnd();
-				resultsBoxNDS.Text += result;
+				Results.AddResult(resultsBoxNDS, result);
 				P.WaitForExit();
 		
 				if (P.ExitCode != 0)
 				{
-					resultsBoxNDS.Text += P.StandardError.ReadToEnd();
+					Results.AddResult(resultsBoxNDS, error.Result);
 				}
 				P.Close();
 			}
 			catch {
-				resultsBoxNDS.Text += "Unable to start JAVA. Please verify that the JRE is installed and that the path environment variable points to it.";
+				Results.AddResult(resultsBoxNDS, "Unable to start JAVA. Please verify that the JRE is installed and that the path environment variable points to it.");
 			}
 			finally {
+				if (P != null) {
+					P.Close();
+				}
 				// In finally, so the callback fires on success, failure or start error, always on
-				// the worker thread.
-				finishedUpdate();
+				// the page's thread.
+				Results.OnPageThread(this, delegate { finishedUpdate(); });
 			}
 		}
 
@@ -206,11 +211,11 @@ namespace SchemaExtender
 
 			try {
 				Microsoft.Win32.RegistryKey HKLM = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\JavaSoft\Java Runtime Environment");
+				using (Microsoft.Win32.RegistryKey k1 = HKLM.OpenSubKey(@"Software\JavaSoft\Java Runtime Environment"))
 				if (k1 != null) {
 					string version = k1.GetValue("CurrentVersion").ToString();
 					// Only a registry CurrentVersion starting with "1." starts the installer.
-					// Otherwise, finishedUpdate is never called.
+					// Otherwise, finishedUpdate is called below with the error shown.
 					if (version.StartsWith("1.")) {
 						Thread up = new Thread(new ThreadStart(UpdateThread));
 						up.Start();
@@ -220,11 +225,14 @@ namespace SchemaExtender
 
 				if (!found) {
 					resultsBoxNDS.Text =  "ERROR: The Sun JVM must be installed in order to update the schema in eDirectory.";
+					finishedUpdate();
 				}
 			}
 			catch (Exception e) {
-				// A missing CurrentVersion value throws here and is only written to the console.
+				// A missing CurrentVersion value throws here.
 				Console.WriteLine("Exception when starting Java: "+e.Message);
+				resultsBoxNDS.Text = "Exception when starting Java: "+e.Message;
+				finishedUpdate();
 			}
 		}
 
