@@ -132,7 +132,8 @@ namespace BRIBELOR
     {
       // A successful read of defaultNamingContext from RootDSE is taken to mean Active Directory,
       // which gets a Secure bind. Any failure marks the server as eDirectory or generic LDAP,
-      // which gets a plain ServerBind. Later binds in RefreshListView use the value stored here.
+      // which gets a ServerBind over SSL, so the password never goes out in the clear. Later
+      // binds in RefreshListView use the value stored here.
       DirectoryEntry obADRootDse = new DirectoryEntry(ProviderString(this.dirAddress) + 
         @"RootDSE", this.userName, this.password);
       string DomainNamingContext = "";
@@ -149,7 +150,7 @@ namespace BRIBELOR
       }
       catch 
       {
-        this.authentication = AuthenticationTypes.ServerBind;
+        this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
         eDirectory = true;
         Trace.WriteLine("This directory is EDirectory or Generic LDAP");
       }

@@ -208,8 +208,9 @@ namespace BRIBELOR
 			catch
 			{
 				// A server whose RootDSE gives no defaultNamingContext is treated as eDirectory
-				// and bound with ServerBind only, without Secure.
-				this.authentication = System.DirectoryServices.AuthenticationTypes.ServerBind;
+				// and bound with ServerBind over SSL, without Secure, so the password never goes
+				// out in the clear.
+				this.authentication = System.DirectoryServices.AuthenticationTypes.ServerBind | System.DirectoryServices.AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				Trace.WriteLine("This directory is EDirectory");
 			}

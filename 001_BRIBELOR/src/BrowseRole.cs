@@ -92,14 +92,15 @@ namespace BRIBELOR
 				// eDirectory branch, whether the bind fails or defaultNamingContext is absent.
 				root = (string) x.Properties["defaultNamingContext"][0];
 				// Secure binding is used only when RootDSE exposes defaultNamingContext. Otherwise
-				// the directory gets a plain ServerBind.
+				// the directory gets a ServerBind over SSL, so the password never goes out in the
+				// clear.
 				this.authentication = AuthenticationTypes.Secure | AuthenticationTypes.ServerBind;
 				eDirectory = false;
 				System.Diagnostics.Trace.WriteLine("This directory is not EDirectory");		
 				System.Diagnostics.Trace.WriteLine("The root is: " + root);						
 			} 
 			catch {
-				this.authentication = AuthenticationTypes.ServerBind;
+				this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				System.Diagnostics.Trace.WriteLine("This directory is EDirectory");				
 			} 
