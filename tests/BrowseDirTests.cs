@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,6 +10,8 @@ namespace Security.Tests
 	public class BrowseDirTests
 	{
 		const string Domain = "DC=security,DC=test", Users = "CN=Users," + Domain, Admins = "CN=Domain Admins," + Users;
+		/// <summary>Nothing answers here but the relay below, while a test keeps it.</summary>
+		const string Lost = "127.0.6.1";
 
 		/// <summary>Opened on a container, the dialog lists the domain's children; a double-click
 		/// moves into one, a click selects a DN, Up moves back and stops at the domain, Cancel gives
@@ -48,6 +52,61 @@ namespace Security.Tests
 				Ui.Click(d, "openButton");
 				Ui.Pump(() => Ui.Messages.Any(m => m.Contains("already exists")), 5);
 				Assert.Equal(Users + ";" + Admins + ";" + Domain, d.Dn);
+			}
+		}
+
+		/// <summary>A dialog whose server goes away while it is open says so on Up and on a change
+		/// of layout and stays open; one that cannot reach the server at all says so and throws,
+		/// so the page that opens it gets no dialog and keeps working.</summary>
+		[Fact]
+		public void BrowseDialogsReportAServerTheyCannotReach()
+		{
+			foreach (Func<Form> open in new Func<Form>[] {
+				() => new BRIBELOR.BrowseDir(Lost, CreateObjectTests.Login, CreateObjectTests.Password, Users, BRIBELOR.BrowseDir.TypeFilter.CONTAINER),
+				() => new BRIBELOR.BrowseDirWindows(Lost, CreateObjectTests.Login, CreateObjectTests.Password, Users, BRIBELOR.BrowseDirWindows.TypeFilter.CONTAINER),
+				() => new BRIBELOR.BrowseRole(Lost, CreateObjectTests.Login, CreateObjectTests.Password, "") })
+			{
+				Form d;
+				using (new Relay())
+					d = Ui.Show(open());
+				using (d)
+				{
+					Ui.Click(d, "upOne");
+					Ui.Click(d, "layoutButton");
+					Assert.Equal(2, Ui.Messages.Count(m => m.StartsWith("Unable to access")));
+					Assert.False(d.IsDisposed);
+				}
+				Ui.Messages.Clear();
+				Assert.ThrowsAny<Exception>(() => open());
+				Assert.Contains(Ui.Messages, m => m.StartsWith("Unable to access"));
+			}
+		}
+
+		/// <summary>Passes LDAP on from the lost address to the directory until disposed.</summary>
+		sealed class Relay : IDisposable
+		{
+			readonly TcpListener listener = new TcpListener(IPAddress.Parse(Lost), 389);
+
+			public Relay()
+			{
+				listener.Start();
+				listener.BeginAcceptTcpClient(Accept, null);
+			}
+
+			void Accept(IAsyncResult result)
+			{
+				TcpClient client;
+				try { client = listener.EndAcceptTcpClient(result); }
+				catch (Exception e) when (e is ObjectDisposedException || e is SocketException) { return; }
+				TcpClient server = new TcpClient("127.0.0.1", 389);
+				client.GetStream().CopyToAsync(server.GetStream());
+				server.GetStream().CopyToAsync(client.GetStream());
+				listener.BeginAcceptTcpClient(Accept, null);
+			}
+
+			public void Dispose()
+			{
+				listener.Stop();
 			}
 		}
 

@@ -82,7 +82,8 @@ namespace BRIBELOR
 
       // The first attempt opens the parent of the supplied DN so that the supplied object itself
       // shows in the list. An empty path makes RefreshListView look up a starting root on the
-      // server. If both attempts fail, the dialog closes.
+      // server. If both attempts fail, the dialog shows the error, closes and throws it to the
+      // caller, which then has no dialog to show.
       try
       {
         // Try to refresh listview with the parent path
@@ -108,6 +109,7 @@ namespace BRIBELOR
             System.Windows.Forms.MessageBoxButtons.OK, 
             System.Windows.Forms.MessageBoxIcon.Error);
           this.Close();
+          throw;
         }
       }
       
@@ -322,8 +324,12 @@ namespace BRIBELOR
         Trace.WriteLine("");
         Trace.Write(e.StackTrace);
         Trace.WriteLine("");
-        // The exception is rethrown so that the constructor's fallback and error message can run.
-        throw e;
+        // During construction the exception is rethrown so that the constructor's fallback and
+        // error message can run. Later refreshes come from the dialog's own controls: the error
+        // is shown there and the dialog stays open.
+        if (!initialized)
+          throw e;
+        MessageBox.Show(this, "Unable to access " + dirAddress + ": " + e.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
     }
 

@@ -51,7 +51,7 @@ namespace BRIBELOR
 		/// <summary>
 		/// Builds the dialog and lists the parent of rootPath, so rootPath itself shows as a
 		/// selectable entry. If that fails, it falls back to the directory's default root, and if
-		/// that also fails it reports the error and closes.
+		/// that also fails it reports the error, closes and throws the error to the caller.
 		/// </summary>
 		public BrowseDirWindows(string dirAddress, string userName, string password, string rootPath, TypeFilter typeFilter)
 		{
@@ -110,6 +110,7 @@ namespace BRIBELOR
 				{
 					MessageBox.Show(this, "Unable to access "+dirAddress+". Please verify that your login credentials, the directory server address and the distinguished name next to the Browse button are all valid. If unsure of what the distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					this.Close();
+					throw;
 				}
 			}
 			
@@ -170,6 +171,7 @@ namespace BRIBELOR
 				{
 					MessageBox.Show(this, "Unable to access "+dirAddress+". Please verify that your login credentials, the directory server address and the distinguished name next to the Browse button are all valid. If unsure of what the distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					this.Close();
+					throw;
 				}
 			}
 			
@@ -365,8 +367,12 @@ namespace BRIBELOR
 				System.Diagnostics.Trace.WriteLine("");
 				System.Diagnostics.Trace.Write(Ex.StackTrace);
 				System.Diagnostics.Trace.WriteLine("");
-				// Traced here because the constructor's catch blocks discard the exception.
-				throw Ex;
+				// Traced here because the constructor's catch blocks discard the exception. Later
+				// refreshes come from the dialog's own controls: the error is shown there and the
+				// dialog stays open.
+				if (!initialized)
+					throw Ex;
+				MessageBox.Show(this, "Unable to access "+dirAddress+": "+Ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 

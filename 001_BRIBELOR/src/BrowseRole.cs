@@ -153,10 +153,10 @@ namespace BRIBELOR
 			entry.Password = password;
 			entry.Username = userName;
 			
-			// Children are enumerated inside the try, so bind or credential errors surface in the
-			// catch below.
-			DirectoryEntries lst = entry.Children;
+			// Children are read and enumerated inside the try, so bind or credential errors surface
+			// in the catch below.
 			try {
+				DirectoryEntries lst = entry.Children;
 				foreach (DirectoryEntry obj in lst) {
 					ListViewItem item = new ListViewItem(obj.Name, 2);
 					item.SubItems.Add(obj.SchemaClassName);
@@ -263,9 +263,10 @@ namespace BRIBELOR
 					+ "your login credentials, the directory server address and the distinguished "
 					+ "name next to the Browse button are all valid. If unsure of what the "
 					+ "distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				// The error is rethrown after the message, so a failure during construction stops
-				// the dialog from being created.
-				throw e;
+				// During construction the error is rethrown after the message, so the dialog is not
+				// created. Later refreshes come from the dialog's own controls, so it stays open.
+				if (!initialized)
+					throw e;
 			}
 		}
 
