@@ -177,12 +177,12 @@ namespace BRIBELOR
 
         if (root.Length > 0)
         {
-          entry = new DirectoryEntry("LDAP://" + dirAddress + "/" + root, userName, password, authentication);
+          entry = new DirectoryEntry(ProviderString(dirAddress) + root, userName, password, authentication);
         }
         else
         {
           // get the DN-START to use as the initial root
-          DirectoryEntry DSE = new DirectoryEntry("LDAP://" + dirAddress + "/RootDSE", userName, password, authentication);
+          DirectoryEntry DSE = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
           // Lookup order for the root is defaultNamingContext, then the first namingContexts
           // value, then the server root itself when both lookups fail.
           try
@@ -210,7 +210,7 @@ namespace BRIBELOR
           // create the entry for enumeration to begin
           if (root.Length > 0)
           {
-            entry = new DirectoryEntry("LDAP://" + dirAddress + "/" + root, userName, password, authentication);
+            entry = new DirectoryEntry(ProviderString(dirAddress) + root, userName, password, authentication);
           }
           else
           {
@@ -317,6 +317,7 @@ namespace BRIBELOR
             }
           }
         }
+        entry.Close();
       }
       catch (Exception e)
       {

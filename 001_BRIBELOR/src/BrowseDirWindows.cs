@@ -195,7 +195,7 @@ namespace BRIBELOR
 		private string GetDirectoryServer()
 		{
 			// RootDSE is read without the supplied credentials.
-			DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://"+dirAddress+"/RootDSE");
+			DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress)+"RootDSE");
 			string dn = "";
 			
 			try 
@@ -237,7 +237,7 @@ namespace BRIBELOR
 			{
 				DirectoryEntry directoryObject;
 				if (root.Length > 0)
-					directoryObject = new DirectoryEntry("LDAP://"+dirAddress+"/"+root);
+					directoryObject = new DirectoryEntry(ProviderString(dirAddress)+root);
 				else
 				{
 					//Get the root if the root is blank, but only if it is not EDirectory
@@ -246,7 +246,7 @@ namespace BRIBELOR
 						// On an empty root, the default naming context becomes the base for
 						// composing child DNs, while the bind itself goes to the server's default
 						// object.
-						DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://"+dirAddress+"/RootDSE");
+						DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress)+"RootDSE");
 						try { root = (string) directoryRoot.Properties["defaultNamingContext"][0]; }
 						catch { root = ""; }
 						currentRootPath = root;
@@ -360,6 +360,7 @@ namespace BRIBELOR
 					}
 
 				}
+				directoryObject.Close();
 			}
 			catch(Exception Ex)
 			{

@@ -253,6 +253,7 @@ namespace BRIBELOR
 						}
 					}
 				}
+				entry.Close();
 			}
 			catch (Exception e) {
 				System.Diagnostics.Trace.Write(e.Message);
