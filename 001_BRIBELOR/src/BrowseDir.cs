@@ -82,7 +82,8 @@ namespace BRIBELOR
 
       // The first attempt opens the parent of the supplied DN so that the supplied object itself
       // shows in the list. An empty path makes RefreshListView look up a starting root on the
-      // server. If both attempts fail, the dialog closes.
+      // server. If both attempts fail, the dialog shows the error, closes and throws it to the
+      // caller, which then has no dialog to show.
       try
       {
         // Try to refresh listview with the parent path
@@ -108,6 +109,7 @@ namespace BRIBELOR
             System.Windows.Forms.MessageBoxButtons.OK, 
             System.Windows.Forms.MessageBoxIcon.Error);
           this.Close();
+          throw;
         }
       }
       
@@ -132,7 +134,8 @@ namespace BRIBELOR
     {
       // A successful read of defaultNamingContext from RootDSE is taken to mean Active Directory,
       // which gets a Secure bind. Any failure marks the server as eDirectory or generic LDAP,
-      // which gets a plain ServerBind. Later binds in RefreshListView use the value stored here.
+      // which gets a ServerBind over SSL, so the password never goes out in the clear. Later
+      // binds in RefreshListView use the value stored here.
       DirectoryEntry obADRootDse = new DirectoryEntry(ProviderString(this.dirAddress) + 
         @"RootDSE", this.userName, this.password);
       string DomainNamingContext = "";
@@ -149,7 +152,7 @@ namespace BRIBELOR
       }
       catch 
       {
-        this.authentication = AuthenticationTypes.ServerBind;
+        this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
         eDirectory = true;
         Trace.WriteLine("This directory is EDirectory or Generic LDAP");
       }
@@ -174,12 +177,12 @@ namespace BRIBELOR
 
         if (root.Length > 0)
         {
-          entry = new DirectoryEntry("LDAP://" + dirAddress + "/" + root, userName, password, authentication);
+          entry = new DirectoryEntry(ProviderString(dirAddress) + root, userName, password, authentication);
         }
         else
         {
           // get the DN-START to use as the initial root
-          DirectoryEntry DSE = new DirectoryEntry("LDAP://" + dirAddress + "/RootDSE", userName, password, authentication);
+          DirectoryEntry DSE = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
           // Lookup order for the root is defaultNamingContext, then the first namingContexts
           // value, then the server root itself when both lookups fail.
           try
@@ -207,7 +210,7 @@ namespace BRIBELOR
           // create the entry for enumeration to begin
           if (root.Length > 0)
           {
-            entry = new DirectoryEntry("LDAP://" + dirAddress + "/" + root, userName, password, authentication);
+            entry = new DirectoryEntry(ProviderString(dirAddress) + root, userName, password, authentication);
           }
           else
           {
@@ -314,6 +317,7 @@ namespace BRIBELOR
             }
           }
         }
+        entry.Close();
       }
       catch (Exception e)
       {
@@ -321,8 +325,12 @@ namespace BRIBELOR
         Trace.WriteLine("");
         Trace.Write(e.StackTrace);
         Trace.WriteLine("");
-        // The exception is rethrown so that the constructor's fallback and error message can run.
-        throw e;
+        // During construction the exception is rethrown so that the constructor's fallback and
+        // error message can run. Later refreshes come from the dialog's own controls: the error
+        // is shown there and the dialog stays open.
+        if (!initialized)
+          throw e;
+        MessageBox.Show(this, "Unable to access " + dirAddress + ": " + e.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
     }
 

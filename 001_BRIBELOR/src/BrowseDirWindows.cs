@@ -51,7 +51,7 @@ namespace BRIBELOR
 		/// <summary>
 		/// Builds the dialog and lists the parent of rootPath, so rootPath itself shows as a
 		/// selectable entry. If that fails, it falls back to the directory's default root, and if
-		/// that also fails it reports the error and closes.
+		/// that also fails it reports the error, closes and throws the error to the caller.
 		/// </summary>
 		public BrowseDirWindows(string dirAddress, string userName, string password, string rootPath, TypeFilter typeFilter)
 		{
@@ -110,6 +110,7 @@ namespace BRIBELOR
 				{
 					MessageBox.Show(this, "Unable to access "+dirAddress+". Please verify that your login credentials, the directory server address and the distinguished name next to the Browse button are all valid. If unsure of what the distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					this.Close();
+					throw;
 				}
 			}
 			
@@ -170,6 +171,7 @@ namespace BRIBELOR
 				{
 					MessageBox.Show(this, "Unable to access "+dirAddress+". Please verify that your login credentials, the directory server address and the distinguished name next to the Browse button are all valid. If unsure of what the distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					this.Close();
+					throw;
 				}
 			}
 			
@@ -193,7 +195,7 @@ namespace BRIBELOR
 		private string GetDirectoryServer()
 		{
 			// RootDSE is read without the supplied credentials.
-			DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://"+dirAddress+"/RootDSE");
+			DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress)+"RootDSE");
 			string dn = "";
 			
 			try 
@@ -208,8 +210,9 @@ namespace BRIBELOR
 			catch
 			{
 				// A server whose RootDSE gives no defaultNamingContext is treated as eDirectory
-				// and bound with ServerBind only, without Secure.
-				this.authentication = System.DirectoryServices.AuthenticationTypes.ServerBind;
+				// and bound with ServerBind over SSL, without Secure, so the password never goes
+				// out in the clear.
+				this.authentication = System.DirectoryServices.AuthenticationTypes.ServerBind | System.DirectoryServices.AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				Trace.WriteLine("This directory is EDirectory");
 			}
@@ -234,7 +237,7 @@ namespace BRIBELOR
 			{
 				DirectoryEntry directoryObject;
 				if (root.Length > 0)
-					directoryObject = new DirectoryEntry("LDAP://"+dirAddress+"/"+root);
+					directoryObject = new DirectoryEntry(ProviderString(dirAddress)+root);
 				else
 				{
 					//Get the root if the root is blank, but only if it is not EDirectory
@@ -243,7 +246,7 @@ namespace BRIBELOR
 						// On an empty root, the default naming context becomes the base for
 						// composing child DNs, while the bind itself goes to the server's default
 						// object.
-						DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://"+dirAddress+"/RootDSE");
+						DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress)+"RootDSE");
 						try { root = (string) directoryRoot.Properties["defaultNamingContext"][0]; }
 						catch { root = ""; }
 						currentRootPath = root;
@@ -357,6 +360,7 @@ namespace BRIBELOR
 					}
 
 				}
+				directoryObject.Close();
 			}
 			catch(Exception Ex)
 			{
@@ -364,8 +368,12 @@ namespace BRIBELOR
 				System.Diagnostics.Trace.WriteLine("");
 				System.Diagnostics.Trace.Write(Ex.StackTrace);
 				System.Diagnostics.Trace.WriteLine("");
-				// Traced here because the constructor's catch blocks discard the exception.
-				throw Ex;
+				// Traced here because the constructor's catch blocks discard the exception. Later
+				// refreshes come from the dialog's own controls: the error is shown there and the
+				// dialog stays open.
+				if (!initialized)
+					throw Ex;
+				MessageBox.Show(this, "Unable to access "+dirAddress+": "+Ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 

@@ -92,14 +92,15 @@ namespace BRIBELOR
 				// eDirectory branch, whether the bind fails or defaultNamingContext is absent.
 				root = (string) x.Properties["defaultNamingContext"][0];
 				// Secure binding is used only when RootDSE exposes defaultNamingContext. Otherwise
-				// the directory gets a plain ServerBind.
+				// the directory gets a ServerBind over SSL, so the password never goes out in the
+				// clear.
 				this.authentication = AuthenticationTypes.Secure | AuthenticationTypes.ServerBind;
 				eDirectory = false;
 				System.Diagnostics.Trace.WriteLine("This directory is not EDirectory");		
 				System.Diagnostics.Trace.WriteLine("The root is: " + root);						
 			} 
 			catch {
-				this.authentication = AuthenticationTypes.ServerBind;
+				this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				System.Diagnostics.Trace.WriteLine("This directory is EDirectory");				
 			} 
@@ -152,10 +153,10 @@ namespace BRIBELOR
 			entry.Password = password;
 			entry.Username = userName;
 			
-			// Children are enumerated inside the try, so bind or credential errors surface in the
-			// catch below.
-			DirectoryEntries lst = entry.Children;
+			// Children are read and enumerated inside the try, so bind or credential errors surface
+			// in the catch below.
 			try {
+				DirectoryEntries lst = entry.Children;
 				foreach (DirectoryEntry obj in lst) {
 					ListViewItem item = new ListViewItem(obj.Name, 2);
 					item.SubItems.Add(obj.SchemaClassName);
@@ -252,6 +253,7 @@ namespace BRIBELOR
 						}
 					}
 				}
+				entry.Close();
 			}
 			catch (Exception e) {
 				System.Diagnostics.Trace.Write(e.Message);
@@ -262,9 +264,10 @@ namespace BRIBELOR
 					+ "your login credentials, the directory server address and the distinguished "
 					+ "name next to the Browse button are all valid. If unsure of what the "
 					+ "distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				// The error is rethrown after the message, so a failure during construction stops
-				// the dialog from being created.
-				throw e;
+				// During construction the error is rethrown after the message, so the dialog is not
+				// created. Later refreshes come from the dialog's own controls, so it stays open.
+				if (!initialized)
+					throw e;
 			}
 		}
 
