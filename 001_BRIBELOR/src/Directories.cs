@@ -64,7 +64,8 @@ namespace BRIBELOR
 		/// NAME$, dNSHostName and the HTTP service principal of the processor. A host name without
 		/// a domain gets realmName (the domain of the container). The KDC address and port are the
 		/// processor's settings; the object does not need them. Returns 0 when the object was
-		/// created and made a workstation account, 1 otherwise (the reason goes to the status bar).
+		/// created and made a workstation account, 1 otherwise (the reason goes to the trace, and to the
+		/// status bar when one is given).
 		/// </summary>
 		public int CreateADComputerObject(string kdcAddress, string kdcPort, string realm, string fqdn, string realmName)
 		{
