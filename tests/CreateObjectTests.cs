@@ -106,7 +106,7 @@ namespace Security.Tests
 			var syntax = ((Array)Ui.Get<object>(new SchemaExtender.Results(), "syntaxMap")).Cast<object>()
 				.ToDictionary(m => Ui.Get<string>(m, "ldapOID"), m => Ui.Get<string>(m, "x500OID") + "\noMSyntax: " + Ui.Get<uint>(m, "MSADsyn"));
 			var ldif = new StringBuilder();
-			foreach (XElement e in XDocument.Load(Path.Combine(Ui.Root, "002_SchemaExtender", "src", "schema.xml")).Root.Elements().Elements())
+			foreach (XElement e in XDocument.Load(Path.Combine(Ui.Root, "SchemaExtender", "src", "schema.xml")).Root.Elements().Elements())
 			{
 				string name = (string)e.Element("NAME");
 				try
