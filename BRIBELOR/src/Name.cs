@@ -464,16 +464,16 @@ namespace BRIBELOR {
 		/// rows use no number.
 		/// </summary>
 		private void GenerateNames() {
-			int num = 0;
+			int index = 0;
 			try {
-				num = Convert.ToInt32(indexBox.Text, 10);
+				index = Convert.ToInt32(indexBox.Text, 10);
 			} catch {
 			}
 
 			foreach ( ListViewItem lvi in iLOListName.Items ) {
 				if ( lvi.Checked ) {
-					lvi.Text = prefixBox.Text + num.ToString() + sufixBox.Text;
-					num++;
+					lvi.Text = prefixBox.Text + index.ToString() + sufixBox.Text;
+					index++;
 				}
 			}
 		}
