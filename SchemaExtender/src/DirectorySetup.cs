@@ -336,9 +336,9 @@ namespace SchemaExtender
 				}               
 				k3.Close(); 
 			}
-			catch (System.UnauthorizedAccessException IOE)
+			catch (System.UnauthorizedAccessException ae)
 			{
-				MessageBox.Show(IOE.Message,"Error",MessageBoxButtons.OK,MessageBoxIcon.Error);
+				MessageBox.Show(ae.Message,"Error",MessageBoxButtons.OK,MessageBoxIcon.Error);
 			}
 		}
 
