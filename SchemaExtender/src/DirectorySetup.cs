@@ -414,7 +414,7 @@ namespace SchemaExtender
 		private void port_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
             // only alow numeric data entry in the textfield and allow backspace
-			if(!Char.IsNumber(e.KeyChar) && e.KeyChar != (char)8)
+			if(!Char.IsNumber(e.KeyChar) && e.KeyChar != (char)Keys.Back)
 			{
 				e.Handled = true;
 			}
