@@ -300,8 +300,8 @@ namespace SchemaExtender
 			else if(ds.Visible == true)
 			{
 
-				FinishedUpdateD fpd;
-				fpd = new FinishedUpdateD(FinishedUpdate);
+				FinishedUpdateD finishedUpdate;
+				finishedUpdate = new FinishedUpdateD(FinishedUpdate);
 				// All buttons are disabled while the install runs. Only FinishedUpdate turns back
 				// and cancel on again, and cancel now reads Finish but still exits.
 				nextButton.Enabled = false;
@@ -324,14 +324,14 @@ namespace SchemaExtender
 					rs.Show();
 					titleLabel.Text=rs.title;
 					descriptionLabel.Text=rs.description;
-					rs.StartUpdate(wl.GetSelectedFiles(), ds.serverName.Text, ds.port.Text, ds.useSSL.Checked, ds.loginName.Text, ds.password.Text,fpd);
+					rs.StartUpdate(wl.GetSelectedFiles(), ds.serverName.Text, ds.port.Text, ds.useSSL.Checked, ds.loginName.Text, ds.password.Text,finishedUpdate);
 				}
 				else
 				{
 					rn.Show();
 					titleLabel.Text=rn.title;
 					descriptionLabel.Text=rn.description;
-					rn.StartUpdate(wl.GetSelectedFiles(), ds.serverName.Text, ds.port.Text, ds.useSSL.Checked, ds.loginName.Text, ds.password.Text,fpd);
+					rn.StartUpdate(wl.GetSelectedFiles(), ds.serverName.Text, ds.port.Text, ds.useSSL.Checked, ds.loginName.Text, ds.password.Text,finishedUpdate);
 				}
 			}
 		}
