@@ -619,7 +619,7 @@ namespace BRIBELOR
                 {
                     // dequeue a target address and fork another thread to scan it
                     string address = (string) addressQueue.Dequeue();
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(ScanWorkerThread), (object) address);    
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ScanWorkerThread), address);    
                 }
                 catch
                 {
