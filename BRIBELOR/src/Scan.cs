@@ -768,22 +768,22 @@ namespace BRIBELOR
             // The possibilities are aaa.bbb.ccc.ddd | aaa.bbb.ccc.ddd-eee | aaa.bbb.ccc-ddd.eee
             //                       aaa.bbb-ccc.ddd.eee | aaa-bbb.ccc.ddd.eee (not currently suppoted
             string originalAddress = address;
-            string[] partsString = address.Split(new char[] { '.' });
+            string[] parts = address.Split(new char[] { '.' });
             int minRange, maxRange;
             
             // the only supported permutation is aaa.bbb.ccc.ddd-eee
-            if (partsString.Length != 4)
+            if (parts.Length != 4)
             {
                 Enqueue(address);
                 return;
             }
             try
             {
-                if (-1 == partsString[0].IndexOf('-') &&
-                    -1 == partsString[1].IndexOf('-') &&
-                    -1 == partsString[2].IndexOf('-'))
+                if (-1 == parts[0].IndexOf('-') &&
+                    -1 == parts[1].IndexOf('-') &&
+                    -1 == parts[2].IndexOf('-'))
                 {
-                    string[] range = partsString[3].Split(new char[] { '-' });
+                    string[] range = parts[3].Split(new char[] { '-' });
 
                     minRange = Convert.ToInt32(range[0], 10);
 
@@ -810,9 +810,9 @@ namespace BRIBELOR
                     {
                         for (int i = minRange; i <= maxRange; ++i)
                         {
-                            Enqueue(partsString[0] + "." +
-                                     partsString[1] + "." +
-                                     partsString[2] + "." +
+                            Enqueue(parts[0] + "." +
+                                     parts[1] + "." +
+                                     parts[2] + "." +
                                      i);
                         }
                     }
