@@ -767,7 +767,6 @@ namespace BRIBELOR
 
             // The possibilities are aaa.bbb.ccc.ddd | aaa.bbb.ccc.ddd-eee | aaa.bbb.ccc-ddd.eee
             //                       aaa.bbb-ccc.ddd.eee | aaa-bbb.ccc.ddd.eee (not currently suppoted
-            string originalAddress = address;
             string[] parts = address.Split(new char[] { '.' });
             int minRange, maxRange;
             
@@ -794,14 +793,14 @@ namespace BRIBELOR
 
                         if (minRange > maxRange)
                         {
-                            MessageBox.Show("Upper limit of the range should be greater than lower limit. " + originalAddress + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show("Upper limit of the range should be greater than lower limit. " + address + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
 
                     }
                     else
                     {
-                        MessageBox.Show("Upper limit for the range is missing. " + originalAddress + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("Upper limit for the range is missing. " + address + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
 
