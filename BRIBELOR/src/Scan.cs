@@ -861,7 +861,6 @@ namespace BRIBELOR
         {
             // fail = true
             bool fail = false;
-            string temp = "";
 
             string[] parts = address.Split(new char[] { '.' });
             if (parts.Length != 4)
@@ -900,8 +899,7 @@ namespace BRIBELOR
                         {
                             for (int j = 1; j < 255; j++)
                             {
-                                temp = parts[0] + "." + parts[1] + "." + i + "." + j;
-                                Enqueue(temp);
+                                Enqueue(parts[0] + "." + parts[1] + "." + i + "." + j);
                             }
                         }
                     }
@@ -927,8 +925,7 @@ namespace BRIBELOR
                     {
                         for (int j = 1; j < 255; j++)
                         {
-                            temp = parts[0] + "." + parts[1] + "." + parts[2] + "." + j;
-                            Enqueue(temp);
+                            Enqueue(parts[0] + "." + parts[1] + "." + parts[2] + "." + j);
                         }
                         return;
                     }
