@@ -952,9 +952,8 @@ namespace BRIBELOR
             // create a new queue for addresses
             addressQueue = new Queue();
 
-            string addressRange = this.addressBox.Text;
             String[] addresses;
-            int delim = addressRange.IndexOfAny(new char[] { ',', ';' });
+            int delim = addressBox.Text.IndexOfAny(new char[] { ',', ';' });
             if (-1 != delim)
             {
                 if (',' == addressBox.Text[delim])
