@@ -1319,10 +1319,10 @@ namespace BRIBELOR
                 return;
             }
        
-            SavePasswords showAlert = new SavePasswords();
-            if (!showAlert.SkipWarning)
+            SavePasswords passwordsWarning = new SavePasswords();
+            if (!passwordsWarning.SkipWarning)
             {
-                showAlert.ShowDialog();
+                passwordsWarning.ShowDialog();
             }
 
             SaveFileDialog exportFileDialog = new SaveFileDialog();
