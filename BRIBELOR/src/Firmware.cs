@@ -232,14 +232,14 @@ namespace BRIBELOR
 			firmwareView.CheckedItems.CopyTo(rows, 0);
 			// The questions are asked here, before the worker starts. The Tag holds the TPM
 			// status passed to UpdateiLOFirmware, or -1 for a processor that is left alone.
-			foreach (ListViewItem i in rows)
+			foreach (ListViewItem row in rows)
 			{
-				i.SubItems[4].Text = "";
-				i.Tag = 0;
-				if (i.SubItems[3].Text.IndexOf("Enabled") >= 0)
+				row.SubItems[4].Text = "";
+				row.Tag = 0;
+				if (row.SubItems[3].Text.IndexOf("Enabled") >= 0)
 				{
-					DialogResult answer = MessageBox.Show(this, i.Text + ": a Trusted Platform Module is enabled on this server. After a firmware update the server may ask for its TPM recovery key at the next boot.\r\n\r\nUpdate this management processor anyway?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-					i.Tag = answer == DialogResult.Yes ? 1 : -1;
+					DialogResult answer = MessageBox.Show(this, row.Text + ": a Trusted Platform Module is enabled on this server. After a firmware update the server may ask for its TPM recovery key at the next boot.\r\n\r\nUpdate this management processor anyway?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+					row.Tag = answer == DialogResult.Yes ? 1 : -1;
 				}
 			}
 			image = imageFile.Text;
@@ -260,37 +260,37 @@ namespace BRIBELOR
 		{
 			try
 			{
-				foreach (ListViewItem i in rows)
+				foreach (ListViewItem row in rows)
 				{
 					try
 					{
-						if ((int)i.Tag < 0)
+						if ((int)row.Tag < 0)
 						{
-							i.SubItems[4].Text = "Skipped: TPM enabled.";
+							row.SubItems[4].Text = "Skipped: TPM enabled.";
 							continue;
 						}
-						statusBar.Text = "Updating " + i.Text + ". This can take several minutes.";
+						statusBar.Text = "Updating " + row.Text + ". This can take several minutes.";
 						int result;
-						using (RemoteXML xml = new RemoteXML(i.Text, i.SubItems[6].Text, i.SubItems[7].Text))
+						using (RemoteXML xml = new RemoteXML(row.Text, row.SubItems[6].Text, row.SubItems[7].Text))
 						{
-							result = xml.UpdateiLOFirmware(image, maxTime, (int)i.Tag, i.SubItems[1].Text);
+							result = xml.UpdateiLOFirmware(image, maxTime, (int)row.Tag, row.SubItems[1].Text);
 						}
-						i.SubItems[4].Text = ResultText(result);
+						row.SubItems[4].Text = ResultText(result);
 						if (result == 0)
 						{
 							// The firmware column shows the version now running. If it cannot be
 							// read, the old one stays.
 							try
 							{
-								i.SubItems[2].Text = new Version(i.Text, i.SubItems[6].Text, i.SubItems[7].Text).FirmwareVersion;
+								row.SubItems[2].Text = new Version(row.Text, row.SubItems[6].Text, row.SubItems[7].Text).FirmwareVersion;
 							}
 							catch {}
 						}
 					}
 					catch (Exception e)
 					{
-						i.SubItems[4].Text = "ERROR: " + e.Message;
-						System.Diagnostics.Trace.WriteLine(i.Text + ": " + e.Message);
+						row.SubItems[4].Text = "ERROR: " + e.Message;
+						System.Diagnostics.Trace.WriteLine(row.Text + ": " + e.Message);
 					}
 					finally
 					{
