@@ -619,7 +619,7 @@ namespace BRIBELOR
                 {
                     // dequeue a target address and fork another thread to scan it
                     string address = (string) addressQueue.Dequeue();
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(ScanWorkerThread), (object) address);    
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ScanWorkerThread), address);    
                 }
                 catch
                 {
@@ -767,23 +767,22 @@ namespace BRIBELOR
 
             // The possibilities are aaa.bbb.ccc.ddd | aaa.bbb.ccc.ddd-eee | aaa.bbb.ccc-ddd.eee
             //                       aaa.bbb-ccc.ddd.eee | aaa-bbb.ccc.ddd.eee (not currently suppoted
-            string originalAddress = address;
-            string[] partsString = address.Split(new char[] { '.' });
+            string[] parts = address.Split(new char[] { '.' });
             int minRange, maxRange;
             
             // the only supported permutation is aaa.bbb.ccc.ddd-eee
-            if (partsString.Length != 4)
+            if (parts.Length != 4)
             {
                 Enqueue(address);
                 return;
             }
             try
             {
-                if (-1 == partsString[0].IndexOf('-') &&
-                    -1 == partsString[1].IndexOf('-') &&
-                    -1 == partsString[2].IndexOf('-'))
+                if (-1 == parts[0].IndexOf('-') &&
+                    -1 == parts[1].IndexOf('-') &&
+                    -1 == parts[2].IndexOf('-'))
                 {
-                    string[] range = partsString[3].Split(new char[] { '-' });
+                    string[] range = parts[3].Split(new char[] { '-' });
 
                     minRange = Convert.ToInt32(range[0], 10);
 
@@ -794,14 +793,14 @@ namespace BRIBELOR
 
                         if (minRange > maxRange)
                         {
-                            MessageBox.Show("Upper limit of the range should be greater than lower limit. " + originalAddress + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show("Upper limit of the range should be greater than lower limit. " + address + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
 
                     }
                     else
                     {
-                        MessageBox.Show("Upper limit for the range is missing. " + originalAddress + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("Upper limit for the range is missing. " + address + " will be ignored.", "Invalid range", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
 
@@ -810,9 +809,9 @@ namespace BRIBELOR
                     {
                         for (int i = minRange; i <= maxRange; ++i)
                         {
-                            Enqueue(partsString[0] + "." +
-                                     partsString[1] + "." +
-                                     partsString[2] + "." +
+                            Enqueue(parts[0] + "." +
+                                     parts[1] + "." +
+                                     parts[2] + "." +
                                      i);
                         }
                     }
@@ -862,7 +861,6 @@ namespace BRIBELOR
         {
             // fail = true
             bool fail = false;
-            string temp = "";
 
             string[] parts = address.Split(new char[] { '.' });
             if (parts.Length != 4)
@@ -901,8 +899,7 @@ namespace BRIBELOR
                         {
                             for (int j = 1; j < 255; j++)
                             {
-                                temp = parts[0] + "." + parts[1] + "." + i + "." + j;
-                                Enqueue(temp);
+                                Enqueue(parts[0] + "." + parts[1] + "." + i + "." + j);
                             }
                         }
                     }
@@ -928,8 +925,7 @@ namespace BRIBELOR
                     {
                         for (int j = 1; j < 255; j++)
                         {
-                            temp = parts[0] + "." + parts[1] + "." + parts[2] + "." + j;
-                            Enqueue(temp);
+                            Enqueue(parts[0] + "." + parts[1] + "." + parts[2] + "." + j);
                         }
                         return;
                     }
@@ -956,9 +952,8 @@ namespace BRIBELOR
             // create a new queue for addresses
             addressQueue = new Queue();
 
-            string addressRange = this.addressBox.Text;
             String[] addresses;
-            int delim = addressRange.IndexOfAny(new char[] { ',', ';' });
+            int delim = addressBox.Text.IndexOfAny(new char[] { ',', ';' });
             if (-1 != delim)
             {
                 if (',' == addressBox.Text[delim])
@@ -1324,10 +1319,10 @@ namespace BRIBELOR
                 return;
             }
        
-            SavePasswords showAlert = new SavePasswords();
-            if (!showAlert.SkipWarning)
+            SavePasswords passwordsWarning = new SavePasswords();
+            if (!passwordsWarning.SkipWarning)
             {
-                showAlert.ShowDialog();
+                passwordsWarning.ShowDialog();
             }
 
             SaveFileDialog exportFileDialog = new SaveFileDialog();
