@@ -86,11 +86,11 @@ namespace BRIBELOR
 		/// </summary>
 		private void GetDirectoryServer() {
 			string root = "";
-			DirectoryEntry x = new DirectoryEntry("LDAP://" + dirAddress + "/RootDSE", this.userName, this.password);
+			DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://" + dirAddress + "/RootDSE", this.userName, this.password);
 			try {
 				// Reading the property is what performs the bind. Any failure lands in the
 				// eDirectory branch, whether the bind fails or defaultNamingContext is absent.
-				root = (string) x.Properties["defaultNamingContext"][0];
+				root = (string) directoryRoot.Properties["defaultNamingContext"][0];
 				// Secure binding is used only when RootDSE exposes defaultNamingContext. Otherwise
 				// the directory gets a ServerBind over SSL, so the password never goes out in the
 				// clear.
@@ -105,7 +105,7 @@ namespace BRIBELOR
 				System.Diagnostics.Trace.WriteLine("This directory is EDirectory");				
 			} 
 			finally {
-				x.Close();
+				directoryRoot.Close();
 			}
 
 		}
@@ -127,9 +127,9 @@ namespace BRIBELOR
 			} 
 			else {
 				if (EDirectory == false) {
-					DirectoryEntry rootX = new DirectoryEntry("LDAP://" + this.dirAddress + "/RootDSE", this.userName, this.password);
+					DirectoryEntry directoryRoot = new DirectoryEntry("LDAP://" + this.dirAddress + "/RootDSE", this.userName, this.password);
 					try {
-						root = (string) rootX.Properties["defaultNamingContext"][0];
+						root = (string) directoryRoot.Properties["defaultNamingContext"][0];
 					} 
 					catch {
 						root = "";
@@ -138,7 +138,7 @@ namespace BRIBELOR
 					// Keep the resolved naming context so that selecting a child can append it to
 					// form a full DN.
 					currentRootPath = root;
-					rootX.Close();  
+					directoryRoot.Close();  
 				}
 				
 				if (root.Length == 0) {
