@@ -136,13 +136,13 @@ namespace BRIBELOR
       // which gets a Secure bind. Any failure marks the server as eDirectory or generic LDAP,
       // which gets a ServerBind over SSL, so the password never goes out in the clear. Later
       // binds in RefreshListView use the value stored here.
-      DirectoryEntry obADRootDse = new DirectoryEntry(ProviderString(this.dirAddress) + 
+      DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(this.dirAddress) + 
         @"RootDSE", this.userName, this.password);
       string DomainNamingContext = "";
 
       try 
       {
-        DomainNamingContext = (string) obADRootDse.Properties["defaultNamingContext"][0];
+        DomainNamingContext = (string) directoryRoot.Properties["defaultNamingContext"][0];
         this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.Secure;
         // The flag is static, so it is shared by every dialog, and the most recently constructed
         // dialog decides what EDirectory returns.
@@ -158,7 +158,7 @@ namespace BRIBELOR
       }
       finally
       {
-        obADRootDse.Close();
+        directoryRoot.Close();
       }
       return DomainNamingContext;
     }
@@ -182,12 +182,12 @@ namespace BRIBELOR
         else
         {
           // get the DN-START to use as the initial root
-          DirectoryEntry DSE = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
+          DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
           // Lookup order for the root is defaultNamingContext, then the first namingContexts
           // value, then the server root itself when both lookups fail.
           try
           {
-            root = (string)DSE.Properties["defaultNamingContext"][0];
+            root = (string)directoryRoot.Properties["defaultNamingContext"][0];
           }
           catch
           {
@@ -195,8 +195,8 @@ namespace BRIBELOR
             {
               // namingContexts is requested by name so it gets loaded into the property cache
               // before it is read.
-              DSE.RefreshCache(new String[]{"namingContexts"});
-              root = (string)DSE.Properties["namingContexts"][0];
+              directoryRoot.RefreshCache(new String[]{"namingContexts"});
+              root = (string)directoryRoot.Properties["namingContexts"][0];
             }
             catch
             {
@@ -205,7 +205,7 @@ namespace BRIBELOR
           }
           currentRootPath = root;
           selectedItem.Text = root;
-          DSE.Close();
+          directoryRoot.Close();
 
           // create the entry for enumeration to begin
           if (root.Length > 0)
