@@ -121,13 +121,13 @@ namespace BRIBELOR
 
     private string ProviderString(string dirAddr)
     {
-      string str = "LDAP://";
+      string providerString = "LDAP://";
       if (dirAddr.Length != 0)
       {
         // for multi-tenant dirs, append the address
-        str += dirAddr + @"/";
+        providerString += dirAddr + @"/";
       }
-      return str;
+      return providerString;
     }
 
     private string GetDirectoryServer ()
