@@ -362,18 +362,18 @@ namespace BRIBELOR
 				}
 				directoryObject.Close();
 			}
-			catch(Exception Ex)
+			catch(Exception e)
 			{
-				System.Diagnostics.Trace.Write(Ex.Message);
+				System.Diagnostics.Trace.Write(e.Message);
 				System.Diagnostics.Trace.WriteLine("");
-				System.Diagnostics.Trace.Write(Ex.StackTrace);
+				System.Diagnostics.Trace.Write(e.StackTrace);
 				System.Diagnostics.Trace.WriteLine("");
 				// Traced here because the constructor's catch blocks discard the exception. Later
 				// refreshes come from the dialog's own controls: the error is shown there and the
 				// dialog stays open.
 				if (!initialized)
-					throw Ex;
-				MessageBox.Show(this, "Unable to access "+dirAddress+": "+Ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					throw e;
+				MessageBox.Show(this, "Unable to access "+dirAddress+": "+e.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
