@@ -218,56 +218,56 @@ namespace BRIBELOR
           }
         }
         entries = entry.Children;
-        foreach(DirectoryEntry d in entries)
+        foreach(DirectoryEntry child in entries)
         {
           // Image 2 is only a starting value. Every branch that adds the item sets its own index.
-          ListViewItem item = new ListViewItem(d.Name, 2);
-          item.SubItems.Add(d.SchemaClassName);
-          Trace.WriteLine("Found object '" + d.Name + "'. Schema class name is '" + d.SchemaClassName + "'.");
+          ListViewItem item = new ListViewItem(child.Name, 2);
+          item.SubItems.Add(child.SchemaClassName);
+          Trace.WriteLine("Found object '" + child.Name + "'. Schema class name is '" + child.SchemaClassName + "'.");
           // Classes tied to a filter are shown only when that filter or "All types" is selected.
-          if(d.SchemaClassName.ToUpper() == "CYNOTROTARGET" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "CYNOTROTARGET" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 1;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(child.SchemaClassName.ToUpper() == "CYNOTROLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(child.SchemaClassName.ToUpper() == "CYNOTROROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if((d.SchemaClassName.ToUpper() == "GROUP" || d.SchemaClassName.ToUpper() == "GROUPOFNAMES") && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
+          if((child.SchemaClassName.ToUpper() == "GROUP" || child.SchemaClassName.ToUpper() == "GROUPOFNAMES") && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
           {
             item.ImageIndex = 2;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "BUILTINDOMAIN" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
+          if(child.SchemaClassName.ToUpper() == "BUILTINDOMAIN" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "INETORGPERSON" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "INETORGPERSON" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 5;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "USER" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "USER" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 5;
             listView.Items.Add(item);
@@ -275,31 +275,31 @@ namespace BRIBELOR
           }
           // Organizations, OUs, containers, domains and this class are shown under every filter,
           // so the user can still navigate down to filtered objects.
-          if(d.SchemaClassName.ToUpper() == "BHPORTALCONFIG")
+          if(child.SchemaClassName.ToUpper() == "BHPORTALCONFIG")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "ORGANIZATION")
+          if(child.SchemaClassName.ToUpper() == "ORGANIZATION")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT")
+          if(child.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CONTAINER")
+          if(child.SchemaClassName.ToUpper() == "CONTAINER")
           {
             item.ImageIndex = 6;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "DOMAIN")
+          if(child.SchemaClassName.ToUpper() == "DOMAIN")
           {
             item.ImageIndex = 6;
             listView.Items.Add(item);
