@@ -156,26 +156,26 @@ namespace BRIBELOR
 			// Children are read and enumerated inside the try, so bind or credential errors surface
 			// in the catch below.
 			try {
-				DirectoryEntries lst = entry.Children;
-				foreach (DirectoryEntry obj in lst) {
-					ListViewItem item = new ListViewItem(obj.Name, 2);
-					item.SubItems.Add(obj.SchemaClassName);
+				DirectoryEntries children = entry.Children;
+				foreach (DirectoryEntry child in children) {
+					ListViewItem item = new ListViewItem(child.Name, 2);
+					item.SubItems.Add(child.SchemaClassName);
 
-					System.Diagnostics.Trace.WriteLine("Found object '" + obj.Name + "'. Schema class name is '" + obj.SchemaClassName + "'.");
+					System.Diagnostics.Trace.WriteLine("Found object '" + child.Name + "'. Schema class name is '" + child.SchemaClassName + "'.");
 				
 					// With "DRARORO Roles" selected, only roles and container-like classes are
 					// listed. The containers remain so the user can still navigate down to roles.
-					if ((obj.SchemaClassName.ToUpper() == "CYNOTROTARGET") 
+					if ((child.SchemaClassName.ToUpper() == "CYNOTROTARGET") 
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 1;
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "CYNOTROLOMV100") {
+					else if (child.SchemaClassName.ToUpper() == "CYNOTROLOMV100") {
 						// A cynotroLOMv100 object counts as a role when it has cynotroTargetMembership or
 						// cynotroRoleTimeRestriction, compared case-insensitively. It is then shown
 						// with the role icon.
 						bool containsOurs = false;  
-						foreach(string propertyName in obj.Properties.PropertyNames) {
+						foreach(string propertyName in child.Properties.PropertyNames) {
 							System.Diagnostics.Trace.WriteLine(">>>" + propertyName);
 							if ((propertyName.ToUpper() == "cynotroTargetMembership".ToUpper()) || (propertyName.ToUpper() == "cynotroRoleTimeRestriction".ToUpper())) {
 								containsOurs = true;
@@ -198,50 +198,50 @@ namespace BRIBELOR
 							}
 						}
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "CYNOTROROLE") 
+					else if ((child.SchemaClassName.ToUpper() == "CYNOTROROLE") 
 						&& (((string)this.typeBox.SelectedItem == "All types") 
 						|| ((string)this.typeBox.SelectedItem == "DRARORO Roles"))) {
 						item.ImageIndex = 4;
 						this.listView.Items.Add( item );
 						continue;
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "CYNOTROPOLICY") 
+					else if ((child.SchemaClassName.ToUpper() == "CYNOTROPOLICY") 
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 4;
 						this.listView.Items.Add( item );
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "GROUP")
+					else if ((child.SchemaClassName.ToUpper() == "GROUP")
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 2;
 						this.listView.Items.Add( item );
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "INETORGPERSON")
+					else if ((child.SchemaClassName.ToUpper() == "INETORGPERSON")
 						&& ((string)this.typeBox.SelectedItem == "All types")) {
 						item.ImageIndex = 5;
 						this.listView.Items.Add( item );
 					}
-					else if ((obj.SchemaClassName.ToUpper() == "USER") 
+					else if ((child.SchemaClassName.ToUpper() == "USER") 
 						&& ((string)this.typeBox.SelectedItem == "All types")) {	
 						item.ImageIndex = 5;
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "BHPORTALCONFIG") {
+					else if (child.SchemaClassName.ToUpper() == "BHPORTALCONFIG") {
 						item.ImageIndex = 3;			
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "ORGANIZATION") {
+					else if (child.SchemaClassName.ToUpper() == "ORGANIZATION") {
 						item.ImageIndex = 3;			
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT") {
+					else if (child.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT") {
 						item.ImageIndex = 3;			
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "CONTAINER") {
+					else if (child.SchemaClassName.ToUpper() == "CONTAINER") {
 						item.ImageIndex = 6;			
 						this.listView.Items.Add( item );
 					}
-					else if (obj.SchemaClassName.ToUpper() == "DOMAIN") {
+					else if (child.SchemaClassName.ToUpper() == "DOMAIN") {
 						item.ImageIndex = 6;			
 						this.listView.Items.Add( item );
 					}
