@@ -581,8 +581,8 @@ namespace BRIBELOR
 		private void openButton_Click(object sender, System.EventArgs e) {
 			bool isInList = false;
 			// Duplicates are detected by exact, case-sensitive string comparison.
-			foreach(string i in this.roleList.Items) {
-				if (i == this.selectedItem.Text)
+			foreach(string role in this.roleList.Items) {
+				if (role == this.selectedItem.Text)
 					isInList = true;
 			}
 
