@@ -649,7 +649,7 @@ namespace BRIBELOR
 					if (sb.Length > 0) {
 						sb.Append(";");
 					}
-					sb.Append(s.ToString());
+					sb.Append(s);
 				}
 
 				return sb.ToString();
