@@ -594,7 +594,7 @@ namespace BRIBELOR
 		}
 
 		private void typeBox_SelectedIndexChanged(object sender, System.EventArgs e) {
-			if ((this.initialized)) {
+			if (this.initialized) {
 				this.RefreshListView(this.currentRootPath);
 			}
 		}
