@@ -121,13 +121,13 @@ namespace BRIBELOR
 
     private string ProviderString(string dirAddr)
     {
-      string str = "LDAP://";
+      string providerString = "LDAP://";
       if (dirAddr.Length != 0)
       {
         // for multi-tenant dirs, append the address
-        str += dirAddr + @"/";
+        providerString += dirAddr + @"/";
       }
-      return str;
+      return providerString;
     }
 
     private string GetDirectoryServer ()
@@ -136,13 +136,13 @@ namespace BRIBELOR
       // which gets a Secure bind. Any failure marks the server as eDirectory or generic LDAP,
       // which gets a ServerBind over SSL, so the password never goes out in the clear. Later
       // binds in RefreshListView use the value stored here.
-      DirectoryEntry obADRootDse = new DirectoryEntry(ProviderString(this.dirAddress) + 
+      DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(this.dirAddress) + 
         @"RootDSE", this.userName, this.password);
       string DomainNamingContext = "";
 
       try 
       {
-        DomainNamingContext = (string) obADRootDse.Properties["defaultNamingContext"][0];
+        DomainNamingContext = (string) directoryRoot.Properties["defaultNamingContext"][0];
         this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.Secure;
         // The flag is static, so it is shared by every dialog, and the most recently constructed
         // dialog decides what EDirectory returns.
@@ -158,7 +158,7 @@ namespace BRIBELOR
       }
       finally
       {
-        obADRootDse.Close();
+        directoryRoot.Close();
       }
       return DomainNamingContext;
     }
@@ -182,12 +182,12 @@ namespace BRIBELOR
         else
         {
           // get the DN-START to use as the initial root
-          DirectoryEntry DSE = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
+          DirectoryEntry directoryRoot = new DirectoryEntry(ProviderString(dirAddress) + "RootDSE", userName, password, authentication);
           // Lookup order for the root is defaultNamingContext, then the first namingContexts
           // value, then the server root itself when both lookups fail.
           try
           {
-            root = (string)DSE.Properties["defaultNamingContext"][0];
+            root = (string)directoryRoot.Properties["defaultNamingContext"][0];
           }
           catch
           {
@@ -195,8 +195,8 @@ namespace BRIBELOR
             {
               // namingContexts is requested by name so it gets loaded into the property cache
               // before it is read.
-              DSE.RefreshCache(new String[]{"namingContexts"});
-              root = (string)DSE.Properties["namingContexts"][0];
+              directoryRoot.RefreshCache(new String[]{"namingContexts"});
+              root = (string)directoryRoot.Properties["namingContexts"][0];
             }
             catch
             {
@@ -205,7 +205,7 @@ namespace BRIBELOR
           }
           currentRootPath = root;
           selectedItem.Text = root;
-          DSE.Close();
+          directoryRoot.Close();
 
           // create the entry for enumeration to begin
           if (root.Length > 0)
@@ -218,56 +218,56 @@ namespace BRIBELOR
           }
         }
         entries = entry.Children;
-        foreach(DirectoryEntry d in entries)
+        foreach(DirectoryEntry child in entries)
         {
           // Image 2 is only a starting value. Every branch that adds the item sets its own index.
-          ListViewItem item = new ListViewItem(d.Name, 2);
-          item.SubItems.Add(d.SchemaClassName);
-          Trace.WriteLine("Found object '" + d.Name + "'. Schema class name is '" + d.SchemaClassName + "'.");
+          ListViewItem item = new ListViewItem(child.Name, 2);
+          item.SubItems.Add(child.SchemaClassName);
+          Trace.WriteLine("Found object '" + child.Name + "'. Schema class name is '" + child.SchemaClassName + "'.");
           // Classes tied to a filter are shown only when that filter or "All types" is selected.
-          if(d.SchemaClassName.ToUpper() == "CYNOTROTARGET" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "CYNOTROTARGET" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 1;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(child.SchemaClassName.ToUpper() == "CYNOTROLOMV100" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
+          if(child.SchemaClassName.ToUpper() == "CYNOTROROLE" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "DRARORO Roles"))
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "CYNOTROPOLICY" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 4;
             listView.Items.Add(item);
             continue;
           }
-          if((d.SchemaClassName.ToUpper() == "GROUP" || d.SchemaClassName.ToUpper() == "GROUPOFNAMES") && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
+          if((child.SchemaClassName.ToUpper() == "GROUP" || child.SchemaClassName.ToUpper() == "GROUPOFNAMES") && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
           {
             item.ImageIndex = 2;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "BUILTINDOMAIN" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
+          if(child.SchemaClassName.ToUpper() == "BUILTINDOMAIN" && ((string)this.typeBox.SelectedItem == "All types" || (string)this.typeBox.SelectedItem == "Groups"))
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "INETORGPERSON" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "INETORGPERSON" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 5;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "USER" && (string)this.typeBox.SelectedItem == "All types")
+          if(child.SchemaClassName.ToUpper() == "USER" && (string)this.typeBox.SelectedItem == "All types")
           {
             item.ImageIndex = 5;
             listView.Items.Add(item);
@@ -275,31 +275,31 @@ namespace BRIBELOR
           }
           // Organizations, OUs, containers, domains and this class are shown under every filter,
           // so the user can still navigate down to filtered objects.
-          if(d.SchemaClassName.ToUpper() == "BHPORTALCONFIG")
+          if(child.SchemaClassName.ToUpper() == "BHPORTALCONFIG")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "ORGANIZATION")
+          if(child.SchemaClassName.ToUpper() == "ORGANIZATION")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT")
+          if(child.SchemaClassName.ToUpper() == "ORGANIZATIONALUNIT")
           {
             item.ImageIndex = 3;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "CONTAINER")
+          if(child.SchemaClassName.ToUpper() == "CONTAINER")
           {
             item.ImageIndex = 6;
             listView.Items.Add(item);
             continue;
           }
-          if(d.SchemaClassName.ToUpper() == "DOMAIN")
+          if(child.SchemaClassName.ToUpper() == "DOMAIN")
           {
             item.ImageIndex = 6;
             listView.Items.Add(item);
