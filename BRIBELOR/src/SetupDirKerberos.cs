@@ -360,10 +360,10 @@ namespace BRIBELOR
                         string address = i.SubItems[0].Text;
                         string name = i.SubItems[1].Text;
                         string dn = i.SubItems[3].Text;
-                        string communityString = i.SubItems[5].Text;
-                        string community2String = i.SubItems[6].Text;
-                        string resultString = i.SubItems[2].Text;
-                        string sshIdentity = "";
+                        string login = i.SubItems[5].Text;
+                        string password = i.SubItems[6].Text;
+                        string mpType = i.SubItems[2].Text;
+                        string mpFWVer = "";
                         // This replaces the domainName given to KerberosSettings with a per-row
                         // value built from sub-items 8 and 9. For example, "a" and "b" give "a;b".
                         domainName = i.SubItems[8].Text + ";" + i.SubItems[9].Text;
@@ -373,7 +373,7 @@ namespace BRIBELOR
 
                         // Each row must have at least 11 sub-items (0 to 10). A shorter row
                         // throws, and the catch below marks only that row as an error.
-                        RemoteXML remoteXML = new RemoteXML(address, communityString, community2String, lclAcct, dirAcct, schemaless, dirAddress, dirPort, dirLoginName, dirPassword, 
+                        RemoteXML remoteXML = new RemoteXML(address, login, password, lclAcct, dirAcct, schemaless, dirAddress, dirPort, dirLoginName, dirPassword, 
                         dn, name, domainName, ribPassword, context1.Text, context2.Text, context3.Text, ref statusBar, ref progressBar, gs, i.SubItems[10].Text);
                         try
                         {
@@ -384,7 +384,7 @@ namespace BRIBELOR
                                 remoteXML.Settings(kdcAddressValue, kdcPortValue, kerberosRealmValue, KerberosDictionary, SidArray);
                             }
                              
-                            result = remoteXML.WriteiLODirectorySettings(resultString, sshIdentity);
+                            result = remoteXML.WriteiLODirectorySettings(mpType, mpFWVer);
                         }
                         finally
                         {
