@@ -388,7 +388,7 @@ namespace BRIBELOR
                         }
                         finally
                         {
-                            (remoteXML as IDisposable).Dispose();
+                            remoteXML.Dispose();
                         }
 
                         // A result code outside 0 to 5 leaves the Results cell unchanged.
