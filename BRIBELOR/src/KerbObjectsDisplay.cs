@@ -209,7 +209,7 @@ namespace BRIBELOR
 					progressBar.Maximum = iLOListObj.Items.Count;
 					progressBar.Step = 1;
 				});
-				int e;
+				int result;
 				string dn = "";
 				string fqdn = "";
 				// Builds the realm from the DC parts of the container DN, e.g.
@@ -241,8 +241,8 @@ namespace BRIBELOR
 					strwt.Write("Common Name: " + dn + "\r\n");
 					Directories directories = new
 							Directories(directoryAddress, dn, dirLoginName, dirPassword, keytabFiles, ref noStatus);
-					e = directories.CreateADComputerObject(kerberosAddress, kerberosPort, kerberosRealm, fqdn, realmName);
-					if (e != 0)
+					result = directories.CreateADComputerObject(kerberosAddress, kerberosPort, kerberosRealm, fqdn, realmName);
+					if (result != 0)
 					{
 						status = (status == "Done" ? "Failed: " : status + "; ") + dn;
 					}
