@@ -16,7 +16,7 @@ namespace BRIBELOR
 	// */
 	public class KerbObjectsDisplay : System.Windows.Forms.UserControl
 	{
-		private TextWriter strwt;
+		private TextWriter logWriter;
 		private bool KerberosWindows;
 		private string kerberosAddress;
 		private string kerberosPort;
@@ -238,7 +238,7 @@ namespace BRIBELOR
 						row.SubItems[3].Text = rowDn;
 						statusBar.Text = "Creating " + rowDn;
 					});
-					strwt.Write("Common Name: " + dn + "\r\n");
+					logWriter.Write("Common Name: " + dn + "\r\n");
 					Directories directories = new
 							Directories(directoryAddress, dn, dirLoginName, dirPassword, keytabFiles, ref noStatus);
 					result = directories.CreateADComputerObject(kerberosAddress, kerberosPort, kerberosRealm, fqdn, realmName);
@@ -247,7 +247,7 @@ namespace BRIBELOR
 						status = (status == "Done" ? "Failed: " : status + "; ") + dn;
 					}
 
-					strwt.Write("Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text + "\r\n");
+					logWriter.Write("Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text + "\r\n");
 					string keytab = "Create Keytab: " + iLOListObj.Items[i].SubItems[1].Text + " " + iLOListObj.Items[i].SubItems[0].Text;
 					OnPageThread(delegate
 					{
@@ -263,8 +263,8 @@ namespace BRIBELOR
 			}
 			finally
 			{
-				// strwt is opened by createMPObjects_Click for each run and closed only here.
-				strwt.Close();
+				// logWriter is opened by createMPObjects_Click for each run and closed only here.
+				logWriter.Close();
 				OnPageThread(delegate
 				{
 					// The progress bar goes back to zero only when it reached its maximum.
@@ -308,18 +308,18 @@ namespace BRIBELOR
 			string fname = "command.bat";
 			String cmdText = "";
 
-			strwt.Write("SetSPN device name " + deviceName + " ipAddress " + ipAddress);
+			logWriter.Write("SetSPN device name " + deviceName + " ipAddress " + ipAddress);
 			// fullDns stays empty when the address was not in the scan results.
 			if (scanDictionary.ContainsKey(ipAddress))
 			{
 				fullDns = scanDictionary[ipAddress];
 			}
-			strwt.Write("fullDns: " + fullDns + "\r\n");
+			logWriter.Write("fullDns: " + fullDns + "\r\n");
 
 			// need to create a batch file
 			TextWriter tw = new StreamWriter(fname);
 			tw.Write(cmdText);
-			strwt.Write("Command Line: " + cmdText + "\r\n");
+			logWriter.Write("Command Line: " + cmdText + "\r\n");
 			tw.Close();
 
 			// prepare the process to run
@@ -354,8 +354,8 @@ namespace BRIBELOR
 			MessageBox.Show("Output: " + output +  " Exit Code: " + tool.ExitCode);
 
 
-			strwt.Write("Output: " + output + " Exit Code: " + tool.ExitCode + "\r\n");
-			strwt.Write("Error: " + myError.ReadToEnd() + "\r\n");
+			logWriter.Write("Output: " + output + " Exit Code: " + tool.ExitCode + "\r\n");
+			logWriter.Write("Error: " + myError.ReadToEnd() + "\r\n");
 			rc = tool.ExitCode;
 
 			File.Delete(fname);
@@ -381,9 +381,9 @@ namespace BRIBELOR
 			}
 			// need to create a batch file
 			TextWriter tw = new StreamWriter(fname);
-			strwt.Write("fullDns: " + fullDns + "\r\n");
+			logWriter.Write("fullDns: " + fullDns + "\r\n");
 			tw.Write(cmdText);
-			strwt.Write("Command Line: " + cmdText + "\r\n");
+			logWriter.Write("Command Line: " + cmdText + "\r\n");
 			tw.Close();
 
 			// prepare the process to run
@@ -414,8 +414,8 @@ namespace BRIBELOR
 			{
 				output = myOutput.ReadToEnd();
 			}
-			strwt.Write("Output: " + output + " Exit Code: " + tool.ExitCode + "\r\n");
-			strwt.Write("Error: " + myError.ReadToEnd() + "\r\n");
+			logWriter.Write("Output: " + output + " Exit Code: " + tool.ExitCode + "\r\n");
+			logWriter.Write("Error: " + myError.ReadToEnd() + "\r\n");
 			rc = tool.ExitCode;
 
 			File.Delete(fname);
@@ -443,7 +443,7 @@ namespace BRIBELOR
 			logadcmd = "c:\\logadcmd.txt";
 
 			// StreamWriter with a path overwrites any earlier log at this fixed location.
-			strwt = new StreamWriter(logadcmd);
+			logWriter = new StreamWriter(logadcmd);
 			// Disabled until the worker's finally block, so a second run cannot start while the
 			// log writer is in use.
 			createMPObjects.Enabled = false;
