@@ -268,10 +268,10 @@ namespace BRIBELOR
 		private void genNamesButton_Click(object sender, System.EventArgs e)
 		{
 			LatchSettings();
-			int num = 0;
+			int index = 0;
 			try
 			{
-				num = Convert.ToInt32(indexBox.Text, 10);
+				index = Convert.ToInt32(indexBox.Text, 10);
 			}
 			catch
 			{
@@ -283,8 +283,8 @@ namespace BRIBELOR
 				{
 					if (createNamesButton.Checked)
 					{
-						lvi.Text = prefixBox.Text + num.ToString() + sufixBox.Text;
-						num++;
+						lvi.Text = prefixBox.Text + index.ToString() + sufixBox.Text;
+						index++;
 					}
 					else
 					{
