@@ -1265,10 +1265,10 @@ namespace BRIBELOR
                     }
                 }
 
-                string moddnforkerb1, moddnforkerb2;
+                string dirLogin, dirPassword;
                 // The parameters are fetched again at each step, so edits made on
                 // configureKerberos after going back are picked up.
-                configureKerberos.GetParams(out moddnforkerb1, out moddnforkerb2);
+                configureKerberos.GetParams(out dirLogin, out dirPassword);
 
 
                 kerberosCompObjects.Hide();
@@ -1277,7 +1277,7 @@ namespace BRIBELOR
 
 
                 kerberosObjectsDisplay.Settings(configureKerberos.KerberosAddress, configureKerberos.KerberosPort, configureKerberos.KerberosRealm, configureKerberos.DirAddress,
-                    configureKerberos.DirPort, moddnforkerb1, moddnforkerb2, scan.GetDictionary);
+                    configureKerberos.DirPort, dirLogin, dirPassword, scan.GetDictionary);
                 kerberosObjectsDisplay.Show();
 
                 titleLabel.Text = kerberosObjectsDisplay.title;
@@ -1299,13 +1299,13 @@ namespace BRIBELOR
                 // kerberosCompObjects rows and containerDN.
                 CopyFromkerberosObjectToSetupDirKerberos();
                 
-                string moddnforldap1, moddnforldap2;
-                configureKerberos.GetParams(out moddnforldap1, out moddnforldap2);
+                string dirLogin, dirPassword;
+                configureKerberos.GetParams(out dirLogin, out dirPassword);
 
 
                 kerberosObjectsDisplay.Hide();
 
-                setupDirKerberos.Settings(configureKerberos.DirAddress, configureKerberos.DirPort, moddnforldap1, moddnforldap2, "", selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, true, configureKerberos.grs);
+                setupDirKerberos.Settings(configureKerberos.DirAddress, configureKerberos.DirPort, dirLogin, dirPassword, "", selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, true, configureKerberos.grs);
                 setupDirKerberos.KerberosSettings(configureKerberos.KerberosAddress, configureKerberos.KerberosPort, configureKerberos.KerberosRealm, kerberosObjectsDisplay.KerberosDictionary, configureKerberos.GetSID, true,  kerberosObjectsDisplay.domainNameK);
                 setupDirKerberos.Show();
 
@@ -1353,8 +1353,8 @@ namespace BRIBELOR
             else if (createObject.Visible)
             {
                 createObject.Hide();
-                string moddn1, moddn2, initPswd;
-                createObject.GetParms(out moddn1, out moddn2, out initPswd);
+                string dirLogin, dirPassword, initPswd;
+                createObject.GetParms(out dirLogin, out dirPassword, out initPswd);
 
                 // With Kerberos type 2 and at least one counted device, the wizard detours to
                 // configureKerberos with the directory settings prefilled. It returns before
@@ -1368,7 +1368,7 @@ namespace BRIBELOR
                         // backButton_Click uses it when leaving setupDir.
                         kerberosPathInWizard = true;
                         configureKerberos.PopulateDirAddress = true;
-                        configureKerberos.DirectorySettings(createObject.DirAddress, moddn1, moddn2);
+                        configureKerberos.DirectorySettings(createObject.DirAddress, dirLogin, dirPassword);
                         configureKerberos.Show();
                         titleLabel.Text = configureKerberos.title;
                         descriptionLabel.Text = configureKerberos.description;
@@ -1383,7 +1383,7 @@ namespace BRIBELOR
 
                 CopyFromCreateObjectToSetupDir();
     
-                setupDir.Settings(createObject.DirAddress, createObject.DirPort, moddn1, moddn2, initPswd, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null, false);
+                setupDir.Settings(createObject.DirAddress, createObject.DirPort, dirLogin, dirPassword, initPswd, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null, false);
                 setupDir.KerberosSettings("", "", "", null, new string[1], false);
                 setupDir.Show();
                 titleLabel.Text = setupDir.title;
