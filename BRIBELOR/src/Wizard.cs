@@ -876,7 +876,7 @@ namespace BRIBELOR
 
         private void nextButton_Click(object sender, System.EventArgs e)
         {
-            bool diffDomains = false;
+            bool kerberosUnsupported = false;
             if (welcome.Visible)
             {
                 backButton.Enabled = true;
@@ -920,7 +920,7 @@ namespace BRIBELOR
             {
                 if (selectSchema.BoxKerberosSupport.Checked)
                 {
-                    bool ret = false;
+                    bool domainsDiffer = false;
                     int cnt = 0;
                     int i = 0;
                     string refDomain = "";
@@ -950,13 +950,13 @@ namespace BRIBELOR
                             // prompt below.
                             if (!refDomain.Equals(curntDomain, StringComparison.OrdinalIgnoreCase))
                             {
-                                ret = true;
+                                domainsDiffer = true;
                             }
                             cnt++;
                         }
                     }
 
-                    if (ret)
+                    if (domainsDiffer)
                     {
                         DialogResult dlgResult = MessageBox.Show(this, "The selected Management Processors are on different network domains, do you want to continue?", "INFORMATION", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                         if (dlgResult == DialogResult.No)
@@ -1022,12 +1022,10 @@ namespace BRIBELOR
                     {
                         if (l.Checked && selectSchema.BoxKerberosSupport.Checked && l.SubItems[4].Text.Equals("Kerberos Unsupported"))
                         {
-                            diffDomains = true;
+                            kerberosUnsupported = true;
                         }
                     }
-                    // Despite its name, this flag here means some checked row does not support
-                    // Kerberos.
-                    if (diffDomains)
+                    if (kerberosUnsupported)
                     {
                         DialogResult dlgResultKerb = MessageBox.Show(this, "Any Management Processor that does not support Kerberos authentication will be filtered out. Do you want to continue anyway?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                         if (dlgResultKerb == DialogResult.No)
@@ -1074,10 +1072,10 @@ namespace BRIBELOR
                     {
                         if (l.Checked && selectSchema.BoxKerberosDisable.Checked && l.SubItems[4].Text.Equals("Kerberos Unsupported"))
                         {
-                            diffDomains = true;
+                            kerberosUnsupported = true;
                         }
                     }
-                    if (diffDomains)
+                    if (kerberosUnsupported)
                     {
                         DialogResult dlgResultKerb = MessageBox.Show(this, "Any Management Processor that does not support Kerberos authentication will be filtered out.", "INFO", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         if (dlgResultKerb == DialogResult.No)
