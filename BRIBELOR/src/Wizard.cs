@@ -593,13 +593,13 @@ namespace BRIBELOR
             setupDirKerberos.setupRIBList.Items.Clear();
 
             //iLO 5
-            string str = kerberosObjectsDisplay.containerDN.Text;
+            string domainName = kerberosObjectsDisplay.containerDN.Text;
             // Everything after the first "DC=" becomes a dotted domain name. For example,
             // "CN=Computers,DC=corp,DC=example,DC=com" gives "corp,DC=example,DC=com" after the
             // cut and "corp.example.com" after the Replace.
-            int dct = str.IndexOf("DC=");
-            str = str.Substring(dct + 3);
-            str = str.Replace(",DC=", ".");
+            int dcIndex = domainName.IndexOf("DC=");
+            domainName = domainName.Substring(dcIndex + 3);
+            domainName = domainName.Replace(",DC=", ".");
 
             foreach (ListViewItem l in kerberosCompObjects.iLOListName.Items)
             {
@@ -618,7 +618,7 @@ namespace BRIBELOR
                         x.SubItems.Add(l.SubItems[7].Text);
                         // Every row gets the same domain name, taken from the one container DN on
                         // the objects display page.
-                        x.SubItems.Add(str); /* append domain name in row 0 */
+                        x.SubItems.Add(domainName); /* append domain name in row 0 */
                         x.SubItems.Add(l.SubItems[8].Text); /* SPN */
                         setupDirKerberos.setupRIBList.Items.Add(x);
                     }
