@@ -1039,8 +1039,8 @@ namespace BRIBELOR
                     // on the current drive.
                     if (!System.IO.File.Exists(Environment.SystemDirectory + "\\ktpass.exe") && !System.IO.File.Exists(Environment.GetEnvironmentVariable("ProgramFiles") + "\\Support Tools\\ktpass.exe") && !System.IO.File.Exists(Environment.GetEnvironmentVariable("ProgramFiles(x86)") + "\\Support Tools\\ktpass.exe") )
                     {
-                        DialogResult resulKtPass = MessageBox.Show(this, "Kerberos configuration can not be carried out from this system, since ktpass.exe is not found at standard path.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        if (resulKtPass == DialogResult.OK)
+                        DialogResult ktPassResult = MessageBox.Show(this, "Kerberos configuration can not be carried out from this system, since ktpass.exe is not found at standard path.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        if (ktPassResult == DialogResult.OK)
                         {
                             selectSchema.Show();
                             return;
