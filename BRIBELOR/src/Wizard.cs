@@ -1129,9 +1129,9 @@ namespace BRIBELOR
             {
                 if (configureKerberos.kerbRealmTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the kerberos realm", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the kerberos realm", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1139,9 +1139,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.kerbAddressTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the KDC server address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the KDC server address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1149,9 +1149,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.kerbPortTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the KDC server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the KDC server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1159,9 +1159,9 @@ namespace BRIBELOR
                 
                 if (configureKerberos.dirAddress.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server Address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server Address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1169,9 +1169,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirServerPort.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1179,9 +1179,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirLoginName.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server login name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server login name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1189,9 +1189,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirPassword.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server password", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server password", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1202,9 +1202,9 @@ namespace BRIBELOR
                     && configureKerberos.contextDn3.Text == "" && configureKerberos.contextDn4.Text == ""
                     && configureKerberos.contextDn5.Text == "" && configureKerberos.contextDn6.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Distinguished name cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Distinguished name cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1213,9 +1213,9 @@ namespace BRIBELOR
                     && configureKerberos.groupSid3.Text == "" && configureKerberos.groupSid4.Text == ""
                     && configureKerberos.groupSid5.Text == "" && configureKerberos.groupSid6.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Group SID cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Group SID cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
