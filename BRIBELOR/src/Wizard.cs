@@ -42,7 +42,7 @@ namespace BRIBELOR
         private DirectoryTests directoryTests;
         private LDAPCACertImport ldapCACertImport;
         private bool kerberosPathInWizard;
-        private int cntiLO;
+        private int kerberosCapableCount;
 
         private System.IO.StreamWriter _outputStream;
 
@@ -61,7 +61,7 @@ namespace BRIBELOR
             // Set only when a Kerberos detour is taken from createObject or configGroups. It is
             // cleared whenever selectSchema is shown again by Back.
             kerberosPathInWizard = false;
-            cntiLO = 0;
+            kerberosCapableCount = 0;
         }
 
         /// <summary>
@@ -989,14 +989,14 @@ namespace BRIBELOR
                 // The counter is recomputed on every pass, so going back and changing the
                 // selection updates it. It counts only checked rows that are not "Unknown" and
                 // whose type is "iLO 3", "iLO 4" or "iLO 5". The Kerberos branches gate on it.
-                cntiLO = 0;
+                kerberosCapableCount = 0;
                 foreach (ListViewItem l in selectSchema.iLOListName.Items)
                 {
                     if (l.Checked && (!l.SubItems[1].Text.Equals("Unknown")))
                     {
                         if (l.SubItems[2].Text.Equals("iLO 3") || l.SubItems[2].Text.Equals("iLO 4") || l.SubItems[2].Text.Equals("iLO 5"))
                         {
-                            cntiLO += 1;
+                            kerberosCapableCount += 1;
                         }
                     }
                 }
@@ -1091,7 +1091,7 @@ namespace BRIBELOR
                     {
                         // Disabling Kerberos needs at least one counted device. With none, the
                         // wizard stays on selectSchema.
-                        if(cntiLO > 0)
+                        if(kerberosCapableCount > 0)
                         {
                             pswdChangeReq = true;
                             simpleChange.KERBDISABLED = true;
@@ -1360,7 +1360,7 @@ namespace BRIBELOR
                 // skipped and the wizard goes on to setupDir.
                 if (selectSchema.KERBEROSTYPE == 2)
                 {
-                    if (cntiLO > 0)
+                    if (kerberosCapableCount > 0)
                     {
                         // This marks that configureKerberos was reached from the directory path.
                         // backButton_Click uses it when leaving setupDir.
@@ -1393,7 +1393,7 @@ namespace BRIBELOR
                 configGroups.Hide();
                 if (selectSchema.KERBEROSTYPE == 2)
                 {
-                    if (cntiLO > 0)
+                    if (kerberosCapableCount > 0)
                     {
                         kerberosPathInWizard = true;
                         configureKerberos.Show();
