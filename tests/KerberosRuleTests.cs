@@ -26,7 +26,7 @@ namespace Security.Tests
 				foreach (var (dn, domain) in new[] { ("CN=Computers,DC=security,DC=test", "security.test"), ("OU=iLO,OU=Lab,DC=lab,DC=corp,DC=test", "lab.corp.test") })
 				{
 					objects.containerDN.Text = dn;
-					Ui.Call(wizard, "CopyFromkerberosObjectToSetupDirKerberos");
+					Ui.Call(wizard, "CopyFromKerberosObjectToSetupDirKerberos");
 					// SetupDirKerberos hands RemoteXML column 8 ";" column 9 as the host and domain for ktpass
 					var row = Assert.Single(setup.setupRIBList.Items.Cast<ListViewItem>());
 					Assert.Equal(new[] { "127.0.5.2", "web01", "web01.lab.corp.test", domain, "Disabled" }, new[] { 0, 1, 8, 9, 10 }.Select(i => row.SubItems[i].Text));

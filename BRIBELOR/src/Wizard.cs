@@ -588,7 +588,7 @@ namespace BRIBELOR
             }
         }
 
-        private void CopyFromkerberosObjectToSetupDirKerberos()
+        private void CopyFromKerberosObjectToSetupDirKerberos()
         {
             setupDirKerberos.setupRIBList.Items.Clear();
 
@@ -626,7 +626,7 @@ namespace BRIBELOR
             }
         }
 
-        private void CopyFromkerberosObjectToSetupDir()
+        private void CopyFromKerberosObjectToSetupDir()
         {
             setupDir.setupRIBList.Items.Clear();
 
@@ -1295,7 +1295,7 @@ namespace BRIBELOR
 
                 // The copy is made before the directory parameters are fetched. It reads only
                 // kerberosCompObjects rows and containerDN.
-                CopyFromkerberosObjectToSetupDirKerberos();
+                CopyFromKerberosObjectToSetupDirKerberos();
                 
                 string dirLogin, dirPassword;
                 configureKerberos.GetParams(out dirLogin, out dirPassword);
