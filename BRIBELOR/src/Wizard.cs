@@ -42,7 +42,7 @@ namespace BRIBELOR
         private DirectoryTests directoryTests;
         private LDAPCACertImport ldapCACertImport;
         private bool kerberosPathInWizard;
-        private int cntiLO;
+        private int kerberosCapableCount;
 
         private System.IO.StreamWriter _outputStream;
 
@@ -61,7 +61,7 @@ namespace BRIBELOR
             // Set only when a Kerberos detour is taken from createObject or configGroups. It is
             // cleared whenever selectSchema is shown again by Back.
             kerberosPathInWizard = false;
-            cntiLO = 0;
+            kerberosCapableCount = 0;
         }
 
         /// <summary>
@@ -588,18 +588,18 @@ namespace BRIBELOR
             }
         }
 
-        private void CopyFromkerberosObjectToSetupDirKerberos()
+        private void CopyFromKerberosObjectToSetupDirKerberos()
         {
             setupDirKerberos.setupRIBList.Items.Clear();
 
             //iLO 5
-            string str = kerberosObjectsDisplay.containerDN.Text;
+            string domainName = kerberosObjectsDisplay.containerDN.Text;
             // Everything after the first "DC=" becomes a dotted domain name. For example,
             // "CN=Computers,DC=corp,DC=example,DC=com" gives "corp,DC=example,DC=com" after the
             // cut and "corp.example.com" after the Replace.
-            int dct = str.IndexOf("DC=");
-            str = str.Substring(dct + 3);
-            str = str.Replace(",DC=", ".");
+            int dcIndex = domainName.IndexOf("DC=");
+            domainName = domainName.Substring(dcIndex + 3);
+            domainName = domainName.Replace(",DC=", ".");
 
             foreach (ListViewItem l in kerberosCompObjects.iLOListName.Items)
             {
@@ -618,7 +618,7 @@ namespace BRIBELOR
                         x.SubItems.Add(l.SubItems[7].Text);
                         // Every row gets the same domain name, taken from the one container DN on
                         // the objects display page.
-                        x.SubItems.Add(str); /* append domain name in row 0 */
+                        x.SubItems.Add(domainName); /* append domain name in row 0 */
                         x.SubItems.Add(l.SubItems[8].Text); /* SPN */
                         setupDirKerberos.setupRIBList.Items.Add(x);
                     }
@@ -626,7 +626,7 @@ namespace BRIBELOR
             }
         }
 
-        private void CopyFromkerberosObjectToSetupDir()
+        private void CopyFromKerberosObjectToSetupDir()
         {
             setupDir.setupRIBList.Items.Clear();
 
@@ -876,7 +876,7 @@ namespace BRIBELOR
 
         private void nextButton_Click(object sender, System.EventArgs e)
         {
-            bool diffDomains = false;
+            bool kerberosUnsupported = false;
             if (welcome.Visible)
             {
                 backButton.Enabled = true;
@@ -920,7 +920,7 @@ namespace BRIBELOR
             {
                 if (selectSchema.BoxKerberosSupport.Checked)
                 {
-                    bool ret = false;
+                    bool domainsDiffer = false;
                     int cnt = 0;
                     int i = 0;
                     string refDomain = "";
@@ -950,13 +950,13 @@ namespace BRIBELOR
                             // prompt below.
                             if (!refDomain.Equals(curntDomain, StringComparison.OrdinalIgnoreCase))
                             {
-                                ret = true;
+                                domainsDiffer = true;
                             }
                             cnt++;
                         }
                     }
 
-                    if (ret)
+                    if (domainsDiffer)
                     {
                         DialogResult dlgResult = MessageBox.Show(this, "The selected Management Processors are on different network domains, do you want to continue?", "INFORMATION", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                         if (dlgResult == DialogResult.No)
@@ -989,14 +989,14 @@ namespace BRIBELOR
                 // The counter is recomputed on every pass, so going back and changing the
                 // selection updates it. It counts only checked rows that are not "Unknown" and
                 // whose type is "iLO 3", "iLO 4" or "iLO 5". The Kerberos branches gate on it.
-                cntiLO = 0;
+                kerberosCapableCount = 0;
                 foreach (ListViewItem l in selectSchema.iLOListName.Items)
                 {
                     if (l.Checked && (!l.SubItems[1].Text.Equals("Unknown")))
                     {
                         if (l.SubItems[2].Text.Equals("iLO 3") || l.SubItems[2].Text.Equals("iLO 4") || l.SubItems[2].Text.Equals("iLO 5"))
                         {
-                            cntiLO += 1;
+                            kerberosCapableCount += 1;
                         }
                     }
                 }
@@ -1022,12 +1022,10 @@ namespace BRIBELOR
                     {
                         if (l.Checked && selectSchema.BoxKerberosSupport.Checked && l.SubItems[4].Text.Equals("Kerberos Unsupported"))
                         {
-                            diffDomains = true;
+                            kerberosUnsupported = true;
                         }
                     }
-                    // Despite its name, this flag here means some checked row does not support
-                    // Kerberos.
-                    if (diffDomains)
+                    if (kerberosUnsupported)
                     {
                         DialogResult dlgResultKerb = MessageBox.Show(this, "Any Management Processor that does not support Kerberos authentication will be filtered out. Do you want to continue anyway?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                         if (dlgResultKerb == DialogResult.No)
@@ -1041,8 +1039,8 @@ namespace BRIBELOR
                     // on the current drive.
                     if (!System.IO.File.Exists(Environment.SystemDirectory + "\\ktpass.exe") && !System.IO.File.Exists(Environment.GetEnvironmentVariable("ProgramFiles") + "\\Support Tools\\ktpass.exe") && !System.IO.File.Exists(Environment.GetEnvironmentVariable("ProgramFiles(x86)") + "\\Support Tools\\ktpass.exe") )
                     {
-                        DialogResult resulKtPass = MessageBox.Show(this, "Kerberos configuration can not be carried out from this system, since ktpass.exe is not found at standard path.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        if (resulKtPass == DialogResult.OK)
+                        DialogResult ktPassResult = MessageBox.Show(this, "Kerberos configuration can not be carried out from this system, since ktpass.exe is not found at standard path.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        if (ktPassResult == DialogResult.OK)
                         {
                             selectSchema.Show();
                             return;
@@ -1074,10 +1072,10 @@ namespace BRIBELOR
                     {
                         if (l.Checked && selectSchema.BoxKerberosDisable.Checked && l.SubItems[4].Text.Equals("Kerberos Unsupported"))
                         {
-                            diffDomains = true;
+                            kerberosUnsupported = true;
                         }
                     }
-                    if (diffDomains)
+                    if (kerberosUnsupported)
                     {
                         DialogResult dlgResultKerb = MessageBox.Show(this, "Any Management Processor that does not support Kerberos authentication will be filtered out.", "INFO", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         if (dlgResultKerb == DialogResult.No)
@@ -1093,7 +1091,7 @@ namespace BRIBELOR
                     {
                         // Disabling Kerberos needs at least one counted device. With none, the
                         // wizard stays on selectSchema.
-                        if(cntiLO > 0)
+                        if(kerberosCapableCount > 0)
                         {
                             pswdChangeReq = true;
                             simpleChange.KERBDISABLED = true;
@@ -1131,9 +1129,9 @@ namespace BRIBELOR
             {
                 if (configureKerberos.kerbRealmTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the kerberos realm", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the kerberos realm", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1141,9 +1139,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.kerbAddressTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the KDC server address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the KDC server address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1151,9 +1149,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.kerbPortTxt.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the KDC server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the KDC server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1161,9 +1159,9 @@ namespace BRIBELOR
                 
                 if (configureKerberos.dirAddress.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server Address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server Address", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1171,9 +1169,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirServerPort.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server port", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1181,9 +1179,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirLoginName.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server login name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server login name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1191,9 +1189,9 @@ namespace BRIBELOR
 
                 if (configureKerberos.dirPassword.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Please enter the directory server password", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Please enter the directory server password", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1204,9 +1202,9 @@ namespace BRIBELOR
                     && configureKerberos.contextDn3.Text == "" && configureKerberos.contextDn4.Text == ""
                     && configureKerberos.contextDn5.Text == "" && configureKerberos.contextDn6.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Distinguished name cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Distinguished name cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1215,9 +1213,9 @@ namespace BRIBELOR
                     && configureKerberos.groupSid3.Text == "" && configureKerberos.groupSid4.Text == ""
                     && configureKerberos.groupSid5.Text == "" && configureKerberos.groupSid6.Text == "")
                 {
-                    DialogResult ConfigReult = MessageBox.Show(this, "Group SID cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult configResult = MessageBox.Show(this, "Group SID cannot be blank", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (ConfigReult == DialogResult.OK)
+                    if (configResult == DialogResult.OK)
                     {
                         return;
                     }
@@ -1265,10 +1263,10 @@ namespace BRIBELOR
                     }
                 }
 
-                string moddnforkerb1, moddnforkerb2;
+                string dirLogin, dirPassword;
                 // The parameters are fetched again at each step, so edits made on
                 // configureKerberos after going back are picked up.
-                configureKerberos.GetParams(out moddnforkerb1, out moddnforkerb2);
+                configureKerberos.GetParams(out dirLogin, out dirPassword);
 
 
                 kerberosCompObjects.Hide();
@@ -1277,7 +1275,7 @@ namespace BRIBELOR
 
 
                 kerberosObjectsDisplay.Settings(configureKerberos.KerberosAddress, configureKerberos.KerberosPort, configureKerberos.KerberosRealm, configureKerberos.DirAddress,
-                    configureKerberos.DirPort, moddnforkerb1, moddnforkerb2, scan.GetDictionary);
+                    configureKerberos.DirPort, dirLogin, dirPassword, scan.GetDictionary);
                 kerberosObjectsDisplay.Show();
 
                 titleLabel.Text = kerberosObjectsDisplay.title;
@@ -1297,15 +1295,15 @@ namespace BRIBELOR
 
                 // The copy is made before the directory parameters are fetched. It reads only
                 // kerberosCompObjects rows and containerDN.
-                CopyFromkerberosObjectToSetupDirKerberos();
+                CopyFromKerberosObjectToSetupDirKerberos();
                 
-                string moddnforldap1, moddnforldap2;
-                configureKerberos.GetParams(out moddnforldap1, out moddnforldap2);
+                string dirLogin, dirPassword;
+                configureKerberos.GetParams(out dirLogin, out dirPassword);
 
 
                 kerberosObjectsDisplay.Hide();
 
-                setupDirKerberos.Settings(configureKerberos.DirAddress, configureKerberos.DirPort, moddnforldap1, moddnforldap2, "", selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, true, configureKerberos.grs);
+                setupDirKerberos.Settings(configureKerberos.DirAddress, configureKerberos.DirPort, dirLogin, dirPassword, "", selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, true, configureKerberos.grs);
                 setupDirKerberos.KerberosSettings(configureKerberos.KerberosAddress, configureKerberos.KerberosPort, configureKerberos.KerberosRealm, kerberosObjectsDisplay.KerberosDictionary, configureKerberos.GetSID, true,  kerberosObjectsDisplay.domainNameK);
                 setupDirKerberos.Show();
 
@@ -1353,8 +1351,8 @@ namespace BRIBELOR
             else if (createObject.Visible)
             {
                 createObject.Hide();
-                string moddn1, moddn2, initPswd;
-                createObject.GetParms(out moddn1, out moddn2, out initPswd);
+                string dirLogin, dirPassword, initPswd;
+                createObject.GetParms(out dirLogin, out dirPassword, out initPswd);
 
                 // With Kerberos type 2 and at least one counted device, the wizard detours to
                 // configureKerberos with the directory settings prefilled. It returns before
@@ -1362,13 +1360,13 @@ namespace BRIBELOR
                 // skipped and the wizard goes on to setupDir.
                 if (selectSchema.KERBEROSTYPE == 2)
                 {
-                    if (cntiLO > 0)
+                    if (kerberosCapableCount > 0)
                     {
                         // This marks that configureKerberos was reached from the directory path.
                         // backButton_Click uses it when leaving setupDir.
                         kerberosPathInWizard = true;
                         configureKerberos.PopulateDirAddress = true;
-                        configureKerberos.DirectorySettings(createObject.DirAddress, moddn1, moddn2);
+                        configureKerberos.DirectorySettings(createObject.DirAddress, dirLogin, dirPassword);
                         configureKerberos.Show();
                         titleLabel.Text = configureKerberos.title;
                         descriptionLabel.Text = configureKerberos.description;
@@ -1383,7 +1381,7 @@ namespace BRIBELOR
 
                 CopyFromCreateObjectToSetupDir();
     
-                setupDir.Settings(createObject.DirAddress, createObject.DirPort, moddn1, moddn2, initPswd, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null, false);
+                setupDir.Settings(createObject.DirAddress, createObject.DirPort, dirLogin, dirPassword, initPswd, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null, false);
                 setupDir.KerberosSettings("", "", "", null, new string[1], false);
                 setupDir.Show();
                 titleLabel.Text = setupDir.title;
@@ -1395,7 +1393,7 @@ namespace BRIBELOR
                 configGroups.Hide();
                 if (selectSchema.KERBEROSTYPE == 2)
                 {
-                    if (cntiLO > 0)
+                    if (kerberosCapableCount > 0)
                     {
                         kerberosPathInWizard = true;
                         configureKerberos.Show();
