@@ -1126,27 +1126,27 @@ namespace BRIBELOR
 			Trace.WriteLine(res);
 			if (res.Contains("STATUS=\"0x0026\""))
 			{
-				retVal = 1;
+				retVal = Constants.INSUFFICIENT_PIR;
 			}
 			else if (res.Contains("STATUS=\"0x0055\""))
 			{
-				retVal = 3;
+				retVal = Constants.DUPLICATE_GROUP;
 			}
 			else if (res.Contains("STATUS=\"0x00AA\""))
 			{
-				retVal = 2;
+				retVal = Constants.INVALID_GROUPNAME;
 			}
 			else if (res.Contains("STATUS=\"0x0034\""))
 			{
-				retVal = 5;
+				retVal = Constants.CANNOT_DISABLE_BOTH_LDAP_AND_LOCAL;
 			}
 			else if (res.Contains("STATUS=\"0x005F\""))
 			{
-				retVal = 4;
+				retVal = Constants.LOGIN_FAILED;
 			}
 			else
 			{
-				retVal = 0;
+				retVal = Constants.SUCCESS;
 			}
 
 			return retVal;
@@ -1237,15 +1237,15 @@ namespace BRIBELOR
 			Trace.WriteLine("Recieving ...\n " + res + "\n");
 			if (res.Contains("STATUS=\"0x0026\""))
 			{
-				retVal = 1;
+				retVal = Constants.INSUFFICIENT_PIR;
 			}
 			else if (res.Contains("STATUS=\"0x0034\""))
 			{
-				retVal = 5;
+				retVal = Constants.CANNOT_DISABLE_BOTH_LDAP_AND_LOCAL;
 			}
 			else
 			{
-				retVal = 0;
+				retVal = Constants.SUCCESS;
 			}
 			return retVal;
 		}
