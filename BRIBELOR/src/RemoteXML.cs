@@ -712,7 +712,7 @@ namespace BRIBELOR
 			BinaryReader br = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read));
 			int bufferSize = (int)br.BaseStream.Length;
 			Byte[] imageData = new Byte[bufferSize];
-			br.Read(imageData, 0, (int)bufferSize);
+			br.Read(imageData, 0, bufferSize);
 			br.Close();
 
 			String boundary = "------hpiLO3t";
@@ -1870,7 +1870,7 @@ namespace BRIBELOR
 					fs.Read(keytabBytes, 0, Convert.ToInt32(fs.Length));
 					fs.Close();
 					string keytab_base64 = System.Convert.ToBase64String(
-						  keytabBytes , 0, keytabBytes.Length, (Base64FormattingOptions)Base64FormattingOptions.None);
+						  keytabBytes , 0, keytabBytes.Length, Base64FormattingOptions.None);
 
 					if (File.Exists(outputKeytab))
 					{
