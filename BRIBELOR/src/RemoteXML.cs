@@ -772,15 +772,15 @@ namespace BRIBELOR
 			int bytesReceived = 0;
 			char[] receiveBuffer = new char[20480];
 			String cookie = string.Empty;
-			bool finished = true;
+			bool receiving = true;
 
 			//Receive the Cookie from the FW
-			while (finished)
+			while (receiving)
 			{
 				fileConnection.ReceiveFW(ref bytesReceived, ref receiveBuffer);
 
 				if (bytesReceived == 0)
-					finished = false;
+					receiving = false;
 
 				if (bytesReceived < 0)
 				{
@@ -798,7 +798,7 @@ namespace BRIBELOR
 					cookie = cookie.Substring(0, 70);
 					cookie += "\r\n";
 					System.Diagnostics.Trace.WriteLine(cookie);
-					finished = false;
+					receiving = false;
 				}
 			}
 
