@@ -616,8 +616,8 @@ namespace BRIBELOR
 			aBoundry += value.ToString();
 			aBoundry += "k";
 			Byte[] searchBoundary = new byte[aBoundry.Length];
-			ASCIIEncoding bundlyBundle = new ASCIIEncoding();
-			bundlyBundle.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
+			ASCIIEncoding encoding = new ASCIIEncoding();
+			encoding.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
 			while (checkForPattern(ref buff, searchBoundary) != -1)
 			{
 				aBoundry = "--------hpiLO3m";
@@ -625,7 +625,7 @@ namespace BRIBELOR
 				aBoundry += value.ToString();
 				aBoundry += "k";
 				searchBoundary = new byte[aBoundry.Length];
-				bundlyBundle.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
+				encoding.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
 			}
 			return aBoundry;
 		}
