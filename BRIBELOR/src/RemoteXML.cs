@@ -1812,7 +1812,7 @@ namespace BRIBELOR
 			}
 		}
 
-		private string createKeytab_base64(string realm, string domainS, string mpType)
+		private string createKeytab_base64(string realm, string hostAndDomain, string mpType)
 		{
 			string ktpassLocation = "";
 			string outputKeytab = System.Environment.SystemDirectory + "\\tmp.keytab";
@@ -1831,9 +1831,9 @@ namespace BRIBELOR
 
 			try
 			{
-				int len = domainS.IndexOf(";");
-				string domain = domainS.Substring(len + 1);
-				string hostStr = domainS.Substring(0, len);
+				int separator = hostAndDomain.IndexOf(";");
+				string domain = hostAndDomain.Substring(separator + 1);
+				string hostStr = hostAndDomain.Substring(0, separator);
 				string encryptionType;
 				if (((mpType == "iLO 5")) || (fips_status != null && fips_status.ToLower() == "enabled"))
 				{
