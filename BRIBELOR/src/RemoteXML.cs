@@ -1062,10 +1062,9 @@ namespace BRIBELOR
 			myPackage.Add("</DIR_INFO>\r\n");
 			myPackage.Add("</LOGIN>\r\n");
 			myPackage.Add("</RIBCL>\r\n");
-			int myPackageLength = 0, index = 0;
+			int myPackageLength = 0;
 			foreach (string line in myPackage)
 			{
-				++index;
 				myPackageLength += line.Length;
 			}
 			String[] strarrayReq = 
@@ -1174,10 +1173,9 @@ namespace BRIBELOR
 			myPackage.Add("</DIR_INFO>\r\n");
 			myPackage.Add("</LOGIN>\r\n");
 			myPackage.Add("</RIBCL>\r\n");
-			int myPackageLength = 0, index = 0;
+			int myPackageLength = 0;
 			foreach (string line in myPackage)
 			{
-				++index;
 				myPackageLength += line.Length;
 			}
 			String[] strarrayReq = 
