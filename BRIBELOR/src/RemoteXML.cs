@@ -1074,14 +1074,7 @@ namespace BRIBELOR
 					"Content-length: " + myPackageLength.ToString() + "\r\n" ,
 					"Connection: Close\r\n",
 					"\r\n"};
-			try
-			{
-				OpenTCPSession();
-			}
-			catch
-			{
-				throw;
-			}
+			OpenTCPSession();
 
 			Byte[] responseString = new Byte[4096];
 			try
@@ -1185,14 +1178,7 @@ namespace BRIBELOR
 					"Content-length: " + myPackageLength.ToString() + "\r\n" ,
 					"Connection: Close\r\n",
 					"\r\n"};
-			try
-			{
-				OpenTCPSession();
-			}
-			catch
-			{
-				throw;
-			}
+			OpenTCPSession();
 			Byte[] responseString = new Byte[4096];
 			try
 			{
