@@ -876,9 +876,7 @@ namespace BRIBELOR
 			}
 			if (this.KerberosSettingRequired)
 			{
-				string domainString = this.domainName;
-				string keytabString = "";
-				keytabString = createKeytab_base64(this.kerberosRealmValue, domainString, mpType);
+				string keytabString = createKeytab_base64(this.kerberosRealmValue, this.domainName, mpType);
 				if (keytabString == null)
 				{
 					throw new Exception("ktpass Failed");
