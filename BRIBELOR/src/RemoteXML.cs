@@ -1647,7 +1647,7 @@ namespace BRIBELOR
 
 				if (type != "Unknown")
 				{
-					if (((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
+					if ((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
 					{
 						OpenTCPSession();
 						List<String> ldapGetCaCertRequest = new List<String>();
