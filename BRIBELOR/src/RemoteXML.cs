@@ -1381,7 +1381,7 @@ namespace BRIBELOR
 										"Transfer_Encoding: chunked\r\n",
 										"Content-length: " + length + "\r\n",
 										"Connection: Close\r\n\r\n"};
-			String[] strResp = {"<RIBCL VERSION=\"2.20\">\r\n",
+			String[] script = {"<RIBCL VERSION=\"2.20\">\r\n",
 								"<LOGIN USER_LOGIN=\"" + this.loginName + "\" PASSWORD=\"" + this.password + "\">\r\n",
 									"<RIB_INFO MODE=\"read\">\r\n",
 										"<GET_FW_VERSION />\r\n",
@@ -1413,9 +1413,9 @@ namespace BRIBELOR
 					tcpSession.Write(ClientString, 0, byteCountTx);
 					Trace.WriteLine("sendiLOHeader: Sending iLO header...\n " + Encoding.UTF8.GetString(ClientString) + "\n");
 				}
-				for (int i = 0; i < strResp.Length; i++)
+				for (int i = 0; i < script.Length; i++)
 				{
-					String data = strResp[i];
+					String data = script[i];
 					ASCIIEncoding encoder = new ASCIIEncoding();
 					int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
 					tcpSession.Write(ClientString, 0, byteCountTx);
