@@ -1434,7 +1434,6 @@ namespace BRIBELOR
 					int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 					int footerLengthToRemove = 2; //"\r\n"
 					Array.Clear(ClientString, 0, ClientString.Length);
-					numberOfBytesRead = 0;
 					numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
 					if (numberOfBytesRead != 0)
 					{
@@ -1710,7 +1709,6 @@ namespace BRIBELOR
 								int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 								int footerLengthToRemove = 2; //"\r\n"
 								Array.Clear(ClientString, 0, ClientString.Length);
-								numberOfBytesRead = 0;
 								numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
 								if (numberOfBytesRead != 0)
 								{
