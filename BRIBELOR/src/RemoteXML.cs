@@ -793,7 +793,7 @@ namespace BRIBELOR
 				String cookieBlock = "Set-Cookie: RibclFlash=";
 				if (tempCookie.Contains(cookieBlock))
 				{
-					int indexVal = tempCookie.IndexOf("Set-Cookie: RibclFlash=");
+					int indexVal = tempCookie.IndexOf(cookieBlock);
 					cookie = tempCookie.Substring(indexVal + 4);
 					cookie = cookie.Substring(0, 70);
 					cookie += "\r\n";
