@@ -1074,21 +1074,21 @@ namespace BRIBELOR
 					"\r\n"};
 			OpenTCPSession();
 
-			Byte[] responseString = new Byte[4096];
+			Byte[] buffer = new Byte[4096];
 			try
 			{
 				foreach (String line in strarrayReq)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(line, 0, line.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, line.Length);
-					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(responseString) + "\n");
+					encoding.GetBytes(line, 0, line.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, line.Length);
+					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
 				foreach (String chunk in myPackage)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(chunk, 0, chunk.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, chunk.Length);
+					encoding.GetBytes(chunk, 0, chunk.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, chunk.Length);
 					Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 				}
 			}
@@ -1104,11 +1104,11 @@ namespace BRIBELOR
 			Char[] chars;
 			do
 			{
-				Array.Clear(responseString, 0, responseString.Length);
-				bytesReceived = tcpSession.Read(responseString, 0, responseString.Length);
+				Array.Clear(buffer, 0, buffer.Length);
+				bytesReceived = tcpSession.Read(buffer, 0, buffer.Length);
 				utf8Decoder = Encoding.UTF8.GetDecoder();
-				chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 				res = myCompleteMessage.ToString();
 			}
@@ -1177,21 +1177,21 @@ namespace BRIBELOR
 					"Connection: Close\r\n",
 					"\r\n"};
 			OpenTCPSession();
-			Byte[] responseString = new Byte[4096];
+			Byte[] buffer = new Byte[4096];
 			try
 			{
 				foreach (String line in strarrayReq)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(line, 0, line.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, line.Length);
-					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(responseString) + "\n");
+					encoding.GetBytes(line, 0, line.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, line.Length);
+					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
 				foreach (String chunk in myPackage)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(chunk, 0, chunk.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, chunk.Length);
+					encoding.GetBytes(chunk, 0, chunk.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, chunk.Length);
 					Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 				}
 			}
@@ -1207,11 +1207,11 @@ namespace BRIBELOR
 			Char[] chars;
 			do
 			{
-				Array.Clear(responseString, 0, responseString.Length);
-				bytesReceived = tcpSession.Read(responseString, 0, responseString.Length);
+				Array.Clear(buffer, 0, buffer.Length);
+				bytesReceived = tcpSession.Read(buffer, 0, buffer.Length);
 				utf8Decoder = Encoding.UTF8.GetDecoder();
-				chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 				res = myCompleteMessage.ToString();
 			}
@@ -1313,14 +1313,14 @@ namespace BRIBELOR
 				tcpSession.Write(encoding.GetBytes(chunk), 0, chunk.Length);
 				Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 			}
-			Byte[] responseString = new Byte[4096];
+			Byte[] buffer = new Byte[4096];
 			int bytesReceived;
 			StringBuilder myCompleteMessage = new StringBuilder();
 			Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
-			while ((bytesReceived = tcpSession.Read(responseString, 0, responseString.Length)) != 0)
+			while ((bytesReceived = tcpSession.Read(buffer, 0, buffer.Length)) != 0)
 			{
-				Char[] chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				Char[] chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 			}
 			string res = myCompleteMessage.ToString();
