@@ -465,11 +465,11 @@ namespace BRIBELOR
 		private String SendLine(String line)
 		{
 			String inStr = "";
-			Byte[] ClientString = new byte[4096];	// receive buffer
+			Byte[] buffer = new byte[4096];	// receive buffer
 
 			StringBuilder myCompleteMessage = new StringBuilder();
 			ASCIIEncoding encoding = new ASCIIEncoding();
-			encoding.GetBytes(line, 0, line.Length, ClientString, 0);
+			encoding.GetBytes(line, 0, line.Length, buffer, 0);
 			int totalBytesRead = 0;
 
 			Trace.WriteLine("");
@@ -479,20 +479,20 @@ namespace BRIBELOR
 
 			try
 			{
-				this.tcpSession.Write(ClientString, 0, line.Length);
+				this.tcpSession.Write(buffer, 0, line.Length);
 
-				Trace.WriteLine("Sending ...\n " + ClientString + "\n");
+				Trace.WriteLine("Sending ...\n " + buffer + "\n");
 				Trace.WriteLine("Waiting for Read()");
 				int numberOfBytesRead = -1;
 				int num_iterations = 0;
 				do
 				{
-					numberOfBytesRead = this.tcpSession.Read(ClientString, 0, ClientString.Length);
+					numberOfBytesRead = this.tcpSession.Read(buffer, 0, buffer.Length);
 					++num_iterations;
 
 					Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
-					Char[] chars = new Char[utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead)];
-					utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, chars, 0);
+					Char[] chars = new Char[utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead)];
+					utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, chars, 0);
 					myCompleteMessage.Append(chars);
 					totalBytesRead += numberOfBytesRead;
 
@@ -1399,7 +1399,7 @@ namespace BRIBELOR
 								"</RIBCL>\r\n\r\n"};
 			
 			//Declare and initialize the transmit and receive buffers.
-			Byte[] ClientString = new byte[4096];
+			Byte[] buffer = new byte[4096];
 			int bytesReceived = 0;
 
 			try
@@ -1409,16 +1409,16 @@ namespace BRIBELOR
 				{
 					String data = strarrayReq[i];
 					ASCIIEncoding encoder = new ASCIIEncoding();
-					int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-					tcpSession.Write(ClientString, 0, byteCountTx);
-					Trace.WriteLine("sendiLOHeader: Sending iLO header...\n " + Encoding.UTF8.GetString(ClientString) + "\n");
+					int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, byteCountTx);
+					Trace.WriteLine("sendiLOHeader: Sending iLO header...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
 				for (int i = 0; i < script.Length; i++)
 				{
 					String data = script[i];
 					ASCIIEncoding encoder = new ASCIIEncoding();
-					int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-					tcpSession.Write(ClientString, 0, byteCountTx);
+					int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, byteCountTx);
 					Trace.WriteLine("sendiLOHeader: Sending script ...\n " + MaskSecrets(data) + "\n");
 				}
 				Trace.WriteLine("sendiLOHeader: Waiting for Read()");
@@ -1433,14 +1433,14 @@ namespace BRIBELOR
 					StringBuilder myCompleteMessage = new StringBuilder();
 					int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 					int footerLengthToRemove = 2; //"\r\n"
-					Array.Clear(ClientString, 0, ClientString.Length);
-					numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
+					Array.Clear(buffer, 0, buffer.Length);
+					numberOfBytesRead = tcpSession.Read(buffer, 0, buffer.Length);
 					if (numberOfBytesRead != 0)
 					{
 						//Offset the response header and local 2 character echoes from printing.
-						int charLen = utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead);
+						int charLen = utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead);
 						Char[] decodedChars = new Char[charLen];
-						utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, decodedChars, 0);
+						utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, decodedChars, 0);
 						myCompleteMessage.Append(decodedChars);
 						Trace.WriteLine("sendiLOHeader: (Chunk response) length:" + charLen + "\n");
 						Trace.WriteLine("sendiLOHeader: (Chunk response) Data:" + myCompleteMessage.ToString() + "\n");
@@ -1672,7 +1672,7 @@ namespace BRIBELOR
 								"Connection: Close\r\n\r\n"};
 
 						//Declare and initialize the transmit and receive buffers.
-						ClientString = new byte[4096];
+						buffer = new byte[4096];
 						bytesReceived = 0;
 
 						try
@@ -1682,18 +1682,18 @@ namespace BRIBELOR
 							{
 								String data = ldapCertHeader[i];
 								ASCIIEncoding encoder = new ASCIIEncoding();
-								int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-								tcpSession.Write(ClientString, 0, byteCountTx);
-								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS header...\n " + ClientString + "\n");
+								int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+								tcpSession.Write(buffer, 0, byteCountTx);
+								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS header...\n " + buffer + "\n");
 							}
 
 							for (int i = 0; i < ldapGetCaCertRequest.Count; i++)
 							{
 								String data = ldapGetCaCertRequest[i];
 								ASCIIEncoding encoder = new ASCIIEncoding();
-								int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-								tcpSession.Write(ClientString, 0, byteCountTx);
-								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS script ...\n " + ClientString + "\n");
+								int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+								tcpSession.Write(buffer, 0, byteCountTx);
+								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS script ...\n " + buffer + "\n");
 							}
 
 							Trace.WriteLine("Waiting for Read - GET_LDAP_CA_CERTIFICATE_STATUS ()");
@@ -1708,14 +1708,14 @@ namespace BRIBELOR
 								StringBuilder myCompleteMessage = new StringBuilder();
 								int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 								int footerLengthToRemove = 2; //"\r\n"
-								Array.Clear(ClientString, 0, ClientString.Length);
-								numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
+								Array.Clear(buffer, 0, buffer.Length);
+								numberOfBytesRead = tcpSession.Read(buffer, 0, buffer.Length);
 								if (numberOfBytesRead != 0)
 								{
 									//Offset the response header and local 2 character echoes from printing.
-									int charLen = utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead);
+									int charLen = utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead);
 									Char[] decodedChars = new Char[charLen];
-									utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, decodedChars, 0);
+									utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, decodedChars, 0);
 									myCompleteMessage.Append(decodedChars);
 									Trace.WriteLine("RunTestsOnIndividualiLO: (Chunk response) Length:" + charLen + "\n");
 									Trace.WriteLine("RunTestsOnIndividualiLO: (Chunk response) Data  :" + myCompleteMessage.ToString() + "\n");
