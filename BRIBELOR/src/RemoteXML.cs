@@ -557,10 +557,9 @@ namespace BRIBELOR
 			String ret = null;
 			Regex regex = new Regex(name + "\\s*=\\s*" + "(?:\"(?<1>[^\"]*)\")", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Match m = regex.Match(buffer);
-			while (m.Success)
+			if (m.Success)
 			{
 				ret = m.Groups[1].ToString();
-				break;
 			}
 			return ret;
 		}
@@ -570,10 +569,9 @@ namespace BRIBELOR
 			String ret = null;
 			Regex regex = new Regex(name + "=" + "(?:\'(?<1>[^\"]*)\')", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Match m = regex.Match(buffer);
-			while (m.Success)
+			if (m.Success)
 			{
 				ret = m.Groups[1].ToString();
-				break;
 			}
 			return ret;
 		}
