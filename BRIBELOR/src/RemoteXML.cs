@@ -153,7 +153,7 @@ namespace BRIBELOR
 		public bool checkiLODevice()
 		{
 			bool status = false;
-			string tempString = "";
+			string answer = "";
 
 			Trace.WriteLine("Inside checkiLODevice()..");
 			Trace.WriteLine(ipAddress + "\n");
@@ -213,20 +213,20 @@ namespace BRIBELOR
 						utf8Decoder.GetChars(writeBuff, 0, numberOfBytesRead, chars, 0);
 						myCompleteMessage.Append(chars);
 
-						tempString = myCompleteMessage.ToString();
-						Trace.WriteLine("checkiLODevice: Read string\n" + tempString);
-						if ((tempString.IndexOf("Bad Request") > 0) || (tempString.IndexOf("Not Implemented") > 0) || (tempString.IndexOf("</HTML>") > 0) || (tempString.IndexOf("Connection: close") > 0) )
+						answer = myCompleteMessage.ToString();
+						Trace.WriteLine("checkiLODevice: Read string\n" + answer);
+						if ((answer.IndexOf("Bad Request") > 0) || (answer.IndexOf("Not Implemented") > 0) || (answer.IndexOf("</HTML>") > 0) || (answer.IndexOf("Connection: close") > 0) )
 						{
 							break;
 						}
 
-						if (tempString.IndexOf("</RIBCL>") != -1 || tempString.IndexOf("<END_RIBCL/>") != -1)
+						if (answer.IndexOf("</RIBCL>") != -1 || answer.IndexOf("<END_RIBCL/>") != -1)
 						{
 							break;
 						}
 					}while (numberOfBytesRead != 0);
 
-				if (tempString.IndexOf("1.1 200 OK") > 0)
+				if (answer.IndexOf("1.1 200 OK") > 0)
 				{
 					status = true;
 				}
