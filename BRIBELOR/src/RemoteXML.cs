@@ -153,7 +153,7 @@ namespace BRIBELOR
 		public bool checkiLODevice()
 		{
 			bool status = false;
-			string tempString = "";
+			string answer = "";
 
 			Trace.WriteLine("Inside checkiLODevice()..");
 			Trace.WriteLine(ipAddress + "\n");
@@ -213,20 +213,20 @@ namespace BRIBELOR
 						utf8Decoder.GetChars(writeBuff, 0, numberOfBytesRead, chars, 0);
 						myCompleteMessage.Append(chars);
 
-						tempString = myCompleteMessage.ToString();
-						Trace.WriteLine("checkiLODevice: Read string\n" + tempString);
-						if ((tempString.IndexOf("Bad Request") > 0) || (tempString.IndexOf("Not Implemented") > 0) || (tempString.IndexOf("</HTML>") > 0) || (tempString.IndexOf("Connection: close") > 0) )
+						answer = myCompleteMessage.ToString();
+						Trace.WriteLine("checkiLODevice: Read string\n" + answer);
+						if ((answer.IndexOf("Bad Request") > 0) || (answer.IndexOf("Not Implemented") > 0) || (answer.IndexOf("</HTML>") > 0) || (answer.IndexOf("Connection: close") > 0) )
 						{
 							break;
 						}
 
-						if (tempString.IndexOf("</RIBCL>") != -1 || tempString.IndexOf("<END_RIBCL/>") != -1)
+						if (answer.IndexOf("</RIBCL>") != -1 || answer.IndexOf("<END_RIBCL/>") != -1)
 						{
 							break;
 						}
 					}while (numberOfBytesRead != 0);
 
-				if (tempString.IndexOf("1.1 200 OK") > 0)
+				if (answer.IndexOf("1.1 200 OK") > 0)
 				{
 					status = true;
 				}
@@ -465,11 +465,11 @@ namespace BRIBELOR
 		private String SendLine(String line)
 		{
 			String inStr = "";
-			Byte[] ClientString = new byte[4096];	// receive buffer
+			Byte[] buffer = new byte[4096];	// receive buffer
 
 			StringBuilder myCompleteMessage = new StringBuilder();
 			ASCIIEncoding encoding = new ASCIIEncoding();
-			encoding.GetBytes(line, 0, line.Length, ClientString, 0);
+			encoding.GetBytes(line, 0, line.Length, buffer, 0);
 			int totalBytesRead = 0;
 
 			Trace.WriteLine("");
@@ -479,20 +479,20 @@ namespace BRIBELOR
 
 			try
 			{
-				this.tcpSession.Write(ClientString, 0, line.Length);
+				this.tcpSession.Write(buffer, 0, line.Length);
 
-				Trace.WriteLine("Sending ...\n " + ClientString + "\n");
+				Trace.WriteLine("Sending ...\n " + buffer + "\n");
 				Trace.WriteLine("Waiting for Read()");
 				int numberOfBytesRead = -1;
 				int num_iterations = 0;
 				do
 				{
-					numberOfBytesRead = this.tcpSession.Read(ClientString, 0, ClientString.Length);
+					numberOfBytesRead = this.tcpSession.Read(buffer, 0, buffer.Length);
 					++num_iterations;
 
 					Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
-					Char[] chars = new Char[utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead)];
-					utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, chars, 0);
+					Char[] chars = new Char[utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead)];
+					utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, chars, 0);
 					myCompleteMessage.Append(chars);
 					totalBytesRead += numberOfBytesRead;
 
@@ -557,10 +557,9 @@ namespace BRIBELOR
 			String ret = null;
 			Regex regex = new Regex(name + "\\s*=\\s*" + "(?:\"(?<1>[^\"]*)\")", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Match m = regex.Match(buffer);
-			while (m.Success)
+			if (m.Success)
 			{
 				ret = m.Groups[1].ToString();
-				break;
 			}
 			return ret;
 		}
@@ -570,10 +569,9 @@ namespace BRIBELOR
 			String ret = null;
 			Regex regex = new Regex(name + "=" + "(?:\'(?<1>[^\"]*)\')", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Match m = regex.Match(buffer);
-			while (m.Success)
+			if (m.Success)
 			{
 				ret = m.Groups[1].ToString();
-				break;
 			}
 			return ret;
 		}
@@ -616,8 +614,8 @@ namespace BRIBELOR
 			aBoundry += value.ToString();
 			aBoundry += "k";
 			Byte[] searchBoundary = new byte[aBoundry.Length];
-			ASCIIEncoding bundlyBundle = new ASCIIEncoding();
-			bundlyBundle.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
+			ASCIIEncoding encoding = new ASCIIEncoding();
+			encoding.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
 			while (checkForPattern(ref buff, searchBoundary) != -1)
 			{
 				aBoundry = "--------hpiLO3m";
@@ -625,7 +623,7 @@ namespace BRIBELOR
 				aBoundry += value.ToString();
 				aBoundry += "k";
 				searchBoundary = new byte[aBoundry.Length];
-				bundlyBundle.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
+				encoding.GetBytes(aBoundry, 0, aBoundry.Length, searchBoundary, 0);
 			}
 			return aBoundry;
 		}
@@ -712,7 +710,7 @@ namespace BRIBELOR
 			BinaryReader br = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read));
 			int bufferSize = (int)br.BaseStream.Length;
 			Byte[] imageData = new Byte[bufferSize];
-			br.Read(imageData, 0, (int)bufferSize);
+			br.Read(imageData, 0, bufferSize);
 			br.Close();
 
 			String boundary = "------hpiLO3t";
@@ -772,15 +770,15 @@ namespace BRIBELOR
 			int bytesReceived = 0;
 			char[] receiveBuffer = new char[20480];
 			String cookie = string.Empty;
-			bool finished = true;
+			bool receiving = true;
 
 			//Receive the Cookie from the FW
-			while (finished)
+			while (receiving)
 			{
 				fileConnection.ReceiveFW(ref bytesReceived, ref receiveBuffer);
 
 				if (bytesReceived == 0)
-					finished = false;
+					receiving = false;
 
 				if (bytesReceived < 0)
 				{
@@ -793,12 +791,12 @@ namespace BRIBELOR
 				String cookieBlock = "Set-Cookie: RibclFlash=";
 				if (tempCookie.Contains(cookieBlock))
 				{
-					int indexVal = tempCookie.IndexOf("Set-Cookie: RibclFlash=");
+					int indexVal = tempCookie.IndexOf(cookieBlock);
 					cookie = tempCookie.Substring(indexVal + 4);
 					cookie = cookie.Substring(0, 70);
 					cookie += "\r\n";
 					System.Diagnostics.Trace.WriteLine(cookie);
-					finished = false;
+					receiving = false;
 				}
 			}
 
@@ -876,9 +874,7 @@ namespace BRIBELOR
 			}
 			if (this.KerberosSettingRequired)
 			{
-				string domainString = this.domainName;
-				string keytabString = "";
-				keytabString = createKeytab_base64(this.kerberosRealmValue, domainString, mpType);
+				string keytabString = createKeytab_base64(this.kerberosRealmValue, this.domainName, mpType);
 				if (keytabString == null)
 				{
 					throw new Exception("ktpass Failed");
@@ -1062,10 +1058,9 @@ namespace BRIBELOR
 			myPackage.Add("</DIR_INFO>\r\n");
 			myPackage.Add("</LOGIN>\r\n");
 			myPackage.Add("</RIBCL>\r\n");
-			int myPackageLength = 0, index = 0;
+			int myPackageLength = 0;
 			foreach (string line in myPackage)
 			{
-				++index;
 				myPackageLength += line.Length;
 			}
 			String[] strarrayReq = 
@@ -1075,30 +1070,23 @@ namespace BRIBELOR
 					"Content-length: " + myPackageLength.ToString() + "\r\n" ,
 					"Connection: Close\r\n",
 					"\r\n"};
-			try
-			{
-				OpenTCPSession();
-			}
-			catch
-			{
-				throw;
-			}
+			OpenTCPSession();
 
-			Byte[] responseString = new Byte[4096];
+			Byte[] buffer = new Byte[4096];
 			try
 			{
 				foreach (String line in strarrayReq)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(line, 0, line.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, line.Length);
-					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(responseString) + "\n");
+					encoding.GetBytes(line, 0, line.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, line.Length);
+					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
 				foreach (String chunk in myPackage)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(chunk, 0, chunk.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, chunk.Length);
+					encoding.GetBytes(chunk, 0, chunk.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, chunk.Length);
 					Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 				}
 			}
@@ -1114,11 +1102,11 @@ namespace BRIBELOR
 			Char[] chars;
 			do
 			{
-				Array.Clear(responseString, 0, responseString.Length);
-				bytesReceived = tcpSession.Read(responseString, 0, responseString.Length);
+				Array.Clear(buffer, 0, buffer.Length);
+				bytesReceived = tcpSession.Read(buffer, 0, buffer.Length);
 				utf8Decoder = Encoding.UTF8.GetDecoder();
-				chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 				res = myCompleteMessage.ToString();
 			}
@@ -1126,27 +1114,27 @@ namespace BRIBELOR
 			Trace.WriteLine(res);
 			if (res.Contains("STATUS=\"0x0026\""))
 			{
-				retVal = 1;
+				retVal = Constants.INSUFFICIENT_PIR;
 			}
 			else if (res.Contains("STATUS=\"0x0055\""))
 			{
-				retVal = 3;
+				retVal = Constants.DUPLICATE_GROUP;
 			}
 			else if (res.Contains("STATUS=\"0x00AA\""))
 			{
-				retVal = 2;
+				retVal = Constants.INVALID_GROUPNAME;
 			}
 			else if (res.Contains("STATUS=\"0x0034\""))
 			{
-				retVal = 5;
+				retVal = Constants.CANNOT_DISABLE_BOTH_LDAP_AND_LOCAL;
 			}
 			else if (res.Contains("STATUS=\"0x005F\""))
 			{
-				retVal = 4;
+				retVal = Constants.LOGIN_FAILED;
 			}
 			else
 			{
-				retVal = 0;
+				retVal = Constants.SUCCESS;
 			}
 
 			return retVal;
@@ -1174,10 +1162,9 @@ namespace BRIBELOR
 			myPackage.Add("</DIR_INFO>\r\n");
 			myPackage.Add("</LOGIN>\r\n");
 			myPackage.Add("</RIBCL>\r\n");
-			int myPackageLength = 0, index = 0;
+			int myPackageLength = 0;
 			foreach (string line in myPackage)
 			{
-				++index;
 				myPackageLength += line.Length;
 			}
 			String[] strarrayReq = 
@@ -1187,29 +1174,22 @@ namespace BRIBELOR
 					"Content-length: " + myPackageLength.ToString() + "\r\n" ,
 					"Connection: Close\r\n",
 					"\r\n"};
-			try
-			{
-				OpenTCPSession();
-			}
-			catch
-			{
-				throw;
-			}
-			Byte[] responseString = new Byte[4096];
+			OpenTCPSession();
+			Byte[] buffer = new Byte[4096];
 			try
 			{
 				foreach (String line in strarrayReq)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(line, 0, line.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, line.Length);
-					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(responseString) + "\n");
+					encoding.GetBytes(line, 0, line.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, line.Length);
+					Trace.WriteLine("Sending ...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
 				foreach (String chunk in myPackage)
 				{
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					encoding.GetBytes(chunk, 0, chunk.Length, responseString, 0);
-					tcpSession.Write(responseString, 0, chunk.Length);
+					encoding.GetBytes(chunk, 0, chunk.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, chunk.Length);
 					Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 				}
 			}
@@ -1225,11 +1205,11 @@ namespace BRIBELOR
 			Char[] chars;
 			do
 			{
-				Array.Clear(responseString, 0, responseString.Length);
-				bytesReceived = tcpSession.Read(responseString, 0, responseString.Length);
+				Array.Clear(buffer, 0, buffer.Length);
+				bytesReceived = tcpSession.Read(buffer, 0, buffer.Length);
 				utf8Decoder = Encoding.UTF8.GetDecoder();
-				chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 				res = myCompleteMessage.ToString();
 			}
@@ -1237,15 +1217,15 @@ namespace BRIBELOR
 			Trace.WriteLine("Recieving ...\n " + res + "\n");
 			if (res.Contains("STATUS=\"0x0026\""))
 			{
-				retVal = 1;
+				retVal = Constants.INSUFFICIENT_PIR;
 			}
 			else if (res.Contains("STATUS=\"0x0034\""))
 			{
-				retVal = 5;
+				retVal = Constants.CANNOT_DISABLE_BOTH_LDAP_AND_LOCAL;
 			}
 			else
 			{
-				retVal = 0;
+				retVal = Constants.SUCCESS;
 			}
 			return retVal;
 		}
@@ -1331,14 +1311,14 @@ namespace BRIBELOR
 				tcpSession.Write(encoding.GetBytes(chunk), 0, chunk.Length);
 				Trace.WriteLine("Sending ...\n " + MaskSecrets(chunk) + "\n");
 			}
-			Byte[] responseString = new Byte[4096];
+			Byte[] buffer = new Byte[4096];
 			int bytesReceived;
 			StringBuilder myCompleteMessage = new StringBuilder();
 			Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
-			while ((bytesReceived = tcpSession.Read(responseString, 0, responseString.Length)) != 0)
+			while ((bytesReceived = tcpSession.Read(buffer, 0, buffer.Length)) != 0)
 			{
-				Char[] chars = new Char[utf8Decoder.GetCharCount(responseString, 0, bytesReceived)];
-				utf8Decoder.GetChars(responseString, 0, bytesReceived, chars, 0);
+				Char[] chars = new Char[utf8Decoder.GetCharCount(buffer, 0, bytesReceived)];
+				utf8Decoder.GetChars(buffer, 0, bytesReceived, chars, 0);
 				myCompleteMessage.Append(chars);
 			}
 			string res = myCompleteMessage.ToString();
@@ -1399,7 +1379,7 @@ namespace BRIBELOR
 										"Transfer_Encoding: chunked\r\n",
 										"Content-length: " + length + "\r\n",
 										"Connection: Close\r\n\r\n"};
-			String[] strResp = {"<RIBCL VERSION=\"2.20\">\r\n",
+			String[] script = {"<RIBCL VERSION=\"2.20\">\r\n",
 								"<LOGIN USER_LOGIN=\"" + this.loginName + "\" PASSWORD=\"" + this.password + "\">\r\n",
 									"<RIB_INFO MODE=\"read\">\r\n",
 										"<GET_FW_VERSION />\r\n",
@@ -1417,7 +1397,7 @@ namespace BRIBELOR
 								"</RIBCL>\r\n\r\n"};
 			
 			//Declare and initialize the transmit and receive buffers.
-			Byte[] ClientString = new byte[4096];
+			Byte[] buffer = new byte[4096];
 			int bytesReceived = 0;
 
 			try
@@ -1427,16 +1407,16 @@ namespace BRIBELOR
 				{
 					String data = strarrayReq[i];
 					ASCIIEncoding encoder = new ASCIIEncoding();
-					int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-					tcpSession.Write(ClientString, 0, byteCountTx);
-					Trace.WriteLine("sendiLOHeader: Sending iLO header...\n " + Encoding.UTF8.GetString(ClientString) + "\n");
+					int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, byteCountTx);
+					Trace.WriteLine("sendiLOHeader: Sending iLO header...\n " + Encoding.UTF8.GetString(buffer) + "\n");
 				}
-				for (int i = 0; i < strResp.Length; i++)
+				for (int i = 0; i < script.Length; i++)
 				{
-					String data = strResp[i];
+					String data = script[i];
 					ASCIIEncoding encoder = new ASCIIEncoding();
-					int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-					tcpSession.Write(ClientString, 0, byteCountTx);
+					int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+					tcpSession.Write(buffer, 0, byteCountTx);
 					Trace.WriteLine("sendiLOHeader: Sending script ...\n " + MaskSecrets(data) + "\n");
 				}
 				Trace.WriteLine("sendiLOHeader: Waiting for Read()");
@@ -1451,15 +1431,14 @@ namespace BRIBELOR
 					StringBuilder myCompleteMessage = new StringBuilder();
 					int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 					int footerLengthToRemove = 2; //"\r\n"
-					Array.Clear(ClientString, 0, ClientString.Length);
-					numberOfBytesRead = 0;
-					numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
+					Array.Clear(buffer, 0, buffer.Length);
+					numberOfBytesRead = tcpSession.Read(buffer, 0, buffer.Length);
 					if (numberOfBytesRead != 0)
 					{
 						//Offset the response header and local 2 character echoes from printing.
-						int charLen = utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead);
+						int charLen = utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead);
 						Char[] decodedChars = new Char[charLen];
-						utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, decodedChars, 0);
+						utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, decodedChars, 0);
 						myCompleteMessage.Append(decodedChars);
 						Trace.WriteLine("sendiLOHeader: (Chunk response) length:" + charLen + "\n");
 						Trace.WriteLine("sendiLOHeader: (Chunk response) Data:" + myCompleteMessage.ToString() + "\n");
@@ -1665,7 +1644,7 @@ namespace BRIBELOR
 
 				if (type != "Unknown")
 				{
-					if (((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5") || (type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
+					if ((type == "iLO 4" && (float.Parse(version, CultureInfo.InvariantCulture) >= 2.53f)) || type == "iLO 5")
 					{
 						OpenTCPSession();
 						List<String> ldapGetCaCertRequest = new List<String>();
@@ -1691,7 +1670,7 @@ namespace BRIBELOR
 								"Connection: Close\r\n\r\n"};
 
 						//Declare and initialize the transmit and receive buffers.
-						ClientString = new byte[4096];
+						buffer = new byte[4096];
 						bytesReceived = 0;
 
 						try
@@ -1701,18 +1680,18 @@ namespace BRIBELOR
 							{
 								String data = ldapCertHeader[i];
 								ASCIIEncoding encoder = new ASCIIEncoding();
-								int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-								tcpSession.Write(ClientString, 0, byteCountTx);
-								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS header...\n " + ClientString + "\n");
+								int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+								tcpSession.Write(buffer, 0, byteCountTx);
+								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS header...\n " + buffer + "\n");
 							}
 
 							for (int i = 0; i < ldapGetCaCertRequest.Count; i++)
 							{
 								String data = ldapGetCaCertRequest[i];
 								ASCIIEncoding encoder = new ASCIIEncoding();
-								int byteCountTx = encoder.GetBytes(data, 0, data.Length, ClientString, 0);
-								tcpSession.Write(ClientString, 0, byteCountTx);
-								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS script ...\n " + ClientString + "\n");
+								int byteCountTx = encoder.GetBytes(data, 0, data.Length, buffer, 0);
+								tcpSession.Write(buffer, 0, byteCountTx);
+								Trace.WriteLine("Sending GET_LDAP_CA_CERTIFICATE_STATUS script ...\n " + buffer + "\n");
 							}
 
 							Trace.WriteLine("Waiting for Read - GET_LDAP_CA_CERTIFICATE_STATUS ()");
@@ -1727,15 +1706,14 @@ namespace BRIBELOR
 								StringBuilder myCompleteMessage = new StringBuilder();
 								int headerLengthToRemove = 5; //"\n\r\n0\r\n"
 								int footerLengthToRemove = 2; //"\r\n"
-								Array.Clear(ClientString, 0, ClientString.Length);
-								numberOfBytesRead = 0;
-								numberOfBytesRead = tcpSession.Read(ClientString, 0, ClientString.Length);
+								Array.Clear(buffer, 0, buffer.Length);
+								numberOfBytesRead = tcpSession.Read(buffer, 0, buffer.Length);
 								if (numberOfBytesRead != 0)
 								{
 									//Offset the response header and local 2 character echoes from printing.
-									int charLen = utf8Decoder.GetCharCount(ClientString, 0, numberOfBytesRead);
+									int charLen = utf8Decoder.GetCharCount(buffer, 0, numberOfBytesRead);
 									Char[] decodedChars = new Char[charLen];
-									utf8Decoder.GetChars(ClientString, 0, numberOfBytesRead, decodedChars, 0);
+									utf8Decoder.GetChars(buffer, 0, numberOfBytesRead, decodedChars, 0);
 									myCompleteMessage.Append(decodedChars);
 									Trace.WriteLine("RunTestsOnIndividualiLO: (Chunk response) Length:" + charLen + "\n");
 									Trace.WriteLine("RunTestsOnIndividualiLO: (Chunk response) Data  :" + myCompleteMessage.ToString() + "\n");
@@ -1812,7 +1790,7 @@ namespace BRIBELOR
 			}
 		}
 
-		private string createKeytab_base64(string realm, string domainS, string mpType)
+		private string createKeytab_base64(string realm, string hostAndDomain, string mpType)
 		{
 			string ktpassLocation = "";
 			string outputKeytab = System.Environment.SystemDirectory + "\\tmp.keytab";
@@ -1831,9 +1809,9 @@ namespace BRIBELOR
 
 			try
 			{
-				int len = domainS.IndexOf(";");
-				string domain = domainS.Substring(len + 1);
-				string hostStr = domainS.Substring(0, len);
+				int separator = hostAndDomain.IndexOf(";");
+				string domain = hostAndDomain.Substring(separator + 1);
+				string hostStr = hostAndDomain.Substring(0, separator);
 				string encryptionType;
 				if (((mpType == "iLO 5")) || (fips_status != null && fips_status.ToLower() == "enabled"))
 				{
@@ -1870,7 +1848,7 @@ namespace BRIBELOR
 					fs.Read(keytabBytes, 0, Convert.ToInt32(fs.Length));
 					fs.Close();
 					string keytab_base64 = System.Convert.ToBase64String(
-						  keytabBytes , 0, keytabBytes.Length, (Base64FormattingOptions)Base64FormattingOptions.None);
+						  keytabBytes , 0, keytabBytes.Length, Base64FormattingOptions.None);
 
 					if (File.Exists(outputKeytab))
 					{
