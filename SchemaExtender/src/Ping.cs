@@ -137,7 +137,7 @@ namespace SchemaExtender
 
 			// Ping Packet
 			IcmpPacket PingPacket = new IcmpPacket();
-			PingPacket.Type=8;   //Icmp types..in this case 8 = echo
+			PingPacket.Type=ICMP_ECHO;   //Icmp types..in this case 8 = echo
 			PingPacket.SubCode=0;//this varies with type of msgs, in our case , echo it is 0
 			// The checksum field must be zero on the first serialization, because the checksum is
 			// computed over the packet with this field cleared.
