@@ -39,7 +39,7 @@ namespace SchemaExtender
 				return feelit;
 			}
 			IPEndPoint hostep = new IPEndPoint(hostadd,port);
-			EndPoint ep=(EndPoint)hostep;
+			EndPoint ep=hostep;
 
 			// This is a plain TCP connect test. True means only that something accepted the
 			// connection on that port. A refused or unreachable connect ends in the catch as
@@ -121,7 +121,7 @@ namespace SchemaExtender
 			IPEndPoint ipepHost = new IPEndPoint(hostadd, 0);
                     
 			// Create IPEndPoint to capture source IPendPoint
-			EndPoint eptRemote   = (EndPoint)ipepHost;
+			EndPoint eptRemote   = ipepHost;
 
 			// Get DNS host information
 			IPHostEntry iphe2;
@@ -130,7 +130,7 @@ namespace SchemaExtender
 			IPEndPoint ipepRecvHost = new IPEndPoint(IPAddress.Any,0);
 
 			// Create IPEndPoint to capture source IPendPoint
-			EndPoint eptRecvFrom   = (EndPoint)ipepRecvHost;
+			EndPoint eptRecvFrom   = ipepRecvHost;
 
 			// Variables relating to building the Ping Packet
 			int nPacketSize = 0;
