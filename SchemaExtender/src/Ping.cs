@@ -78,7 +78,6 @@ namespace SchemaExtender
 					break;
 				}
 			}
-			if(ret!=null){ return ret; }
 			return ret;
 		}
 
