@@ -422,7 +422,6 @@ namespace SchemaExtender
 		public static int Serialize(IcmpPacket ThisPacket,Byte [] Buffer, int PacketSize, int PingData)
 		{
 
-			int cbReturn = 0;
 			int Index =0;
 
 			// Serialize the struct into a byte array
@@ -459,12 +458,10 @@ namespace SchemaExtender
   
 			//Make sure the end of the packet is the right size, then return that value
 			if(Index != PacketSize){
-				cbReturn = -1;
-				return cbReturn;
+				return -1;
 			}
-			cbReturn = Index;
                     
-			return cbReturn;
+			return Index;
 		}
 
 		/* CheckSum
