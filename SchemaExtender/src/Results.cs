@@ -422,19 +422,19 @@ namespace SchemaExtender
 							try
 							{
 								/* add details to be passed to the directory server */
-								DirectoryEntry newClass = dc.Add("CN=" + name, "attributeSchema");
-								newClass.Properties["cn"].Add(name);
-								newClass.Properties["attributeID"].Add(oid);
-								newClass.Properties["description"].Add(desc);
-								newClass.Properties["lDAPDisplayName"].Add(name);
-								newClass.Properties["showInAdvancedViewOnly"].Add(false);
+								DirectoryEntry newAttribute = dc.Add("CN=" + name, "attributeSchema");
+								newAttribute.Properties["cn"].Add(name);
+								newAttribute.Properties["attributeID"].Add(oid);
+								newAttribute.Properties["description"].Add(desc);
+								newAttribute.Properties["lDAPDisplayName"].Add(name);
+								newAttribute.Properties["showInAdvancedViewOnly"].Add(false);
 								if ("TRUE".Equals(sVal))
 								{
-									newClass.Properties["isSingleValued"].Add(true);
+									newAttribute.Properties["isSingleValued"].Add(true);
 								}
 								else
 								{
-									newClass.Properties["isSingleValued"].Add(false);
+									newAttribute.Properties["isSingleValued"].Add(false);
 								}
 
 								// The three columns share an index. A syntax with no match leaves
@@ -443,12 +443,12 @@ namespace SchemaExtender
 								{
 									if (temp.ldapOID.Equals(syntax))
 									{
-										newClass.Properties["attributeSyntax"].Add(temp.x500OID);
-										newClass.Properties["oMSyntax"].Add((int)temp.MSADsyn);
+										newAttribute.Properties["attributeSyntax"].Add(temp.x500OID);
+										newAttribute.Properties["oMSyntax"].Add((int)temp.MSADsyn);
 										break;
 									}
 								}
-								newClass.CommitChanges();
+								newAttribute.CommitChanges();
 								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
