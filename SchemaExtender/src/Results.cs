@@ -385,14 +385,14 @@ namespace SchemaExtender
 							sVal = reader.GetAttribute("SINGLE_VALUE");
 							// A missing SYNTAX attribute makes syntax null, and IndexOf then
 							// throws outside the try below, ending the run.
-							int temp = syntax.IndexOf('{');
-							if (temp > 0)
+							int brace = syntax.IndexOf('{');
+							if (brace > 0)
 							{
 								// Drops the '{' and the bound after it, so
 								// "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
 								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. A '{' at
 								// index 0 is kept.
-								syntax = syntax.Remove(temp);
+								syntax = syntax.Remove(brace);
 							}
 						}
 						/* If we find the name element, move along the text to the next tag */
@@ -439,12 +439,12 @@ namespace SchemaExtender
 
 								// The three columns share an index. A syntax with no match leaves
 								// attributeSyntax and oMSyntax unset.
-								foreach (syntaxMapElement temp in syntaxMap)
+								foreach (syntaxMapElement mapping in syntaxMap)
 								{
-									if (temp.ldapOID.Equals(syntax))
+									if (mapping.ldapOID.Equals(syntax))
 									{
-										newAttribute.Properties["attributeSyntax"].Add(temp.x500OID);
-										newAttribute.Properties["oMSyntax"].Add((int)temp.MSADsyn);
+										newAttribute.Properties["attributeSyntax"].Add(mapping.x500OID);
+										newAttribute.Properties["oMSyntax"].Add((int)mapping.MSADsyn);
 										break;
 									}
 								}
