@@ -670,8 +670,7 @@ namespace SchemaExtender
 								}
 								else
 								{
-									SystemException se = new SystemException("Invalid type in \"" + name + "\" xml file.");
-									throw se;
+									throw new SystemException("Invalid type in \"" + name + "\" xml file.");
 								}
 								newClass.CommitChanges();
 								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
