@@ -304,14 +304,11 @@ namespace SchemaExtender
 
 		private void VerifySettings()
 		{
-			string network;
-
-			network = directoryServer;
-			VerifyNetworkAddress(network);
-			VerifyPort(network, portName);
-			VerifyDirectory(network, portName);
-			VerifyDirectoryVersion(network, portName);
-			VerifyLogin(network, portName, userName, password);
+			VerifyNetworkAddress(directoryServer);
+			VerifyPort(directoryServer, portName);
+			VerifyDirectory(directoryServer, portName);
+			VerifyDirectoryVersion(directoryServer, portName);
+			VerifyLogin(directoryServer, portName, userName, password);
 		}
 
 		private void UpdateSchemaCache()
