@@ -39,7 +39,7 @@ namespace SchemaExtender
 				return feelit;
 			}
 			IPEndPoint hostep = new IPEndPoint(hostadd,port);
-			EndPoint ep=(EndPoint)hostep;
+			EndPoint ep=hostep;
 
 			// This is a plain TCP connect test. True means only that something accepted the
 			// connection on that port. A refused or unreachable connect ends in the catch as
@@ -78,7 +78,6 @@ namespace SchemaExtender
 					break;
 				}
 			}
-			if(ret!=null){ return ret; }
 			return ret;
 		}
 
@@ -121,7 +120,7 @@ namespace SchemaExtender
 			IPEndPoint ipepHost = new IPEndPoint(hostadd, 0);
                     
 			// Create IPEndPoint to capture source IPendPoint
-			EndPoint eptRemote   = (EndPoint)ipepHost;
+			EndPoint eptRemote   = ipepHost;
 
 			// Get DNS host information
 			IPHostEntry iphe2;
@@ -130,14 +129,14 @@ namespace SchemaExtender
 			IPEndPoint ipepRecvHost = new IPEndPoint(IPAddress.Any,0);
 
 			// Create IPEndPoint to capture source IPendPoint
-			EndPoint eptRecvFrom   = (EndPoint)ipepRecvHost;
+			EndPoint eptRecvFrom   = ipepRecvHost;
 
 			// Variables relating to building the Ping Packet
 			int nPacketSize = 0;
 
 			// Ping Packet
 			IcmpPacket PingPacket = new IcmpPacket();
-			PingPacket.Type=8;   //Icmp types..in this case 8 = echo
+			PingPacket.Type=ICMP_ECHO;   //Icmp types..in this case 8 = echo
 			PingPacket.SubCode=0;//this varies with type of msgs, in our case , echo it is 0
 			// The checksum field must be zero on the first serialization, because the checksum is
 			// computed over the packet with this field cleared.
@@ -423,7 +422,6 @@ namespace SchemaExtender
 		public static int Serialize(IcmpPacket ThisPacket,Byte [] Buffer, int PacketSize, int PingData)
 		{
 
-			int cbReturn = 0;
 			int Index =0;
 
 			// Serialize the struct into a byte array
@@ -460,12 +458,10 @@ namespace SchemaExtender
   
 			//Make sure the end of the packet is the right size, then return that value
 			if(Index != PacketSize){
-				cbReturn = -1;
-				return cbReturn;
+				return -1;
 			}
-			cbReturn = Index;
                     
-			return cbReturn;
+			return Index;
 		}
 
 		/* CheckSum

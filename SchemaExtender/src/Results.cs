@@ -304,14 +304,11 @@ namespace SchemaExtender
 
 		private void VerifySettings()
 		{
-			string network;
-
-			network = directoryServer;
-			VerifyNetworkAddress(network);
-			VerifyPort(network, portName);
-			VerifyDirectory(network, portName);
-			VerifyDirectoryVersion(network, portName);
-			VerifyLogin(network, portName, userName, password);
+			VerifyNetworkAddress(directoryServer);
+			VerifyPort(directoryServer, portName);
+			VerifyDirectory(directoryServer, portName);
+			VerifyDirectoryVersion(directoryServer, portName);
+			VerifyLogin(directoryServer, portName, userName, password);
 		}
 
 		private void UpdateSchemaCache()
@@ -385,14 +382,14 @@ namespace SchemaExtender
 							sVal = reader.GetAttribute("SINGLE_VALUE");
 							// A missing SYNTAX attribute makes syntax null, and IndexOf then
 							// throws outside the try below, ending the run.
-							int temp = syntax.IndexOf('{');
-							if (temp > 0)
+							int brace = syntax.IndexOf('{');
+							if (brace > 0)
 							{
 								// Drops the '{' and the bound after it, so
 								// "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
 								// "1.3.6.1.4.1.1466.115.121.1.15" and can match syntaxMap. A '{' at
 								// index 0 is kept.
-								syntax = syntax.Remove(temp);
+								syntax = syntax.Remove(brace);
 							}
 						}
 						/* If we find the name element, move along the text to the next tag */
@@ -422,33 +419,33 @@ namespace SchemaExtender
 							try
 							{
 								/* add details to be passed to the directory server */
-								DirectoryEntry newClass = dc.Add("CN=" + name, "attributeSchema");
-								newClass.Properties["cn"].Add(name);
-								newClass.Properties["attributeID"].Add(oid);
-								newClass.Properties["description"].Add(desc);
-								newClass.Properties["lDAPDisplayName"].Add(name);
-								newClass.Properties["showInAdvancedViewOnly"].Add(false);
+								DirectoryEntry newAttribute = dc.Add("CN=" + name, "attributeSchema");
+								newAttribute.Properties["cn"].Add(name);
+								newAttribute.Properties["attributeID"].Add(oid);
+								newAttribute.Properties["description"].Add(desc);
+								newAttribute.Properties["lDAPDisplayName"].Add(name);
+								newAttribute.Properties["showInAdvancedViewOnly"].Add(false);
 								if ("TRUE".Equals(sVal))
 								{
-									newClass.Properties["isSingleValued"].Add(true);
+									newAttribute.Properties["isSingleValued"].Add(true);
 								}
 								else
 								{
-									newClass.Properties["isSingleValued"].Add(false);
+									newAttribute.Properties["isSingleValued"].Add(false);
 								}
 
 								// The three columns share an index. A syntax with no match leaves
 								// attributeSyntax and oMSyntax unset.
-								foreach (syntaxMapElement temp in syntaxMap)
+								foreach (syntaxMapElement mapping in syntaxMap)
 								{
-									if (temp.ldapOID.Equals(syntax))
+									if (mapping.ldapOID.Equals(syntax))
 									{
-										newClass.Properties["attributeSyntax"].Add(temp.x500OID);
-										newClass.Properties["oMSyntax"].Add((int)temp.MSADsyn);
+										newAttribute.Properties["attributeSyntax"].Add(mapping.x500OID);
+										newAttribute.Properties["oMSyntax"].Add((int)mapping.MSADsyn);
 										break;
 									}
 								}
-								newClass.CommitChanges();
+								newAttribute.CommitChanges();
 								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
 							}
 							catch (System.Runtime.InteropServices.COMException ce)
@@ -670,8 +667,7 @@ namespace SchemaExtender
 								}
 								else
 								{
-									SystemException se = new SystemException("Invalid type in \"" + name + "\" xml file.");
-									throw se;
+									throw new SystemException("Invalid type in \"" + name + "\" xml file.");
 								}
 								newClass.CommitChanges();
 								AddResult(resultsBox, "<SUCCESS>" + System.Environment.NewLine + System.Environment.NewLine);
