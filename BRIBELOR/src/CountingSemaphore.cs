@@ -4,7 +4,7 @@ namespace BRIBELOR
 {
 	/// <summary>
 	/// Counts the work items still outstanding. It starts at the number of items handed out,
-	/// every finished item calls V() once, and B() blocks the caller until none remain.
+	/// every finished item calls V() once, and WaitAll() blocks the caller until none remain.
 	/// </summary>
 	public class CountingSemaphore
 	{
@@ -50,7 +50,7 @@ namespace BRIBELOR
 		/// <summary>
 		/// Blocks until every work item has been released. Returns at once when none are outstanding.
 		/// </summary>
-		public void B()
+		public void WaitAll()
 		{
 			lock (this)
 			{

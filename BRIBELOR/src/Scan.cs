@@ -627,7 +627,7 @@ namespace BRIBELOR
             }
 
             // wait for all of the work items to finish
-            semaphore.B();
+            semaphore.WaitAll();
 
             // the end of the scan changes the page and the wizard, so it runs on the page's thread
             lock (this)
